@@ -1,0 +1,48 @@
+using UnityEngine;
+
+namespace GuideSteps.Hire {
+    public class AnotherFreePack : HireStep {
+        public AnotherFreePack() {
+        }
+
+        public override bool Construct() {
+            // Wait while the "revealCardDialog" is still showing the card that was just opened
+            if (Singleton<GameController>.instance.revealCardDialog.GetComponent<GenericDialog>().IsVisible()) {
+                return false;
+            }
+
+            Canvas dialogCanvas = Singleton<GameController>.instance.dialogCanvas;
+
+            BottomMenuButton button = SceneSingleton<BottomMenu>.instance.GetComponentsInChildren<BottomMenuButton>()[3];
+
+            Singleton<GuideManager>.instance.AddSpotlight(dialogCanvas.gameObject, button.gameObject);
+            Singleton<GuideManager>.instance.AddTapArrow(dialogCanvas.gameObject, button.gameObject, new Vector3(0f, 30f, 0f));
+
+            // Show the tutorial dialog without a continue button
+            CharacterDialog dialog = Singleton<GuideManager>.instance.AddCharacterDialog(true, dialogCanvas.gameObject, new Vector3(0, 0, 0));
+            dialog.HeaderText.GetComponent<I2.Loc.Localize>().SetTerm("Guide/Tutorial/Header/JohnCena");
+            dialog.TypewriterMessageTerm("Guide/Hire/Message/AnotherFreePack");
+            dialog.ContinueText.enabled = false;
+
+            ValidateCurrentStep();
+            return true;
+        }
+
+        public override bool Validate() {
+            BottomMenuButton button = SceneSingleton<BottomMenu>.instance.GetComponentsInChildren<BottomMenuButton>()[3]; //The Bottom button
+            if (button.IsPanelActive(false)) {
+                ShowNextStep();
+                return true;
+            }
+            return false;
+        }
+
+        public override bool Teardown() {
+            Singleton<GuideManager>.instance.RemoveSpotlight();
+            Singleton<GuideManager>.instance.RemoveTapArrow();
+            Singleton<GuideManager>.instance.RemoveCharacterDialog();
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,78 @@
+using IdleEngine.Modules;
+using UnityEngine;
+using UnityEngine.UI;
+using I2.Loc;
+using IdleEngine.Models;
+
+namespace GuideSteps.Tutorial {
+	public class YoureReady : TutorialStep {					
+	
+		public YoureReady () {
+		}
+		
+		public override bool Construct () {
+			
+			SetTutorialVisibility (TutorialStep.TutorialElement.Hp |
+			                       TutorialStep.TutorialElement.Stage |
+			                       TutorialStep.TutorialElement.Cash |
+			                       TutorialStep.TutorialElement.Match |
+			                       TutorialStep.TutorialElement.PlayerCard |
+			                       TutorialStep.TutorialElement.TeammateCard1 |
+			                       TutorialStep.TutorialElement.CornerButtons |
+			                       TutorialStep.TutorialElement.BossTimer |
+			                       TutorialStep.TutorialElement.CornerButtonBackground);
+			
+			SetTabsEnabled (Tab.None);
+			
+			SetCornerButtonsEnabled (false);
+			
+			if (Singleton<CombatManager>.instance.GetTeammates().Count == 0) {
+				Teammate teammate = Singleton<TeammateManager>.instance.TeammateForIdentifier (OpenFreePack.FREE_WRESTLER_ID);
+				if (teammate != null) {
+					Singleton<CombatManager>.instance.HireTeammate (teammate, 0);
+				}
+			}
+			
+			Singleton<CombatManager>.instance.TeammatesPaused = Singleton<CombatManager>.instance.OpponentPaused = true;
+			
+			Canvas dialogCanvas = GameController.instance.dialogCanvas;
+			
+			GuideManager.instance.AddBlocker (dialogCanvas.gameObject);
+			
+			CharacterDialog cd = GuideManager.instance.AddCharacterDialog (true, dialogCanvas.gameObject, new Vector3 (0.0f, 0.0f, 0.0f));
+			cd.HeaderText.GetComponent<Localize> ().SetTerm("Guide/Tutorial/Header/JohnCena");
+			cd.TypewriterMessageTerm ("Guide/Tutorial/Message/YoureReady");
+			
+			ValidateCurrentStep ();
+			
+			return true;
+			
+		}
+
+		public override bool Teardown () {
+			
+			SetCornerButtonsEnabled (true);
+			GuideManager.instance.RemoveBlocker ();
+			GuideManager.instance.RemoveCharacterDialog ();
+			
+			return true;
+			
+		}
+	
+		public override bool Validate () {
+		
+			if (GuideManager.instance.Blocker.HasBeenClicked) {
+			
+				ShowNextStep (1);
+			
+				return true;
+				
+			}
+			
+			return false;
+			
+		}
+	
+	}
+	
+}

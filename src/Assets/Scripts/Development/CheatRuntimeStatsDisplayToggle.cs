@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CheatRuntimeStatsDisplayToggle : CheatToggleDisplayer
+{
+  protected override bool IsActive()
+  {
+    return false;
+  }
+}

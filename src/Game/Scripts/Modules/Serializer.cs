@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace IdleEngine.Modules
+{
+	public class Serializer
+	{
+		public static BinaryFormatter BinaryFormatter = new BinaryFormatter();
+
+		public static string SerializeObject(object obj)
+		{
+			var stream = new MemoryStream();
+			BinaryFormatter.Serialize(stream, obj);
+			BinaryFormatter.Binder = new VersionDeserializationBinder();
+			return Convert.ToBase64String(stream.ToArray());
+		}
+
+		public static object DeserializeObject(string obj)
+		{
+			var stream = new MemoryStream(Convert.FromBase64String(obj));
+			BinaryFormatter.Binder = new VersionDeserializationBinder();
+			return BinaryFormatter.Deserialize(stream);
+		}
+	}
+
+	public sealed class VersionDeserializationBinder : SerializationBinder
+	{
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			if (!string.IsNullOrEmpty(assemblyName) || !string.IsNullOrEmpty(typeName))
+			{
+				Type typeToDeserialize = null;
+				assemblyName = Assembly.GetExecutingAssembly().FullName;
+				typeToDeserialize = Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
+				return typeToDeserialize;
+			}
+			return null;
+		}
+	}
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+public enum CharacterAnimationState
+{
+    Idle,
+    Attacking,
+    Hit,
+    Special,
+    Defeated,
+    Celebrating
+}
+
+public enum CharacterAnimationDataType
+{
+    Player,
+    Teammate,
+    Jobber,
+    Boss
+}
+
+public interface ICharacterAnimation
+{
+    CharacterAnimationDataType type { get; }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using System.Collections;
+
+public interface ICSVLoadingManager 
+{
+	IEnumerator LoadData ();
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public enum LootType
+{
+	Wrestler,
+	Perk,
+	Shard,
+	HardCurrency,
+	SoftCurrency,
+	BossOnlyTime,
+	OtherCurrency,
+	Attire,
+}
