@@ -10,7 +10,7 @@ public class EventsPanel : TimedDealPanel {
 
     [SerializeField] ScrollRect scrollRect;
     [SerializeField] EventPanel eventPanelPrefab;
-    [SerializeField] PromoPackagePanel eventPackagePrefab;
+    [SerializeField] EventPackagePanel eventPackagePrefab;
     [SerializeField] IncentivizedObjectivePanel incentivizedObjPanel;
 
     [SerializeField] RevealCardDialog revealCardDialog;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PlayFab.Json;
+using IdleEngine.Modules;
 
 namespace IdleEngine.Models
 {

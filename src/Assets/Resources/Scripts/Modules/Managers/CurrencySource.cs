@@ -1,0 +1,4 @@
+public static class CurrencySource
+{
+	public const int IntermittentAdReward = 1;
+}

@@ -1,0 +1,7 @@
+public static class FlowLogger
+{
+	public enum PerkPointFlowReason
+	{
+		PrestigeCompensation = 1
+	}
+}

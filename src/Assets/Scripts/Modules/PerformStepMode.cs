@@ -1,0 +1,9 @@
+namespace IdleEngine.Guides
+{
+	public enum PerformStepMode
+	{
+		Unstarted,
+		Construct,
+		Teardown
+	}
+}

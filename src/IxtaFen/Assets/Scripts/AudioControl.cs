@@ -1,0 +1,7 @@
+public static class AudioControl
+{
+	public static class Effect
+	{
+		public const int NONE = AudioManager.NormalPriority;
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+[RequireComponent(typeof(Image))]
+public class AlliedCombatantBackground : MonoBehaviour
+{
+}
