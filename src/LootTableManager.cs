@@ -174,7 +174,7 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 			Singleton<BoostManager>.instance.RunBoost( new Boost((double)loot.quantity, "perk_point", 0), currencyIsPending );
 		} else if(loot.type == LootType.BossOnlyTime) {
 			Singleton<BoostManager>.instance.RunBoost( new Boost((double)loot.quantity, "boss_only_time", 0), currencyIsPending);
-		} else if(loot.type == LootType.Teammate) {
+		} else if(loot.type == LootType.Wrestler) {
 			Teammate teammate = Singleton<TeammateManager>.instance.TeammateForIdentifier(loot.name);
 			if(teammate.IsUnlocked()) {
 				int fragmentsToAdd = FragmentsForDuplicate(teammate);
@@ -277,12 +277,12 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 		int attempts = 1000;
 		Loot loot = table.Random();
 		while(attempts > 0) {
-			if(loot.type != LootType.Teammate && loot.type != LootType.Shard) {
+			if(loot.type != LootType.Wrestler && loot.type != LootType.Shard) {
 				break;
 			}
 
 			Teammate teammate = Singleton<TeammateManager>.instance.TeammateForIdentifier(loot.name);
-			if(Singleton<BackendManager>.instance.IsAssetDownloaded("Animations/"+teammate.SkeletonName, checkOnDisk:true)) {
+			if(Singleton<BackendManager>.instance.IsAssetDownloaded("Animations/"+teammate.SkeletonName, requireBundleLoaded:false)) {
 				break;
 			}
 			attempts--;

@@ -129,7 +129,7 @@ public class IncentivizedObjectivePanel : MonoBehaviour
         {
             switch (loot.type)
             {
-                case LootType.Teammate:
+                case LootType.Wrestler:
                 case LootType.Shard:
                     teammate = Singleton<TeammateManager>.instance.TeammateForIdentifier(loot.name);
                     break; 

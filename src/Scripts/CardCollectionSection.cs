@@ -24,7 +24,7 @@ public class CardCollectionSection : MonoBehaviour
 			AudioManager.instance.PlaySound(AudioManager.instance.menuTap);
 			GenericPopup popup = GameController.instance.GetGenericPopup();
 
-			popup.ShowDialog( LocalizationManager.GetTermTranslation("Panels/Teammates/StarBonusPopupDetails"), LocalizationManager.GetTermTranslation("Panels/Teammates/StarBonusPopupHeader"), showHelpButton:false);
+			popup.ShowDialog( LocalizationManager.GetTermTranslation("Panels/Teammates/StarBonusPopupDetails"), LocalizationManager.GetTermTranslation("Panels/Teammates/StarBonusPopupHeader"), showCancel:false);
 		});
 
 		starBonusTextContainer.SetActive (IsDisplayingOwnedCards ());

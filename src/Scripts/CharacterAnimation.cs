@@ -2,6 +2,7 @@ using UnityEngine;
 
 public enum CharacterAnimationState
 {
+    Unknown,
     Idle,
     Attacking,
     Hit,

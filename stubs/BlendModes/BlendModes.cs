@@ -16,14 +16,13 @@ namespace BlendModes
 
 	public class BlendModeEffect : MonoBehaviour
 	{
-		public BlendMode BlendMode { get; private set; }
-
-		public RenderMode RenderMode { get; private set; }
+		private BlendMode blendMode;
+		private RenderMode renderMode;
 
 		public void SetBlendMode(BlendMode blendMode, RenderMode renderMode)
 		{
-			BlendMode = blendMode;
-			RenderMode = renderMode;
+			this.blendMode = blendMode;
+			this.renderMode = renderMode;
 		}
 	}
 }

@@ -13,22 +13,18 @@ namespace Facebook.Unity
 
 	public enum HttpMethod
 	{
-		GET,
-		POST,
-		DELETE
+		GET
 	}
 
 	public interface IResult
 	{
 		string Error { get; }
 		IDictionary<string, object> ResultDictionary { get; }
-		string RawResult { get; }
 		bool Cancelled { get; }
 	}
 
 	public interface ILoginResult : IResult
 	{
-		AccessToken AccessToken { get; }
 	}
 
 	public interface IGraphResult : IResult
@@ -38,7 +34,6 @@ namespace Facebook.Unity
 
 	public interface IShareResult : IResult
 	{
-		string PostId { get; }
 	}
 
 	public class AccessToken
@@ -46,7 +41,6 @@ namespace Facebook.Unity
 		public static AccessToken CurrentAccessToken { get; private set; }
 
 		public string TokenString { get; private set; }
-		public string UserId { get; private set; }
 	}
 
 	public static class FB
@@ -100,27 +94,18 @@ namespace Facebook.Unity
 			}
 		}
 
-		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
-		{
-			Debug.Log("FB: LogAppEvent " + logEvent + (valueToSum.HasValue ? " " + valueToSum.Value : string.Empty));
-		}
-
 		private class Result : ILoginResult, IGraphResult, IShareResult
 		{
 			public string Error { get; private set; }
 			public IDictionary<string, object> ResultDictionary { get; private set; }
-			public string RawResult { get; private set; }
 			public bool Cancelled { get; private set; }
-			public AccessToken AccessToken { get { return null; } }
 			public Texture2D Texture { get { return null; } }
-			public string PostId { get { return null; } }
 
 			public static Result Cancel()
 			{
 				return new Result
 				{
 					Cancelled = true,
-					RawResult = "{\"cancelled\":true}",
 					ResultDictionary = new Dictionary<string, object> { { "cancelled", true } }
 				};
 			}
@@ -130,7 +115,6 @@ namespace Facebook.Unity
 				return new Result
 				{
 					Error = error,
-					RawResult = "{\"error\":\"" + error + "\"}",
 					ResultDictionary = new Dictionary<string, object> { { "error", error } }
 				};
 			}

@@ -8,13 +8,12 @@ namespace GooglePlayGames.BasicApi
 {
 	public enum CommonStatusCodes
 	{
-		Success = 0,
 		SignInRequired = 4
 	}
 
 	public class PlayGamesClientConfiguration
 	{
-		public IList<string> Scopes { get; private set; }
+		internal IList<string> Scopes { get; private set; }
 
 		private PlayGamesClientConfiguration(IList<string> scopes)
 		{

@@ -1,4 +1,23 @@
-// Stand-in for LitJson: the namespace that src/ imports (src/ calls nothing from it).
+// Stand-in for LitJson: JsonMapper.ToJson and ToObject<T> on System.Text.Json.
+using System.Text.Json;
+
 namespace LitJson
 {
+	public static class JsonMapper
+	{
+		private static readonly JsonSerializerOptions Options = new JsonSerializerOptions
+		{
+			IncludeFields = true
+		};
+
+		public static string ToJson(object obj)
+		{
+			return obj == null ? "null" : JsonSerializer.Serialize(obj, obj.GetType(), Options);
+		}
+
+		public static T ToObject<T>(string json)
+		{
+			return JsonSerializer.Deserialize<T>(json, Options);
+		}
+	}
 }

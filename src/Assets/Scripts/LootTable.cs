@@ -13,7 +13,7 @@ public struct Loot
 	public float accumulatedWeight, unadulteratedWeight;
 	public const string CIRCUIT_REPLACEMENT_KEYWORD = "{circuit}";
 	
-	public Loot(LootType type, string name, int quantity, float accumulatedWeight, float weight)
+	public Loot(LootType type, string name, int quantity, float accumulatedWeight = 0f, float weight = 0f)
 	{
 		this.type = type;
 		this.name = name;

@@ -21,11 +21,11 @@ public class PlayerManager : Singleton<PlayerManager> {
     const string kDefaultSignatureMoveName = "Sonic Boom";
 
     public Player Player { get; protected set; }
-    public event Action<IAlliedCombatant> OnPlayerLeveledUp;
-    public event Action<IAlliedCombatant> OnPlayerCombatantTypeChanged;
+    public Action<IAlliedCombatant> OnPlayerLeveledUp;
+    public Action<IAlliedCombatant> OnPlayerCombatantTypeChanged;
     public event Action<string> OnPlayerNameChanged;
     public event Action<string> OnPlayerSignatureMoveChanged;
-    public event Action<bool> OnPrestige;
+    public Action<bool> OnPrestige;
 
 
     public void AttachSaveListeners() {

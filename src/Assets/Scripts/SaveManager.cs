@@ -226,7 +226,7 @@ namespace IdleEngine.Modules {
             }
         }
 
-        public void Save(bool now) {
+        public void Save(bool now = false) {
             if (now) {
                 isImportantSavePending = true;
             } else {

@@ -40,7 +40,7 @@ namespace GuideSteps.BossOnly {
 			Canvas canvas = GameController.instance.hudCanvas;
 
 			TapBlocker blocker = GuideManager.instance.AddBlocker(canvas.gameObject);
-			blocker.TapToContinueDelay = ConfigManager.instance.BossOnlyTutorialADelay;
+			blocker.TapToContinueDelay = (float)ConfigManager.instance.BossOnlyTutorialADelay;
 			
 			CharacterDialog dialog = GuideManager.instance.AddCharacterDialog(true, canvas.gameObject);
 

@@ -73,7 +73,7 @@ public class AlliedCombatantImage : MonoBehaviour {
 
     public void OnAttireChanged(Attire attire, Attire.Category category)
     {
-        if(owner.teammate == PlayerManager.instance.Player && category == Attire.Category.APPEARANCE)
+        if(owner.teammate == PlayerManager.instance.Player && category == Attire.Category.Skin)
         {
             SetImage();
         }

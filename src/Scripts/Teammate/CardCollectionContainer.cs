@@ -242,7 +242,7 @@ public class CardCollectionContainer : MonoBehaviour
 			{
 				rContainer.Activate();
 				TeammatePanel teammatePanel = rContainer.prefabInstance.GetComponent<TeammatePanel>();
-				teammatePanel.location = ownedSection ? AlliedCombatantPanel.Location.CardCollectionOwned : AlliedCombatantPanel.Location.CardCollectionNotOwned;
+				teammatePanel.location = ownedSection ? AlliedCombatantPanel.Location.HireableGrid : AlliedCombatantPanel.Location.UnhireableGrid;
 				teammatePanel.gameObject.SetActive (true);
 				teammatePanel.SetTeammate(tmt, speculativeState == null ? null : new AlliedCombatantPanel.AlliedCombatantState(tmt.Grade, Math.Max(tmt.Level, speculativeState.Level), tmt.Fragments, speculativeState.RelativePower, speculativeState.RelativeSlot) );
 				teammatePanel.SetSwapSelectionMode(swapSelectMode, true, true);

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 [RequireComponent(typeof(Text))]
 public class TeammateGrade : MonoBehaviour
 {
+    public const int Two = 2, Three = 3;
     private Text text;
     private TeammatePanel owner;
 

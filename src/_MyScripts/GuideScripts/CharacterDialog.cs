@@ -5,6 +5,7 @@ using UnityEngine.UI;
 
 public class CharacterDialog : MonoBehaviour
 {
+    public enum WrestlerToSpeak { DEFAULT, PLAYER }
     public Text HeaderText;
     public Text MessageText;
     public Image CharacterImage;

@@ -299,7 +299,7 @@ public class GuideManager : GuidedGameplay<GuideManager>
 
     #region Character Dialog
 
-    public CharacterDialog AddCharacterDialog(bool leftCharacter, GameObject characterParent, Vector3 nudge)
+    public CharacterDialog AddCharacterDialog(bool leftCharacter, GameObject characterParent, Vector3 nudge = default(Vector3))
     {
         CharacterDialog guide;
         if (leftCharacter)

@@ -215,7 +215,7 @@ public abstract class CharacterAnimation<T> : MonoBehaviour, ICharacterAnimation
 
 			// Last resort, OR we didn't have the asset bundle preloaded.
 			if (sda == null) {
-				sda = BackendManager.instance.LoadAsset<SkeletonDataAsset>(skeletonBundlePath, isPersistent: unloadBundle);
+				sda = BackendManager.instance.LoadAsset<SkeletonDataAsset>(skeletonBundlePath, unloadBundle: unloadBundle);
 			}
 
 			SkeletonAnimation skeletonAnimation = this.tempSkeleton as SkeletonAnimation;

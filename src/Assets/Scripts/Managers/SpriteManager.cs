@@ -165,7 +165,7 @@ public class SpriteManager : Singleton<SpriteManager>
         {
             return SpriteManager.instance.GetSprite("item-event_token");
         }
-        else if (currency.Equals(PerkManager.PERK_CURRENCY_ID))
+        else if (currency.Equals(PerkManager.PerkPointCurrency))
         {
             return SpriteManager.instance.GetSprite("icon-perk_point");
 		}

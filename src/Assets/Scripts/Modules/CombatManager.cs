@@ -371,7 +371,7 @@ namespace IdleEngine.Modules
         /// <summary>
         /// Add a teammate to the roster.
         /// </summary>
-        public void HireTeammate(Teammate teammate, int slot, bool loading = false, bool speculative = false)
+        public void HireTeammate(Teammate teammate, int slot = 0, bool loading = false, bool speculative = false)
         {
             Teammate prevTeammate = GetTeammate(slot);
 

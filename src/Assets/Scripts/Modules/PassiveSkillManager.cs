@@ -318,6 +318,6 @@ namespace IdleEngine.Modules
 			}
 		}
 
-		public event Action<PassiveSkill> OnPassiveSkillUnlocked;
+		public Action<PassiveSkill> OnPassiveSkillUnlocked;
 	}
 }

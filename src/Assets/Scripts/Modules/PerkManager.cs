@@ -18,8 +18,8 @@ namespace IdleEngine.Modules
 
 		Dictionary<string, Perk> perks;
 		public PERK_GUIDE_PATH_SELECTION PerkGuidePathSelection { get; protected set; }
-		public event Action<Perk> OnPerkUnlocked;
-		public event Action<Perk> OnPerkLeveledUp;
+		public Action<Perk> OnPerkUnlocked;
+		public Action<Perk> OnPerkLeveledUp;
 		public event Action<int> OnPerkPointSpawn;
 		public event Action<int> OnPerkPointClaimed;
 		protected DateTime? nextSpawn = null;

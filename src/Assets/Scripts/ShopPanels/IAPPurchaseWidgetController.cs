@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using IdleEngine.Modules;
 
 
 public class _IAPPurchaseWidgetManager : Singleton<_IAPPurchaseWidgetManager>

@@ -20,30 +20,30 @@ public static class SkeletonAnimationExtensions
 {
     static Dictionary<string, string> attachmentsToKeep = new Dictionary<string, string>();
 
-    public static void ResetAndStartAnimation<T>(this T skeleton, string name, bool loop, string[] keepSlots = null)
+    public static void ResetAndStartAnimation<T>(this T skeleton, string name, bool loop = false, string[] exceptions = null)
         where T : ISkeletonComponent, IAnimationStateComponent
     {
-        skeleton.ResetAndStartAnimation(0, name, loop, keepSlots);
+        skeleton.ResetAndStartAnimation(0, name, loop, exceptions);
     }
 
-    public static void ResetAndStartAnimation<T>(this T skeleton, int track, string name, bool loop, string[] keepSlots = null)
+    public static void ResetAndStartAnimation<T>(this T skeleton, int track, string name, bool loop, string[] exceptions = null)
         where T : ISkeletonComponent, IAnimationStateComponent
     {
-        skeleton.ResetAnimation(track, keepSlots);
+        skeleton.ResetAnimation(track, exceptions);
         skeleton.AnimationState.SetAnimation(track, name, loop);
     }
 
-    public static void ResetAnimation<T>(this T skeleton, int track, string[] keepSlots = null)
+    public static void ResetAnimation<T>(this T skeleton, int track = 0, string[] exceptions = null)
         where T : ISkeletonComponent, IAnimationStateComponent
     {
         attachmentsToKeep.Clear();
-        if (keepSlots != null)
+        if (exceptions != null)
         {
             for (int i = 0; i < skeleton.Skeleton.Slots.Count; i++)
             {
                 Slot slot = skeleton.Skeleton.Slots.Items[i];
 
-                if (slot.Attachment != null && System.Array.IndexOf(keepSlots, slot.Data.Name) >= 0)
+                if (slot.Attachment != null && System.Array.IndexOf(exceptions, slot.Data.Name) >= 0)
                 {
                     attachmentsToKeep[slot.Data.Name] = slot.Attachment.Name;
                 }

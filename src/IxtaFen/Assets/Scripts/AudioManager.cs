@@ -181,7 +181,7 @@ public class AudioManager : Singleton<AudioManager> {
 		}
 	}
 	
-	public AudioSource PlaySound(AudioClip clip, int priority = NormalPriority, bool loop = false, bool exclusive = false, float pitch = 1, bool isEffect = true) {
+	public AudioSource PlaySound(AudioClip clip, int priority = NormalPriority, bool loop = false, bool exclusive = false, float pitch = 1, bool isEffect = true, bool randomizePitch = false) {
 		AudioSource selectedSource = null;
 
         if(isEffect && effectVolume == 0) {
@@ -222,7 +222,7 @@ public class AudioManager : Singleton<AudioManager> {
 			selectedSource.clip = clip;
 			selectedSource.priority = priority;
 			selectedSource.loop = loop;
-			selectedSource.pitch = pitch;
+			selectedSource.pitch = randomizePitch ? pitch * UnityEngine.Random.Range(0.9f, 1.1f) : pitch;
 			
 			selectedSource.volume = isEffect ? EffectVolume : backgroundVolume;
 

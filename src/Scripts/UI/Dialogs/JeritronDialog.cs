@@ -177,7 +177,7 @@ public class JeritronDialog : MonoBehaviour {
 		LocalizationParamsManager manager = instructionsText.GetComponent<LocalizationParamsManager>();
 		manager.SetParameterValue("BONUS", (bonus + 1).ToString());
 		manager.SetParameterValue("AMOUNT", ((int)Singleton<ConfigManager>.instance.JeritronInterval / 3600).ToString());
-		Singleton<SpriteManager>.instance.ReplaceTextWithIcons(instructionsText, null, false);
+		Singleton<SpriteManager>.instance.ReplaceTextWithIcons(instructionsText);
 		instructionsText.imageOffset = new Vector2(0f, -5f);
 
 		upgradeDialogButton.GetComponentInChildren<LocalizationParamsManager>().SetParameterValue("AMOUNT", string.Format("{0}x", bonus + 2));

@@ -31,7 +31,7 @@ public class PerkGuideChoosePathUI : MonoBehaviour
 
 	private void OnDisable()
 	{
-		if(Singleton<IdleEngine.Modules.PerkManager>.instance.PerkGuidePathSelection == IdleEngine.Modules.PerkManager.PERK_GUIDE_PATH_SELECTION.Undefined)
+		if(Singleton<IdleEngine.Modules.PerkManager>.instance.PerkGuidePathSelection == IdleEngine.Modules.PerkManager.PERK_GUIDE_PATH_SELECTION.None)
 		{
 			Singleton<IdleEngine.Modules.PerkManager>.instance.SetPerkGuidePathSelection(IdleEngine.Modules.PerkManager.PERK_GUIDE_PATH_SELECTION.Superstar);
 		}

@@ -17,6 +17,7 @@ public class Package : IComparable<Package>
 	public const string EVENT_BUNDLE_SUBCATEGORY	= "event_bundle";
 
 	public const string SPECIAL_DEAL_PACKAGE_SUBCATEGORY = "special_deal";
+	public const string LOOT_DROP_PREFIX = "loot_drop-";
 
 	public	Package() {}
 

@@ -23,7 +23,7 @@ public static class TextExtensions
         return text.StartCoroutine(TypewriterCoro(text, s, letterFadeInTime));
     }
 
-    public static IEnumerator TypewriterCoro(Text text, string s, float letterFadeInTime = 0f)
+    public static IEnumerator TypewriterCoro(this Text text, string s, float letterFadeInTime = 0f)
     {
         Color32 targetColor = text.color;
 

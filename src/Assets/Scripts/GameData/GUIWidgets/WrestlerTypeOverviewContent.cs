@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using IdleEngine.Modules;
 using IdleEngine.Models;
+using I2.Loc;
 
 public class WrestlerTypeOverviewContent : MonoBehaviour
 {

@@ -240,7 +240,7 @@ namespace IdleEngine.Modules
 
         public void OnOpponentKnockedOut(Opponent opponent, double reward)
         {
-            if (opponent.OppType == OpponentType.NONE)
+            if (opponent.OppType == Opponent.OpponentType.NONE)
             {
                 return;
             }

@@ -85,12 +85,12 @@ public class GenericPopup : MonoBehaviour
         }
     }
 
-    public void ShowDialog(string labelText, bool showCancel, GenericDialogResult callback)
+    public void ShowDialog(string labelText, bool showCancel = false, GenericDialogResult callback = null)
     {
         ShowDialog(labelText, null, showCancel, callback);
     }
 
-    public void ShowDialog(string labelText, string headerText, bool showCancel, GenericDialogResult callback)
+    public void ShowDialog(string labelText, string headerText, bool showCancel = false, GenericDialogResult callback = null)
     {
         this.callback = callback;
         label.text = labelText.Replace("{[BR]}", "\n");

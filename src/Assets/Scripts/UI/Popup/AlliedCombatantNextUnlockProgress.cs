@@ -2,6 +2,7 @@ using IdleEngine.Models;
 using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.UI;
+using System.Collections.Generic;
 
 public class AlliedCombatantNextUnlockProgress : MonoBehaviour
 {
@@ -201,7 +202,7 @@ public class AlliedCombatantNextUnlockProgress : MonoBehaviour
                     nextThresholdUnlockLevel = int.MaxValue;
                 }
 
-                var lastThreshold = Singleton<ConfigManager>.instance.CurrentDamageThreshold(asTeammate.Level);
+                KeyValuePair<int, double>? lastThreshold = Singleton<ConfigManager>.instance.CurrentDamageThreshold(asTeammate.Level);
                 if (lastThreshold != null)
                 {
                     lastThresholdUnlockLevel = lastThreshold.Value.Key;
@@ -223,7 +224,7 @@ public class AlliedCombatantNextUnlockProgress : MonoBehaviour
                     nextThresholdUnlockLevel = int.MaxValue;
                 }
 
-                var lastThreshold = Singleton<ConfigManager>.instance.CurrentPlayerDamageThreshold(asPlayer.Level);
+                KeyValuePair<int, double>? lastThreshold = Singleton<ConfigManager>.instance.CurrentPlayerDamageThreshold(asPlayer.Level);
                 if (lastThreshold != null)
                 {
                     lastThresholdUnlockLevel = lastThreshold.Value.Key;

@@ -62,9 +62,9 @@ public class ClickIcon : MonoBehaviour
 		Vector2 globalPosition, Vector2 globalDestination,
 		string text, Sprite icon,
 		Transform parentTrans, bool signed = false,
-		int fontSize = 48, float timeScale = 1.0f,
-		float startingScale = 1.0f,float holdingScale = 1.0f,float endingScale = 1.0f,
-		Color? startingColor = null, Color? holdingColor = null, Color? endingColor = null
+		int fontSize = 48, float duration = 1.0f,
+		float startStrong = 1.0f,float endStrong = 1.0f,float fadeStrong = 1.0f,
+		Color? color1 = null, Color? color2 = null, Color? color3 = null
 	)
 	{
 		// get a deactivated ClickIcon object
@@ -119,11 +119,11 @@ public class ClickIcon : MonoBehaviour
 		clickIcon.label.text = text;
 		clickIcon.startPosition = localPosition;
 		clickIcon.destination = localDestination;
-		clickIcon.timeScale = timeScale;
+		clickIcon.timeScale = duration;
 
 		// calculate time to destination
 		float distance = (localPosition - localDestination).magnitude;
-		float timeToLive = TimeToLive(distance)*timeScale;
+		float timeToLive = TimeToLive(distance)*duration;
 
 		// start time
 		clickIcon.startTime = Time.time;
@@ -138,14 +138,14 @@ public class ClickIcon : MonoBehaviour
 		clickIcon.scaleOutEndTime = Time.time + timeToLive;
 
 		// set scale value
-		clickIcon.startingScale = startingScale;
-		clickIcon.holdingScale = holdingScale;
-		clickIcon.endingScale = endingScale;
+		clickIcon.startingScale = startStrong;
+		clickIcon.holdingScale = endStrong;
+		clickIcon.endingScale = fadeStrong;
 
 		// set color value
-		clickIcon.startingColor = startingColor??Color.white;
-		clickIcon.holdingColor = holdingColor??Color.white;
-		clickIcon.endingColor = endingColor??Color.white;
+		clickIcon.startingColor = color1??Color.white;
+		clickIcon.holdingColor = color2??Color.white;
+		clickIcon.endingColor = color3??Color.white;
 			
 		return clickIcon;
 	}

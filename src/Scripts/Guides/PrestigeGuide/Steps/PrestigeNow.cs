@@ -11,7 +11,7 @@ namespace GuideSteps.Prestige
         public override bool Construct()
         {
             // Skip this step if the prestige button is not visible
-            if (SceneSingleton<BottomMenu>.instance.ActiveTab(true) != BottomMenu.Tab.Wrestler)
+            if (SceneSingleton<BottomMenu>.instance.ActiveTab(true) != BottomMenu.Tab.Player)
             {
                 ShowNextStep();
                 return true;

@@ -12,7 +12,7 @@ namespace GuideSteps.Prestige
         {
             // Skip this step if the prestige button is visible
             BottomMenu bottomMenu = SceneSingleton<BottomMenu>.instance; // Wait until the scene is loaded
-            if (bottomMenu.ActiveTab(true) == BottomMenu.Tab.Wrestler)
+            if (bottomMenu.ActiveTab(true) == BottomMenu.Tab.Player)
             {
                 ShowNextStep();
                 return true;

@@ -25,7 +25,7 @@ namespace GuideSteps.Perks
 
 		public override bool Validate()
 		{
-			if( PerkManager.instance.PerkGuidePathSelection != PerkGuide.PerkChoices.None )
+			if( PerkManager.instance.PerkGuidePathSelection != PerkManager.PERK_GUIDE_PATH_SELECTION.None )
 			{
 				ShowNextStep();
 				return true;

@@ -47,7 +47,7 @@ namespace GuideSteps.Perks
 
 		public override bool Validate()
 		{
-			if( SceneSingleton<BottomMenu>.instance.ActiveTab() == BottomMenu.Tab.Superstar )
+			if( SceneSingleton<BottomMenu>.instance.ActiveTab() == BottomMenu.Tab.Player )
 			{
 				ShowNextStep();
 				return true;
@@ -64,7 +64,7 @@ namespace GuideSteps.Perks
 			if( GameController.instance.CircuitCompletedAnimationShowing || GameController.instance.CircuitCompletedAnimationPreppedToShow || GameController.instance.revealCardDialog.GetComponent<GenericDialog>().IsVisible() )
 				return false;
 
-			if( SceneSingleton<BottomMenu>.instance.ActiveTab() != BottomMenu.Tab.Superstar )
+			if( SceneSingleton<BottomMenu>.instance.ActiveTab() != BottomMenu.Tab.Player )
 			{
 				PerkGuideUpgradeSuperstar.instance.GuideFinish( false );
 				return false;
@@ -128,7 +128,7 @@ namespace GuideSteps.Perks
 				return false;
 
 			var perksPanel = GuideManager.instance.ComponentForKey( "SuperstarTabPerksPanel" ) as GameObject;
-			if( SceneSingleton<BottomMenu>.instance.ActiveTab() != BottomMenu.Tab.Superstar || perksPanel == null || !perksPanel.activeInHierarchy )
+			if( SceneSingleton<BottomMenu>.instance.ActiveTab() != BottomMenu.Tab.Player || perksPanel == null || !perksPanel.activeInHierarchy )
 			{
 				PerkGuideUpgradeSuperstar.instance.GuideFinish( false );
 				return false;
@@ -211,7 +211,7 @@ namespace GuideSteps.Perks
 				return false;
 
 			var perksPanel = GuideManager.instance.ComponentForKey( "SuperstarTabPerksPanel" ) as GameObject;
-			if( SceneSingleton<BottomMenu>.instance.ActiveTab() != BottomMenu.Tab.Superstar || perksPanel == null || !perksPanel.activeInHierarchy )
+			if( SceneSingleton<BottomMenu>.instance.ActiveTab() != BottomMenu.Tab.Player || perksPanel == null || !perksPanel.activeInHierarchy )
 			{
 				PerkGuideUpgradeSuperstar.instance.GuideFinish( false );
 				return false;

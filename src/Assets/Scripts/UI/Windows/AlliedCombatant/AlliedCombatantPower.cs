@@ -131,7 +131,7 @@ public class AlliedCombatantPower : MonoBehaviour, DateTimeCheatUsedListener
 
     public void OnPerk(Perk perk)
     {
-        if (!(_owner == null) && _owner.teammate != null && (perk.Category == Perk.PerkCategory.AllTeammates || (perk.Category == Perk.PerkCategory.IndividualCombatant && _owner.teammate as Player != null) || perk.CategoryId == _owner.teammate.Identifier || perk.CategoryId == _owner.teammate.GetCombatantType().Identifier || (_owner.teammate is Teammate && Singleton<CombatManager>.instance.GetTeammates().Contains(_owner.teammate as Teammate))))
+        if (!(_owner == null) && _owner.teammate != null && (perk.Category == Perk.PerkCategory.AllTeammates || (perk.Category == Perk.PerkCategory.Player && _owner.teammate as Player != null) || perk.CategoryId == _owner.teammate.Identifier || perk.CategoryId == _owner.teammate.GetCombatantType().Identifier || (_owner.teammate is Teammate && Singleton<CombatManager>.instance.GetTeammates().Contains(_owner.teammate as Teammate))))
         {
             UpdateText();
         }

@@ -12,10 +12,10 @@ namespace IdleEngine.Modules
 
 		private Dictionary<string, Teammate> teammates = new Dictionary<string, Teammate>();
 
-		public event Action<IAlliedCombatant> OnTeammateLeveledUp;
-		public event Action<IAlliedCombatant> OnTeammateUpgrade;
+		public Action<IAlliedCombatant> OnTeammateLeveledUp;
+		public Action<IAlliedCombatant> OnTeammateUpgrade;
 		public event Action<IAlliedCombatant> OnTeammateUnlocked;
-		public event Action<IAlliedCombatant, int> OnTeammateAddedFragments;
+		public Action<IAlliedCombatant, int> OnTeammateAddedFragments;
 
 		private StringBuilder invalidAffinityMessage;
 

@@ -11,7 +11,7 @@ namespace IdleEngine.Models
         {
             if (saved == null)
             {
-                double dps = CombatManager.instance.GetTeamDPS(canUseTimeBank: true, forceCarouselOn: true) + CombatManager.instance.GetPlayerEstimatedDPS(fromEnemy: true, forceCarouselOn: true);
+                double dps = CombatManager.instance.GetTeamDPS(true, true) + CombatManager.instance.GetPlayerEstimatedDPS(true, true);
                 double rand = template.RandomDelta(out _difficulty);
                 _targetValue = _startValue + dps * rand;
             }

@@ -22,7 +22,8 @@ namespace IdleEngine.Models
             Jobber,
             Miniboss,
             Boss,
-            SpecialBoss
+            SpecialBoss,
+            NONE
         }
 
         public enum Flip

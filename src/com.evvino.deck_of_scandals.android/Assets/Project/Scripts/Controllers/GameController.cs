@@ -702,7 +702,7 @@ public class GameController : Singleton<GameController>
         //  the meantime we've presumably "completed" the circuit
         EnvironmentManager.instance.SetAppropriateEnvironment();
         
-        BadgeManager.instance.AddToItemCount(BadgeManager.BadgeLocation.ShopTabOffers);
+        BadgeManager.instance.AddToItemCount(BadgeManager.BadgeLocation.ShopTabOffers, 1);
     }
     #endregion
 

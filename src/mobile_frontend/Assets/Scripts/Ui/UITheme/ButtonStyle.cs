@@ -41,6 +41,7 @@ public class ButtonStyle : ScriptableObject
 	[Flags]
 	public enum TextStyle
 	{
+		None = 0,
 		Normal = 1,
 		Disabled = 2,
 		Highlight = 4

@@ -1,0 +1,203 @@
+// The start: does what Unity does for this game and no more. It creates the objects of the scene
+// LoadingScene, runs the frame loop until the managers are processed, then opens the game's own play
+// scene CombatTestScene and plays typed lines as the touch screen would: tap, press <button>, wait <seconds>.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class Host
+{
+	const float FrameTime = 1f / 30f;
+	static Dictionary<string, Button> buttons = new Dictionary<string, Button>();
+	static CombatTestScene scene;
+
+	public static int Main(string[] args)
+	{
+		Boot();
+		OpenCombatTestScene();
+		Print();
+		string line;
+		while ((line = Console.In.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#"))
+			{
+				continue;
+			}
+			Console.WriteLine("> " + line);
+			Play(line);
+			Print();
+		}
+		EngineLoop.SendApplicationPause(true);
+		EngineLoop.SendApplicationQuit();
+		EngineLoop.Frame(FrameTime);
+		return 0;
+	}
+
+	public static void Boot()
+	{
+		GameObject loadingCamera = new GameObject("LoadingCamera", typeof(Camera));
+		loadingCamera.tag = "MainCamera";
+		new GameObject("Main Camera", typeof(Camera));
+		GameObject eventSystem = new GameObject("EventSystem", typeof(EventSystem));
+		GameObject loading = new GameObject("LoadingScene", typeof(RectTransform), typeof(Canvas));
+		loading.SetActive(false);
+		LoadingScene loadingScene = loading.AddComponent<LoadingScene>();
+		FillBlanks(loadingScene, loading.transform);
+		typeof(LoadingScene).GetField("eventSystemMgr").SetValue(loadingScene, eventSystem);
+		new GameObject("GameManager").AddComponent<GameManager>();
+		loading.SetActive(true);
+		for (int frame = 0; loading.activeSelf; frame++)
+		{
+			if (frame > 30 * 120)
+			{
+				throw new Exception("the game did not finish loading in two minutes of game time");
+			}
+			EngineLoop.Frame(FrameTime);
+		}
+	}
+
+	public static CombatTestScene OpenCombatTestScene()
+	{
+		GameObject root = new GameObject("CombatTestScene", typeof(RectTransform), typeof(Canvas));
+		root.SetActive(false);
+		scene = root.AddComponent<CombatTestScene>();
+		FillBlanks(scene, root.transform);
+		scene.teammateCells = new List<TeammateCell>();
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject cellObject = new GameObject("TeammateCell" + (i + 1), typeof(RectTransform));
+			cellObject.transform.SetParent(root.transform, false);
+			TeammateCell cell = cellObject.AddComponent<TeammateCell>();
+			FillBlanks(cell, cellObject.transform);
+			string n = (i + 1).ToString();
+			Wire(cell.levelButton, "level" + n, cell.LevelButtonPressed);
+			Wire(cell.specialButton, "special" + n, cell.SpecialButtonPressed);
+			Wire(cell.fragmentButton, "upgrade" + n, cell.FragmentButtonPressed);
+			scene.teammateCells.Add(cell);
+		}
+		Wire(scene.attackButton, "attack", scene.AttackPressed);
+		Wire(scene.levelUpButton, "levelup", scene.LevelUpPressed);
+		Wire(scene.specialButton, "special", scene.SpecialPressed);
+		Wire(scene.hireButton, "hire", scene.HireButtonPressed);
+		Wire(scene.challengeBossButton, "boss", scene.ChallengeBossPressed);
+		root.SetActive(true);
+		EngineLoop.Frame(FrameTime);
+		return scene;
+	}
+
+	public static void Play(string line)
+	{
+		string[] words = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		switch (words[0])
+		{
+			case "tap":
+				Input.FeedMouseClick(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+				EngineLoop.Frame(FrameTime);
+				break;
+			case "press":
+				Button button;
+				if (words.Length < 2 || !buttons.TryGetValue(words[1], out button))
+				{
+					Console.WriteLine("no button " + (words.Length < 2 ? "" : words[1]) + "; buttons: " + string.Join(", ", buttons.Keys));
+					break;
+				}
+				if (!button.gameObject.activeInHierarchy || !button.interactable)
+				{
+					Console.WriteLine(words[1] + " is not pressable now");
+				}
+				ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+				EngineLoop.Frame(FrameTime);
+				break;
+			case "wait":
+				float seconds = words.Length > 1 ? float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1f;
+				for (float t = 0f; t < seconds; t += FrameTime)
+				{
+					EngineLoop.Frame(FrameTime);
+				}
+				break;
+			default:
+				Console.WriteLine("lines: tap | press <" + string.Join("|", buttons.Keys) + "> | wait <seconds>");
+				break;
+		}
+	}
+
+	public static string Texts()
+	{
+		List<string> shown = new List<string>();
+		foreach (Text text in scene.GetComponentsInChildren<Text>(true))
+		{
+			if (text.gameObject.activeInHierarchy && !string.IsNullOrEmpty(text.text))
+			{
+				shown.Add(text.name + ": " + text.text);
+			}
+		}
+		return string.Join(" | ", shown);
+	}
+
+	static void Print()
+	{
+		Console.WriteLine(Texts());
+	}
+
+	static void Wire(Button button, string name, UnityEngine.Events.UnityAction action)
+	{
+		button.onClick.AddListener(action);
+		buttons[name] = button;
+	}
+
+	// The scene's references, as blank placeholders: a child object holding the component that each empty field names.
+	static void FillBlanks(MonoBehaviour component, Transform parent)
+	{
+		for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.GetValue(component) != null)
+				{
+					continue;
+				}
+				Type fieldType = field.FieldType;
+				bool isList = fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>);
+				Type elementType = isList ? fieldType.GetGenericArguments()[0] : fieldType;
+				if (elementType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(elementType))
+				{
+					continue;
+				}
+				object blank = Blank(field.Name, elementType, parent);
+				if (isList)
+				{
+					IList list = (IList)Activator.CreateInstance(fieldType);
+					list.Add(blank);
+					blank = list;
+				}
+				field.SetValue(component, blank);
+			}
+		}
+	}
+
+	static object Blank(string name, Type type, Transform parent)
+	{
+		GameObject blank = new GameObject(name, typeof(RectTransform));
+		blank.transform.SetParent(parent, false);
+		if (type == typeof(GameObject))
+		{
+			return blank;
+		}
+		if (type == typeof(Transform) || type == typeof(RectTransform))
+		{
+			return blank.transform;
+		}
+		Component component = blank.AddComponent(type);
+		if (component is Button)
+		{
+			GameObject label = new GameObject(name + "Label", typeof(RectTransform), typeof(Text));
+			label.transform.SetParent(blank.transform, false);
+		}
+		return component;
+	}
+}
