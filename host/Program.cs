@@ -49,9 +49,13 @@ public static class Host
 		LoadingScene loadingScene = loading.AddComponent<LoadingScene>();
 		FillBlanks(loadingScene, loading.transform);
 		typeof(LoadingScene).GetField("eventSystemMgr").SetValue(loadingScene, eventSystem);
+		GameObject bar = new GameObject("LoadingBar", typeof(RectTransform));
+		bar.transform.SetParent(loading.transform, false);
+		FillBlanks(bar.AddComponent<LoadingBar>(), bar.transform);
+		bar.GetComponentInChildren<Text>(true).gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
 		new GameObject("GameManager").AddComponent<GameManager>();
 		loading.SetActive(true);
-		for (int frame = 0; loading.activeSelf; frame++)
+		for (int frame = 0; loading != null; frame++)
 		{
 			if (frame > 30 * 120)
 			{
@@ -63,6 +67,7 @@ public static class Host
 
 	public static CombatTestScene OpenCombatTestScene()
 	{
+		buttons.Clear();
 		GameObject root = new GameObject("CombatTestScene", typeof(RectTransform), typeof(Canvas));
 		root.SetActive(false);
 		scene = root.AddComponent<CombatTestScene>();
@@ -183,7 +188,15 @@ public static class Host
 	static object Blank(string name, Type type, Transform parent)
 	{
 		GameObject blank = new GameObject(name, typeof(RectTransform));
-		blank.transform.SetParent(parent, false);
+		bool prefab = typeof(MonoBehaviour).IsAssignableFrom(type) && !(type.Namespace ?? "").StartsWith("UnityEngine");
+		if (prefab)
+		{
+			blank.SetActive(false);
+		}
+		else
+		{
+			blank.transform.SetParent(parent, false);
+		}
 		if (type == typeof(GameObject))
 		{
 			return blank;
@@ -193,6 +206,11 @@ public static class Host
 			return blank.transform;
 		}
 		Component component = blank.AddComponent(type);
+		if (prefab)
+		{
+			Resources.Register("placeholders/" + parent.name + "/" + name, blank);
+			blank.SetActive(true);
+		}
 		if (component is Button)
 		{
 			GameObject label = new GameObject(name + "Label", typeof(RectTransform), typeof(Text));

@@ -202,7 +202,14 @@ namespace UnityEngine.EventSystems
 			List<T> handlers = Handlers<T>(target);
 			foreach (T handler in handlers)
 			{
-				functor(handler, eventData);
+				try
+				{
+					functor(handler, eventData);
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
 			}
 			return handlers.Count > 0;
 		}

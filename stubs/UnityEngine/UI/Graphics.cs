@@ -86,7 +86,7 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-	[RequireComponent(typeof(RectTransform))]
+	[RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
 	public abstract class Graphic : UIBehaviour
 	{
 		[SerializeField]

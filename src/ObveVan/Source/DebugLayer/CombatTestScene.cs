@@ -114,8 +114,8 @@ public class CombatTestScene : MonoBehaviour
 	{
 		TeammateCell teammateCell = teammateCells [index];
 		Singleton<CombatManager>.instance.HireTeammate (nextWrestler,index);
-		teammateCell.SetWrestler (nextWrestler);
 		teammateCell.gameObject.SetActive (true);
+		teammateCell.SetWrestler (nextWrestler);
 		index++;
 
 		if (index >= teammateCells.Count) 

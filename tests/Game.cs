@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+// Starts the game as the host does, in a fresh data folder unless one is given.
+public static class Game
+{
+	public static CombatTestScene Start(string dataPath = null)
+	{
+		EngineLoop.Reset();
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath ?? NewDataPath());
+		Host.Boot();
+		return Host.OpenCombatTestScene();
+	}
+
+	public static string NewDataPath()
+	{
+		return Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+	}
+
+	public static void Wait(float seconds)
+	{
+		Host.Play("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+	}
+}

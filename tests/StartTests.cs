@@ -1,0 +1,28 @@
+using IdleEngine.Modules;
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+	[Fact]
+	public void BootLoadsTheDataAndPutsTheFirstOpponentInTheRing()
+	{
+		Game.Start();
+		Assert.NotEmpty(I2.Loc.LocalizationManager.GetAllLanguages());
+		Assert.NotNull(Singleton<TeammateManager>.instance.TeammateForIdentifier("the_rock"));
+		Assert.NotNull(Singleton<OpponentManager>.instance.CurrentOpponent);
+		Assert.Contains("HP: 500/500", Host.Texts());
+	}
+
+	[Fact]
+	public void ASecondStartLoadsTheSave()
+	{
+		string data = Game.NewDataPath();
+		Game.Start(data);
+		Host.Play("press attack");
+		Singleton<InventoryManager>.instance.ChangeCoins(250, false);
+		EngineLoop.SendApplicationPause(true);
+		Game.Start(data);
+		Assert.Equal(250, Singleton<InventoryManager>.instance.CurrentCoins());
+	}
+}
