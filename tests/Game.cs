@@ -8,9 +8,15 @@ public static class Game
 	public static CombatTestScene Start(string dataPath = null)
 	{
 		EngineLoop.Reset();
+		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(SourceFolder(), "..", "src"));
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath ?? NewDataPath());
 		Host.Boot();
 		return Host.OpenCombatTestScene();
+	}
+
+	static string SourceFolder([System.Runtime.CompilerServices.CallerFilePath] string file = "")
+	{
+		return Path.GetDirectoryName(file);
 	}
 
 	public static string NewDataPath()

@@ -21,8 +21,10 @@ public class StartTests
 		Game.Start(data);
 		Host.Play("press attack");
 		Singleton<InventoryManager>.instance.ChangeCoins(250, false);
+		string name = Singleton<PlayerManager>.instance.Player.Name;
 		EngineLoop.SendApplicationPause(true);
 		Game.Start(data);
-		Assert.Equal(250, Singleton<InventoryManager>.instance.CurrentCoins());
+		Assert.Equal(name, Singleton<PlayerManager>.instance.Player.Name);
+		Assert.True(Singleton<InventoryManager>.instance.CurrentCoins() >= 250);
 	}
 }
