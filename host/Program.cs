@@ -4,7 +4,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using IdleEngine.Modules;
+using Spine.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -35,6 +38,7 @@ public static class Host
 		EngineLoop.SendApplicationPause(true);
 		EngineLoop.SendApplicationQuit();
 		EngineLoop.Frame(FrameTime);
+		EngineLoop.Reset();
 		return 0;
 	}
 
@@ -53,6 +57,26 @@ public static class Host
 		bar.transform.SetParent(loading.transform, false);
 		FillBlanks(bar.AddComponent<LoadingBar>(), bar.transform);
 		bar.GetComponentInChildren<Text>(true).gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+		GameObject sound = new GameObject("AudioManager");
+		sound.SetActive(false);
+		for (int i = 0; i < 3; i++)
+		{
+			sound.AddComponent<AudioSource>();
+		}
+		AudioManager audioManager = sound.AddComponent<AudioManager>();
+		foreach (FieldInfo field in typeof(AudioManager).GetFields())
+		{
+			AudioClip blank = AudioClip.Create(field.Name, 44100, 1, 44100, false);
+			if (field.FieldType == typeof(AudioClip))
+			{
+				field.SetValue(audioManager, blank);
+			}
+			else if (field.FieldType == typeof(List<AudioClip>))
+			{
+				field.SetValue(audioManager, new List<AudioClip> { blank });
+			}
+		}
+		sound.SetActive(true);
 		new GameObject("GameManager").AddComponent<GameManager>();
 		loading.SetActive(true);
 		for (int frame = 0; loading != null; frame++)
@@ -63,6 +87,66 @@ public static class Host
 			}
 			EngineLoop.Frame(FrameTime);
 		}
+		OpenRing();
+		for (int frame = 0; frame < 3; frame++)
+		{
+			EngineLoop.Frame(FrameTime);
+		}
+	}
+
+	// The objects of the scene MainRing (the fighters, the touch receiver, the sound, the camera's shaker, the fade) and those
+	// of MainGUI that they hold on to (its controller present but not run), as blank placeholders; every skeleton they load
+	// is the blank placeholder skeleton. Boot then runs the first frames, in which the fighters take up their skeletons.
+	static void OpenRing()
+	{
+		SkeletonDataAsset skeleton = new SkeletonDataAsset { skeletonJSON = Resources.Load<TextAsset>("Animations/placeholder") };
+		List<string> skeletons = new List<string> { "Player/player-male/player-male_SkeletonData", "Player/player-female/player-female_SkeletonData" };
+		skeletons.AddRange(Singleton<OpponentManager>.instance.OpponentsById.Values.Select(opponent => opponent.SkeletonName));
+		skeletons.AddRange(Singleton<TeammateManager>.instance.GetAllTeammates().Select(teammate => teammate.SkeletonName));
+		foreach (string name in skeletons)
+		{
+			Resources.Register("Animations/" + name, skeleton);
+		}
+		GameObject gui = new GameObject("MainGUI", typeof(RectTransform), typeof(Canvas));
+		gui.SetActive(false);
+		FillBlanks(gui.AddComponent<DialogManager>(), gui.transform);
+		gui.AddComponent<BottomMenu>();
+		GameController controller = gui.AddComponent<GameController>();
+		FillBlanks(controller, gui.transform);
+		controller.enabled = false;
+		gui.SetActive(true);
+		new GameObject("EventSystem", typeof(EventSystem));
+		new GameObject("RingCamera", typeof(Camera), typeof(CameraShaker));
+		new GameObject("EnvironmentFadeOverlay", typeof(EnvironmentFadeOverlay));
+		Fighter<PlayerCharacterAnimation>("Player").SetActive(true);
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject teammate = Fighter<TeammateAnimation>("Teammate" + (i + 1));
+			typeof(TeammateAnimation).GetField("teammateIndex", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(teammate.GetComponent<TeammateAnimation>(), i);
+			teammate.SetActive(true);
+		}
+		Fighter<OpponentAnimation>("Opponent").SetActive(true);
+		GameObject receiver = new GameObject("ClickReceiver");
+		receiver.SetActive(false);
+		ClickReceiver clickReceiver = receiver.AddComponent<ClickReceiver>();
+		typeof(ClickReceiver).GetField("_clickAnimation", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(clickReceiver, Prefab("ClickAnimation", typeof(SkeletonAnimation)));
+		typeof(ClickReceiver).GetField("particlePrefabs", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(clickReceiver, new List<GameObject> { Prefab("TapParticles", typeof(ParticleSystem)) });
+		receiver.SetActive(true);
+	}
+
+	static GameObject Fighter<T>(string name) where T : MonoBehaviour
+	{
+		GameObject fighter = new GameObject(name);
+		fighter.SetActive(false);
+		FillBlanks(fighter.AddComponent<T>(), fighter.transform);
+		return fighter;
+	}
+
+	static GameObject Prefab(string name, Type type)
+	{
+		GameObject prefab = new GameObject(name, type);
+		Resources.Register("placeholders/ring/" + name, prefab);
+		return prefab;
 	}
 
 	public static CombatTestScene OpenCombatTestScene()

@@ -57,6 +57,8 @@ namespace PlayFab.Internal
 		{
 			if (host == null)
 			{
+				pending.Clear();
+				Server.CurrentPlayFabId = null;
 				GameObject go = new GameObject("PlayFabHttp");
 				DontDestroyOnLoad(go);
 				host = go.AddComponent<AnswerQueue>();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AndroidJavaClass, AndroidJavaObject and AndroidJNI (calls are logged and answer default; SystemClock reads the host's uptime).
+// Stand-in for the Unity engine: AndroidJavaClass, AndroidJavaObject and AndroidJNI (calls are logged and answer default; SystemClock reads the device uptime, which runs with the frame loop).
 using System;
 
 namespace UnityEngine
@@ -22,7 +22,7 @@ namespace UnityEngine
 		{
 			if (className == "android.os.SystemClock" && methodName == "elapsedRealtime" && typeof(ReturnType) == typeof(long))
 			{
-				return (ReturnType)(object)Environment.TickCount64;
+				return (ReturnType)(object)(long)(Time.deviceUptime * 1000);
 			}
 			Debug.Log("AndroidJavaClass " + className + "." + methodName + " called (no Java here)");
 			return default(ReturnType);

@@ -310,7 +310,10 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			Lifecycle.DestroyAll(go => true);
+			for (int pass = 0; pass < 4 && GameObject.LiveObjects().Count > 0; pass++)
+			{
+				Lifecycle.DestroyAll(go => true);
+			}
 			Lifecycle.Clear();
 			CoroutineScheduler.Clear();
 			InvokeScheduler.Clear();

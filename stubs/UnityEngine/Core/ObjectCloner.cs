@@ -119,7 +119,7 @@ namespace UnityEngine
 			fields = new List<FieldInfo>();
 			for (Type t = type; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
 			{
-				bool engineType = t.Assembly == engineAssembly;
+				bool engineType = t.Assembly == engineAssembly && (t.Namespace ?? "").StartsWith("UnityEngine");
 				foreach (FieldInfo f in t.GetFields(InstanceFields))
 				{
 					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))

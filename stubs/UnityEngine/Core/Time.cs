@@ -19,6 +19,8 @@ namespace UnityEngine
 
 		public static int frameCount { get; private set; }
 
+		internal static double deviceUptime { get; private set; } = System.Environment.TickCount64 / 1000.0;
+
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 
 		public static float timeScale
@@ -37,6 +39,7 @@ namespace UnityEngine
 			unscaledDeltaTime = dt;
 			unscaledTime += dt;
 			realtimeSinceStartup += dt;
+			deviceUptime += dt;
 			deltaTime = dt * scale;
 			time += deltaTime;
 			timeSinceLevelLoad += deltaTime;

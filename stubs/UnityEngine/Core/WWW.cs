@@ -10,10 +10,11 @@ namespace UnityEngine
 	public class WWW : CustomYieldInstruction
 	{
 		const string ContentServerBase = "http://content.example/config/";
+		const string LegalServerBase = "https://social.publisher.example/";
 
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
-		// Stand-in only: the host may rewrite every requested URL (applied after CONTENT_SERVER_URL).
+		// Stand-in only: the host may rewrite every requested URL (applied after CONTENT_SERVER_URL and LEGAL_SERVER_URL).
 		public static Func<string, string> UrlRewrite;
 
 		readonly Fetch fetch;
@@ -29,7 +30,7 @@ namespace UnityEngine
 			{
 				if (body == null)
 				{
-					if (!request.IsCompleted)
+					if (!Waited(request))
 					{
 						return false;
 					}
@@ -46,7 +47,7 @@ namespace UnityEngine
 					body = response.Content.ReadAsByteArrayAsync();
 					return false;
 				}
-				if (!body.IsCompleted)
+				if (!Waited(body))
 				{
 					return false;
 				}
@@ -59,6 +60,12 @@ namespace UnityEngine
 					data = body.Result;
 				}
 				return true;
+			}
+
+			// A frame lasts its time: a pending request is waited on for up to the frame's length, so timeouts counted in game time see the real one.
+			static bool Waited(Task task)
+			{
+				return task.IsCompleted || ((IAsyncResult)task).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(Math.Max(0f, Time.deltaTime)));
 			}
 
 			static string Describe(AggregateException e)
@@ -84,12 +91,19 @@ namespace UnityEngine
 
 		static string Rewrite(string url)
 		{
-			string server = Environment.GetEnvironmentVariable("CONTENT_SERVER_URL");
-			if (!string.IsNullOrEmpty(server) && url != null && url.StartsWith(ContentServerBase, StringComparison.Ordinal))
-			{
-				url = server.TrimEnd('/') + "/" + url.Substring(ContentServerBase.Length);
-			}
+			url = Redirect(url, ContentServerBase, "CONTENT_SERVER_URL");
+			url = Redirect(url, LegalServerBase, "LEGAL_SERVER_URL");
 			return UrlRewrite != null ? UrlRewrite(url) : url;
+		}
+
+		static string Redirect(string url, string serverBase, string setting)
+		{
+			string server = Environment.GetEnvironmentVariable(setting);
+			if (!string.IsNullOrEmpty(server) && url != null && url.StartsWith(serverBase, StringComparison.Ordinal))
+			{
+				url = server.TrimEnd('/') + "/" + url.Substring(serverBase.Length);
+			}
+			return url;
 		}
 
 		public bool isDone

@@ -23,6 +23,11 @@ namespace UnityEngine
 			loadState = AudioDataLoadState.Loaded;
 		}
 
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+		{
+			return new AudioClip(name, (float)lengthSamples / frequency);
+		}
+
 		public float length { get; private set; }
 		public AudioDataLoadState loadState { get; private set; }
 

@@ -106,11 +106,33 @@ namespace UnityEngine.UI
 			}
 		}
 
+		private static Material s_DefaultUI;
+
+		public static Material defaultGraphicMaterial
+		{
+			get
+			{
+				if (s_DefaultUI == null)
+				{
+					s_DefaultUI = new Material((Shader)null);
+				}
+				return s_DefaultUI;
+			}
+		}
+
+		public virtual Material defaultMaterial
+		{
+			get
+			{
+				return defaultGraphicMaterial;
+			}
+		}
+
 		public virtual Material material
 		{
 			get
 			{
-				return m_Material;
+				return m_Material != null ? m_Material : defaultMaterial;
 			}
 			set
 			{

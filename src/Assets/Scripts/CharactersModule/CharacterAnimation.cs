@@ -280,7 +280,7 @@ public abstract class CharacterAnimation<T> : MonoBehaviour, ICharacterAnimation
 	{
 		CharacterAnimationState[] validTransitions;
 		bool canTransition =
-			this.validInterruptions.TryGetValue(this.state, out validTransitions) &&
+			!this.validInterruptions.TryGetValue(this.state, out validTransitions) ||
 			validTransitions.Contains(newState);
 		bool needsForce = this.state == CharacterAnimationState.Unknown || newState == CharacterAnimationState.Defeated;
 

@@ -1545,6 +1545,9 @@ namespace IdleEngine.Modules {
 		}
 		
 		public DateTime GetTime(bool utc = true, bool cached = false, bool bypassCheat = false) {
+			if (!bypassCheat && timeCheatDiffMinutes != 0) {
+				return GetTime(utc, cached, true).AddMinutes(timeCheatDiffMinutes);
+			}
 			if (Application.isEditor || PlayerPrefs.GetInt("ignoreHardwareClock") == 1) {
 				return utc ? DateTime.UtcNow : DateTime.Now;
 			}

@@ -55,7 +55,7 @@ namespace IdleEngine.Modules
         {
             EnsureLoaded();
             Attire selected = _selected[(int)category];
-            if (selected == null && category == Attire.Category.Skin)
+            if (selected == null && (category == Attire.Category.Skin || category == Attire.Category.FX))
             {
                 selected = _allAttire.Find(a => a.category == category && a.unlockMethod == Attire.UnlockMethod.Free);
             }

@@ -85,6 +85,7 @@ public class GameManager : Singleton<GameManager>
 		yield return ManagerAwoken();
 
 		Singleton<LiveEventsManager>.instance.AttachSaveListeners();
+		Singleton<LiveEventsManager>.instance.RandomPlayerCreator = CreateRandomPlayer;
 		yield return ManagerAwoken();
 
 		Singleton<RechargingCardManager>.instance.AttachSaveListeners();
@@ -110,13 +111,22 @@ public class GameManager : Singleton<GameManager>
 		yield return ManagerAwoken();
 
 		Singleton<LiveEventsManager>.instance.Initialize();
+		Singleton<AudioManager>.instance.AttachListeners();
+		Singleton<FriendManager>.instance.GameLoaded();
+		Singleton<NotificationManager>.instance.ClearNotifications();
 		Singleton<LegalModule>.instance.LoadData();
 		UpdatePublicInfo();
+		Singleton<DailyRewardManager>.instance.GetServerInventory();
 
 		if (Singleton<BackendManager>.instance.loadingListener != null)
 			{
 			Singleton<BackendManager>.instance.loadingListener.ManagersProcessed();
 			}
+		}
+
+	Dictionary<string, string> CreateRandomPlayer()
+		{
+		return new Dictionary<string, string> { { "name", Singleton<RandomNameGenerator>.instance.GetRandomName(UnityEngine.Random.value > 0.5f, true, true) } };
 		}
 
 	IEnumerator ManagerAwoken()
@@ -166,6 +176,7 @@ public class GameManager : Singleton<GameManager>
 			saved.Add(boost.ToJsonDict());
 			}
 		saveState.SetValue(SAVABLE_BOOSTS_KEY, saved);
+		UpdatePublicInfo();
 		}
 
 	public void SafeAddSavableBoost(Boost boost)
@@ -315,7 +326,7 @@ public class GameManager : Singleton<GameManager>
 			}
 
 		GameController controller = FindObjectOfType<GameController>();
-		if (controller == null || controller.revealCardDialog == null)
+		if (controller == null || !controller.isActiveAndEnabled || controller.revealCardDialog == null)
 			{
 			return;
 			}

@@ -70,7 +70,7 @@ namespace IdleEngine.Models
 
         public override double GetCurrentAmount()
         {
-            return GetUpgradeCount();
+            return GetUpgradeCount() - _startValue;
         }
 
         public override double GetAmount()

@@ -1,0 +1,168 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using IdleEngine.Modules;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class GuidesTests
+{
+	static readonly MethodInfo fill = typeof(Host).GetMethod("FillBlanks", BindingFlags.NonPublic | BindingFlags.Static);
+
+	static T Part<T>(Transform parent, string name = null, bool blanks = true, Action<T> setup = null) where T : Component
+	{
+		GameObject go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform), typeof(CanvasGroup));
+		go.SetActive(false);
+		if (parent != null) go.transform.SetParent(parent, false);
+		T part = go.GetComponent<T>() ?? go.AddComponent<T>();
+		if (blanks && part is MonoBehaviour) fill.Invoke(null, new object[] { part, go.transform });
+		setup?.Invoke(part);
+		if (parent != null) go.SetActive(true);
+		return part;
+	}
+
+	static void Hud<T>(T panel, params Type[] children) where T : Component
+	{
+		typeof(T).GetField("_location", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, AlliedCombatantPanel.Location.HUD);
+		foreach (Type child in children) new GameObject(child.Name, typeof(RectTransform), child).transform.SetParent(panel.transform, false);
+	}
+
+	static void Prefab<T>(string path, Action<T> wire = null) where T : Component
+	{
+		T part = Part<T>(null, path);
+		wire?.Invoke(part);
+		Resources.Register("Prefabs/" + path, part.gameObject);
+		part.gameObject.SetActive(true);
+	}
+
+	// What the MainGUI scene and the FTUE prefabs give the guides, as blank placeholders, then the scene's GameController starts.
+	static GameController MainGui()
+	{
+		Prefab<TapBlocker>("FTUE/TapBlocker");
+		Prefab<TapFinger>("FTUE/TapFinger");
+		Prefab<TapArrow>("FTUE/TapArrow");
+		Prefab<OverlayWithCutout>("FTUE/SpotlightOverlay");
+		foreach (string currency in new[] { "Gold3D", "Cash3D", "EventToken3D", "PerkPoint3D", "Shard3D" })
+			Prefab<FloatingCurrency>("Currency/" + currency);
+		foreach (string side in new[] { "Left", "Right" })
+			Prefab<CharacterDialog>("FTUE/" + side + "CharacterDialog", d => {
+				d.possibleSprites = new[] { Sprite.Create(null, default, default), Sprite.Create(null, default, default) };
+				d.HeaderText.gameObject.AddComponent<I2.Loc.Localize>();
+				d.ContinueText.gameObject.AddComponent<CanvasGroup>();
+			});
+		GameObject sound = new GameObject("AudioManager");
+		sound.SetActive(false);
+		for (int i = 0; i < 8; i++) sound.AddComponent<AudioSource>();
+		AudioManager audio = sound.AddComponent<AudioManager>();
+		AudioClip clip = (AudioClip)typeof(AudioClip).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(string), typeof(float) }, null).Invoke(new object[] { "clip", 1f });
+		foreach (FieldInfo f in typeof(AudioManager).GetFields())
+			if (f.FieldType == typeof(AudioClip)) f.SetValue(audio, clip);
+			else if (f.FieldType == typeof(System.Collections.Generic.List<AudioClip>)) f.SetValue(audio, new System.Collections.Generic.List<AudioClip> { clip });
+		sound.SetActive(true);
+		GameController gc = GameController.instance;
+		Transform gui = gc.transform;
+		gc.hideableTutorialUIElements = Enumerable.Range(0, 15).Select(i => Part<CanvasGroup>(gui, "Hideable" + i)).ToList();
+		gc.CircuitsRewardsListingDialog = Part<GenericDialog>(gui);
+		gc.revealCardDialog = Part<RevealCardDialog>(gui);
+		Part<EventSystem>(gui);
+		Part<CashContainer>(gc.hudCanvas.transform);
+		gc.rootCanvas.gameObject.AddComponent<CanvasScaler>();
+		SigMoveEpicElement sigMove = Part<SigMoveEpicElement>(null, "SigMove");
+		sigMove.gameObject.AddComponent<UnityEngine.UI.Gradient>();
+		Part<Text>(sigMove.transform);
+		Resources.Register("placeholders/SigMove", sigMove.gameObject);
+		sigMove.gameObject.SetActive(true);
+		typeof(BigTextManager).GetField("sigMovePrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Part<BigTextManager>(gui, null, false), sigMove);
+		Part<PlayerPanel>(gui, "PlayerCard", true, p => Hud(p, typeof(AlliedCombatantImage), typeof(AlliedCombatantSpecialButton)));
+		Part<TeammatePanel>(gui, "TeammateCard1", true, p => Hud(p, typeof(AlliedCombatantImage)));
+		foreach (string mask in new[] { "card-mask", "button-sig_move-mask" })
+			Resources.Register("Resources/Sprites/" + mask, Sprite.Create(null, default, default));
+		Part<OpponentHP>(gui).GetComponentInChildren<Text>(true).gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+		gc.enabled = true;
+		EngineLoop.Frame(1f / 30f);
+		return gc;
+	}
+
+	static void Tap(Button button)
+	{
+		ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		EngineLoop.Frame(1f / 30f);
+	}
+
+	// A tap on the guide's blocker once its dialog has shown (the blocker takes taps a second after it shows).
+	static TapBlocker wired;
+	static void TapTheBlocker()
+	{
+		Game.Wait(2);
+		TapBlocker blocker = GuideManager.instance.Blocker;
+		if (blocker != wired) blocker.GiantButton.onClick.AddListener(blocker.OnClick);
+		wired = blocker;
+		TimeSpan left = TimeSpan.FromSeconds(1.05) - (DateTime.Now - blocker.TimeAdded);
+		if (left > TimeSpan.Zero) System.Threading.Thread.Sleep(left);
+		Tap(blocker.GiantButton);
+	}
+
+	// Plays the first tutorial's current step as a player would, until the step named stop.
+	static void PlayTutorial(string stop)
+	{
+		GuideManager guide = GuideManager.instance;
+		for (int n = 0; n < 40 && guide.CurrentStep().GetType().Name != stop; n++)
+		{
+			int at = guide.CurrentStepIndex();
+			switch (guide.CurrentStep().GetType().Name)
+			{
+				case "TapToAttack": case "TapToBeat": case "WaitSomeStages":
+					for (int i = 0; i < 200 && guide.CurrentStepIndex() == at; i++) Host.Play("press attack");
+					break;
+				case "LevelPlayer": Host.Play("press levelup"); break;
+				default:
+					if (guide.Blocker != null && guide.Blocker.gameObject.activeInHierarchy) TapTheBlocker();
+					break;
+			}
+			Game.Wait(1.5f);
+			Assert.True(guide.CurrentStepIndex() > at, guide.CurrentStep().GetType().Name + " did not move on");
+		}
+	}
+
+	[Fact]
+	public void FirstTutorialMovesOnThroughPlay_ARestartFinishesIt_AndTheHireGuideStarts()
+	{
+		string data = Game.NewDataPath();
+		Game.Start(data);
+		MainGui();
+		Assert.Equal("GuideManager", GuideManager.instance.ActiveGuide);
+		PlayTutorial("OpenFreePack");
+		Assert.True(Singleton<PlayerManager>.instance.Player.Level > 1);
+		Assert.Equal(14, PlayerPrefs.GetInt("TutorialStep"));
+		EngineLoop.SendApplicationPause(true);
+		Game.Start(data);
+		Assert.Equal(14, GuideManager.instance.CurrentStepIndex());
+		MainGui();
+		Game.Wait(0.5f);
+		Assert.True(GuideManager.instance.HasGuideFinished());
+		Assert.Equal("HireGuide", GuideManager.instance.ActiveGuide);
+		Assert.IsType<GuideSteps.Hire.HireAnother>(HireGuide.instance.CurrentStep());
+		EngineLoop.SendApplicationPause(true);
+		Game.Start(data);
+		Assert.True(GuideManager.instance.HasGuideFinished());
+	}
+
+	[Fact]
+	public void OtherGuidesWaitForTheFirstTutorial_AFinishedGuideStaysFinished_AndTheSkipperGoes()
+	{
+		Game.Start();
+		MainGui();
+		GuideManager.instance.AttemptOtherGuides();
+		Assert.Equal("GuideManager", GuideManager.instance.ActiveGuide);
+		Assert.False(HireGuide.instance.GuideStart());
+		GuideManager.instance.GuideFinish();
+		Assert.Null(GuideManager.instance.ActiveGuide);
+		Assert.False(GuideManager.instance.GuideStart());
+		Assert.Equal(GuideManager.instance.CurrentStepIndex(), PlayerPrefs.GetInt("TutorialStep"));
+		TutorialSkipper skipper = Part<TutorialSkipper>(GameController.instance.transform, null, false, k => k.gameObject.AddComponent<Canvas>());
+		Game.Wait(0.1f);
+		Assert.True(skipper == null);
+	}
+}

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using IdleEngine.Models;
+using IdleEngine.Modules;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityEngine;
+using Xunit;
+
+public class ObjectivesTests
+{
+	static void AttackUntil(Func<bool> done)
+	{
+		for (int i = 0; i < 5000 && !done(); i++)
+		{
+			Host.Play("press attack");
+		}
+		Assert.True(done());
+	}
+
+	// The host's blank RevealCardDialog placeholder cannot present loot; without it a claim's loot stays pending until the next load, as the game does.
+	static void Start(string data = null)
+	{
+		Game.Start(data);
+		GameController controller = UnityEngine.Object.FindObjectOfType<GameController>();
+		if (controller != null)
+		{
+			controller.revealCardDialog = null;
+		}
+	}
+
+	static double Item(string id) => InventoryManager.instance.InventoryOfItem(id);
+
+	[Fact]
+	public void AttacksCompleteAnObjectiveAndAnAchievementAndClaimingPays()
+	{
+		string data = Game.NewDataPath();
+		Start(data);
+		Game.Wait(1);
+		Objective objective = ObjectiveManager.instance.activeObjectives[0];
+		Achievement achievement = AchievementManager.instance.AchievementsForIdentifier("damage")[0];
+		AttackUntil(() => objective.completed && achievement.IsAchieved());
+		Assert.True(BadgeManager.instance.GetItemCount(BadgeManager.BadgeLocation.ChallengeButtonReadyToClaim) >= 2);
+		double gold = Item("gold");
+		Assert.Equal(5, AchievementManager.instance.ClaimAchievement(achievement));
+		Assert.Equal(0, AchievementManager.instance.ClaimAchievement(achievement));
+		Assert.Equal(gold + 5, Item("gold"));
+		double perkPoints = Item("perk_point");
+		objective.Claim();
+		Assert.DoesNotContain(objective, ObjectiveManager.instance.activeObjectives);
+		EngineLoop.SendApplicationPause(true);
+		Game.Start(data);
+		Assert.True(Item("perk_point") >= perkPoints + 5);
+	}
+
+	[Fact]
+	public void ABadgeAppearsWhenAnAchievementIsAttainedAndClearsWhenSeen()
+	{
+		Game.Start();
+		GuideManager.instance.GuideFinish(false);
+		GameObject tab = new GameObject("AchievementTabBadge");
+		Badge badge = tab.AddComponent<Badge>();
+		typeof(Badge).GetField("location", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(badge, BadgeManager.BadgeLocation.AchievementTab);
+		Game.Wait(0.1f);
+		Assert.False(tab.activeSelf);
+		AttackUntil(() => tab.activeSelf);
+		badge.RemoveBadge();
+		Assert.False(tab.activeSelf);
+		Assert.Equal(0, BadgeManager.instance.GetItemCount(BadgeManager.BadgeLocation.AchievementTab));
+	}
+
+	[Fact]
+	public void TheDaysDailyRewardIsAcceptedOnceAndNotTwiceTheSameDay()
+	{
+		string data = Game.NewDataPath();
+		Game.Start(data);
+		Game.Wait(1);
+		DailyRewardManager daily = DailyRewardManager.instance;
+		Assert.True(daily.CanShowDailyRewards() && daily.CanAcceptReward());
+		Boost accepted = null;
+		daily.OnAcceptBoost += (boost, result) => accepted = result ? boost : null;
+		daily.AcceptDailyReward();
+		Game.Wait(1);
+		Assert.Equal("coin", accepted.Constant);
+		Assert.Equal(500, accepted.Amount);
+		Assert.False(daily.CanAcceptReward());
+		EngineLoop.SendApplicationPause(true);
+		Game.Start(data);
+		Game.Wait(1);
+		Assert.Equal(1, DailyRewardManager.instance.DaysCheckedIn());
+		Assert.False(DailyRewardManager.instance.CanAcceptReward());
+	}
+
+	[Fact]
+	public void TheDailyCycleStartsOverOnceTheIntervalHasPassed()
+	{
+		Game.Start();
+		PlayFabClientAPI.AddUserVirtualCurrency(new AddUserVirtualCurrencyRequest { VirtualCurrency = "DP", Amount = 29 });
+		PlayFabClientAPI.AddUserVirtualCurrency(new AddUserVirtualCurrencyRequest { VirtualCurrency = "DG", Amount = 7 });
+		EngineLoop.SendApplicationPause(false);
+		Game.Wait(2);
+		Dictionary<string, int> server = null;
+		PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), result => server = result.VirtualCurrency);
+		Game.Wait(0.1f);
+		Assert.Equal(1, server["DP"]);
+		Assert.Equal(0, server["DG"]);
+		Assert.Equal(0, DailyRewardManager.instance.DaysCheckedIn());
+		Assert.True(DailyRewardManager.instance.CanShowDailyRewards() && DailyRewardManager.instance.CanAcceptReward());
+	}
+
+	[Fact]
+	public void AFreedObjectiveSlotRefillsOnlyAfterTheWait()
+	{
+		Start();
+		Game.Wait(1);
+		Objective objective = ObjectiveManager.instance.activeObjectives[0];
+		AttackUntil(() => objective.completed);
+		objective.Claim();
+		Game.Wait(1);
+		Assert.Single(ObjectiveManager.instance.activeObjectives);
+		try
+		{
+			BackendManager.timeCheatDiffMinutes += ConfigManager.instance.ObjectiveWaitMinutes + 1;
+			Game.Wait(1);
+			Assert.Equal(2, ObjectiveManager.instance.activeObjectives.Count);
+		}
+		finally
+		{
+			BackendManager.timeCheatDiffMinutes = 0;
+		}
+	}
+
+	[Fact]
+	public void AnUpgradeObjectiveCountsOnlyUpgradesMadeAfterItWasGiven()
+	{
+		Game.Start();
+		Teammate teammate = TeammateManager.instance.TeammateForIdentifier("the_rock");
+		TeammateManager.instance.UpgradeTeammate(teammate);
+		TeammateManager.instance.UpgradeTeammate(teammate);
+		UpgradeWrestlerObjective objective = new UpgradeWrestlerObjective(new ObjectiveTemplate("upgrade_wrestler", 1, 1, null, "HardCurrency", "gold", 5), null, -1);
+		Assert.Equal(0, objective.Progress());
+		TeammateManager.instance.UpgradeTeammate(teammate);
+		Assert.True(objective.completed);
+	}
+
+	[Fact]
+	public void TheIncentivizedObjectiveCompletesFromItsRecordAndIsNotOfferedAgainOnceClaimed()
+	{
+		Start();
+		Objective incentive = ObjectiveManager.instance.GetIncentivizedObjective();
+		int readyToClaim = BadgeManager.instance.GetItemCount(BadgeManager.BadgeLocation.ChallengeButtonReadyToClaim);
+		AchievementManager.instance.UpdateRecord("invites_sent", 1);
+		Assert.True(incentive.completed);
+		Assert.Equal(readyToClaim, BadgeManager.instance.GetItemCount(BadgeManager.BadgeLocation.ChallengeButtonReadyToClaim));
+		incentive.Claim();
+		Assert.Null(ObjectiveManager.instance.GetIncentivizedObjective());
+	}
+}
