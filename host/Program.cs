@@ -20,6 +20,10 @@ public static class Host
 
 	public static int Main(string[] args)
 	{
+		if (Array.IndexOf(args, "--local-servers") >= 0)
+		{
+			StartLocalServers();
+		}
 		Boot();
 		OpenCombatTestScene();
 		Print();
@@ -40,6 +44,20 @@ public static class Host
 		EngineLoop.Frame(FrameTime);
 		EngineLoop.Reset();
 		return 0;
+	}
+
+	// The outside servers' replacements on this machine (stubs/LocalServers), where the settings don't point elsewhere.
+	static void StartLocalServers()
+	{
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CONTENT_SERVER_URL")))
+		{
+			string data = System.IO.Path.Combine(Application.dataPath, "Assets", "Resources", "Data");
+			Environment.SetEnvironmentVariable("CONTENT_SERVER_URL", new LocalServers.ContentServer(data).Url);
+		}
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("LEGAL_SERVER_URL")))
+		{
+			Environment.SetEnvironmentVariable("LEGAL_SERVER_URL", new LocalServers.LegalServer("us").Url);
+		}
 	}
 
 	public static void Boot()
