@@ -129,6 +129,8 @@ public static class Host
 		gui.SetActive(false);
 		FillBlanks(gui.AddComponent<DialogManager>(), gui.transform);
 		gui.AddComponent<BottomMenu>();
+		FillBlanks(gui.AddComponent<IntermittentAdManager>(), gui.transform);
+		new GameObject("EncounterManager").AddComponent<EncounterManager>();
 		GameController controller = gui.AddComponent<GameController>();
 		FillBlanks(controller, gui.transform);
 		controller.enabled = false;

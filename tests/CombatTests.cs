@@ -1,6 +1,11 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using IdleEngine.Models;
 using IdleEngine.Modules;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class CombatTests
@@ -25,6 +30,31 @@ public class CombatTests
 			Host.Play("press attack");
 		}
 		return knockouts;
+	}
+
+	// A part as the scene or its prefab gives it, with blank placeholders for its references.
+	static T Part<T>(string prefab = null, params Type[] with) where T : MonoBehaviour
+	{
+		GameObject go = new GameObject(typeof(T).Name, with.Prepend(typeof(CanvasGroup)).Prepend(typeof(RectTransform)).ToArray());
+		go.SetActive(false);
+		T part = go.AddComponent<T>();
+		typeof(Host).GetMethod("FillBlanks", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { part, go.transform });
+		if (prefab != null) Resources.Register(prefab, go);
+		go.SetActive(true);
+		return part;
+	}
+
+	static string Shown(Component part, string text = "_text") { return part.transform.Find(text).GetComponent<Text>().text; }
+
+	// Knocks out one-hit opponents until done, where stage 50 is beyond the player's taps.
+	static void Weaken(Func<bool> done)
+	{
+		for (int i = 0; i < 20 && !done(); i++)
+		{
+			Opponents.CurrentOpponent.Setup(1, 0, 100);
+			Host.Play("press attack");
+			Game.Wait(0.3f);
+		}
 	}
 
 	[Fact]
@@ -149,5 +179,110 @@ public class CombatTests
 		Assert.Equal(1, KnockOut(() => Opponents.Stage == 2));
 		Assert.Equal(1, Combat.BossOnlyNumDefeated);
 		Assert.True(Opponents.CurrentOpponent.IsBoss);
+	}
+
+	[Fact]
+	public void InASurvivalEventTheKnockedOutStayDownUntilTheEventIsLost()
+	{
+		string data = Game.NewDataPath();
+		Game.Start(data);
+		File.WriteAllText(Path.Combine(data, "live_events_schedule-prodstaging-5-2030-01-01T00-00-00"), Resources.Load<TextAsset>("Data/live_events_schedule").text.Replace("weekly_tournament", "survival_tournament"));
+		Game.Start(data);
+		LiveEvent survival = Singleton<LiveEventsManager>.instance.MostRelevantEvent();
+		Assert.False(Combat.InSurvivalGameType(true));
+		Singleton<LiveEventsManager>.instance.JoinLiveEvent(survival, null, joined => { });
+		Game.Wait(0.1f);
+		Assert.True(Combat.InSurvivalGameType(true));
+		RestartSurvivalModeUI banner = Part<RestartSurvivalModeUI>();
+		Combat.HireTeammate(Singleton<TeammateManager>.instance.TeammateForIdentifier("john_cena"), 0);
+		Combat.TeammatesPaused = true;
+		Opponents.CurrentOpponent.Setup(500, 1000, 1);
+		Game.Wait(4);
+		Assert.True(survival.lostEvent && Combat.GetTeammate(0).IsKnockedOut());
+		Assert.Equal(1, banner.GetComponent<CanvasGroup>().alpha);
+		Game.Wait(60);
+		Assert.True(Combat.GetTeammate(0).IsKnockedOut() && Player.IsKnockedOut());
+		Assert.True(banner.GetComponentInChildren<Button>().interactable);
+	}
+
+	[Fact]
+	public void ARivalIsPickedOnItsScheduleAndBeatingItCompletesItsMission()
+	{
+		RivalEncounterObjective mission = null;
+		for (int seed = 0; mission == null; seed++)
+		{
+			UnityEngine.Random.InitState(seed);
+			Game.Start();
+			Game.Wait(1);
+			mission = Singleton<ObjectiveManager>.instance.activeObjectives.OfType<RivalEncounterObjective>().FirstOrDefault();
+		}
+		Teammate rival = (Teammate)Singleton<RivalsManager>.instance.CheckAndGetCurrentRival();
+		Teammate next = Singleton<RivalsManager>.instance.NextRival();
+		Assert.True(rival == mission.rival && rival.CanBeRival && next.CanBeRival && rival != next && rival.MinimumGrade >= 2);
+		Assert.Equal(Singleton<ConfigManager>.instance.MinimumBeatRivalStage, mission.GetAmount());
+		Opponents.WarpToStage(50);
+		Game.Wait(1);
+		Combat.CombatPaused = false; // as the circuit-complete animation's end would; the host's MainGUI lacks its parts
+		Weaken(() => Opponents.Match == 5);
+		Assert.Equal(rival.Identifier, Opponents.CurrentOpponent.Identifier);
+		Weaken(() => mission.completed);
+		Assert.True(mission.completed && !Singleton<ObjectiveManager>.instance.activeObjectives.Contains(mission));
+		try
+		{
+			BackendManager.timeCheatDiffMinutes = Singleton<RivalsManager>.instance.TimeLeftForCurrentRival() / 60 + 1;
+			Game.Wait(11);
+			Assert.Equal(next, Singleton<RivalsManager>.instance.CheckAndGetCurrentRival());
+		}
+		finally
+		{
+			BackendManager.timeCheatDiffMinutes = 0;
+		}
+	}
+
+	[Fact]
+	public void AnEncounterIsCalledOutThenFoughtAtItsStageAsAStrongerBoss()
+	{
+		Game.Start();
+		Part<TapBlocker>("Prefabs/FTUE/TapBlocker");
+		CharacterDialog dialog = Part<CharacterDialog>("Prefabs/FTUE/LeftCharacterDialog");
+		dialog.possibleSprites = new[] { Sprite.Create(null, default, default) };
+		dialog.HeaderText.gameObject.AddComponent<I2.Loc.Localize>();
+		dialog.ContinueText.gameObject.AddComponent<CanvasGroup>();
+		_ = Singleton<EncounterManager>.instance; // the MainGUI scene's; the host doesn't create it
+		Opponents.WarpToStage(8);
+		Game.Wait(2);
+		Encounter goldberg = Opponents.GetActiveEncounters().Single();
+		Assert.Equal(goldberg.GetText(Encounter.NarrativeType.Callout), Singleton<GuideManager>.instance.GetActiveCharacterDialog().MessageText.text);
+		Singleton<GuideManager>.instance.Blocker.HasBeenClicked = true;
+		Opponents.WarpToStage(goldberg.EncounterStage);
+		Game.Wait(1);
+		Combat.CombatPaused = false; // as the circuit-complete animation's end would
+		double hp = Opponents.CurrentOpponent.TotalHealth;
+		Weaken(() => Opponents.Match == 5);
+		Assert.Equal(goldberg.OpponentId, Opponents.CurrentOpponent.Identifier);
+		Assert.True(Combat.OpponentPaused && Opponents.CurrentOpponent.TotalHealth > hp);
+		Assert.Equal(goldberg.GetText(Encounter.NarrativeType.Encounter), Singleton<GuideManager>.instance.GetActiveCharacterDialog().MessageText.text);
+	}
+
+	[Fact]
+	public void TheRingsDisplaysShowTheMatchAndTheBossTimeAndTapOutGivesUpTheBoss()
+	{
+		Game.Start();
+		Singleton<GuideManager>.instance.GuideFinish(false);
+		MatchBar bar = Part<MatchBar>(null, typeof(Image));
+		BossTimer timer = Part<BossTimer>();
+		TapOutButton tapOut = Part<TapOutButton>(null, typeof(Button));
+		Game.Wait(1.1f);
+		Assert.Equal("1/5", Shown(bar));
+		Assert.Equal(Combat.GetBossTimeRemaining(), double.Parse(Shown(timer).Split(':').Last()), 0);
+		KnockOut(() => Opponents.Stage == 1);
+		Game.Wait(1);
+		Assert.True(Shown(bar) == "1/5" && bar.GetComponent<Image>().fillAmount == 0.2f && !timer.gameObject.activeSelf);
+		KnockOut(() => Opponents.CurrentOpponent.IsBoss);
+		Game.Wait(0.5f);
+		Assert.True(Shown(bar) == "5/5" && timer.gameObject.activeSelf && tapOut.gameObject.activeSelf);
+		tapOut.OnClick();
+		Game.Wait(0.5f);
+		Assert.True(Opponents.FailLoop && !timer.gameObject.activeSelf);
 	}
 }

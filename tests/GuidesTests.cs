@@ -37,6 +37,12 @@ public class GuidesTests
 		part.gameObject.SetActive(true);
 	}
 
+	static void Dialog(GenericDialog dialog)
+	{
+		fill.Invoke(null, new object[] { dialog, dialog.transform });
+		((GameObject)typeof(GenericDialog).GetField("dialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).AddComponent<CanvasGroup>();
+	}
+
 	// What the MainGUI scene and the FTUE prefabs give the guides, as blank placeholders, then the scene's GameController starts.
 	static GameController MainGui()
 	{
@@ -65,7 +71,22 @@ public class GuidesTests
 		Transform gui = gc.transform;
 		gc.hideableTutorialUIElements = Enumerable.Range(0, 15).Select(i => Part<CanvasGroup>(gui, "Hideable" + i)).ToList();
 		gc.CircuitsRewardsListingDialog = Part<GenericDialog>(gui);
-		gc.revealCardDialog = Part<RevealCardDialog>(gui);
+		gc.revealCardDialog = Part<RevealCardDialog>(gui, null, true, r => {
+			Dialog(r.gameObject.AddComponent<GenericDialog>());
+			r.GetComponentsInChildren<Button>(true).First(b => b.name == "adForCardButton").gameObject.AddComponent<RequestAdViewButton>();
+			Resources.Register("Animations/Cards/premium_pack/pack_opening_SkeletonData", new Spine.Unity.SkeletonDataAsset());
+			foreach (Type t in new[] { typeof(CardInfoPanel), typeof(CashContainer), typeof(HardCurrencyText), typeof(EventTokenText), typeof(PerkPointText) })
+			{
+				GameObject box = new GameObject(t.Name + "Box", typeof(RectTransform)), text = new GameObject(t.Name, typeof(RectTransform), typeof(Text));
+				box.transform.SetParent(r.transform, false);
+				text.transform.SetParent(box.transform, false);
+				fill.Invoke(null, new object[] { text.AddComponent(t), text.transform });
+			}
+		});
+		Dialog(SceneSingleton<DialogManager>.instance.genericDialog);
+		gc.notifPromptDialog = new AsyncDialog();
+		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gc.notifPromptDialog, "Prefabs/NotifPrompt");
+		Prefab<NotificationPromptDialog>("NotifPrompt");
 		Part<EventSystem>(gui);
 		Part<CashContainer>(gc.hudCanvas.transform);
 		gc.rootCanvas.gameObject.AddComponent<CanvasScaler>();
@@ -108,45 +129,59 @@ public class GuidesTests
 	static void PlayTutorial(string stop)
 	{
 		GuideManager guide = GuideManager.instance;
-		for (int n = 0; n < 40 && guide.CurrentStep().GetType().Name != stop; n++)
+		for (int n = 0; n < 40 && !guide.HasGuideFinished() && guide.CurrentStep().GetType().Name != stop; n++)
 		{
 			int at = guide.CurrentStepIndex();
 			switch (guide.CurrentStep().GetType().Name)
 			{
-				case "TapToAttack": case "TapToBeat": case "WaitSomeStages":
+				case "TapToAttack": case "TapToBeat": case "WaitSomeStages": case "KeepTapping": case "WaitSignature":
 					for (int i = 0; i < 200 && guide.CurrentStepIndex() == at; i++) Host.Play("press attack");
 					break;
 				case "LevelPlayer": Host.Play("press levelup"); break;
+				case "DoSignature": Host.Play("press special"); break;
+				case "WaitLevelTeammates": Game.Wait((float)Singleton<PlayerManager>.instance.Player.SpecialDuration()); break;
+				case "LevelTeammates": Singleton<TeammateManager>.instance.TeammateForIdentifier("cesaro").LevelUp(); break; // as the HUD card's level button does
+				case "OpenFreePack":
+					RevealCardDialog reveal = GameController.instance.revealCardDialog;
+					for (int i = 0; i < 20 && reveal.isActiveAndEnabled; i++) { Tap(reveal.GetComponentsInChildren<Button>().First(b => b.name == "invisibutton")); Game.Wait(1); reveal.CollectButtonPressed(); Game.Wait(1); }
+					break;
+				case "PromptNotifs": Game.Wait(1); UnityEngine.Object.FindObjectOfType<NotificationPromptDialog>().NoPressed(); break;
 				default:
 					if (guide.Blocker != null && guide.Blocker.gameObject.activeInHierarchy) TapTheBlocker();
 					break;
 			}
 			Game.Wait(1.5f);
-			Assert.True(guide.CurrentStepIndex() > at, guide.CurrentStep().GetType().Name + " did not move on");
+			Assert.True(guide.CurrentStepIndex() > at, "step " + at + " did not move on");
 		}
 	}
 
 	[Fact]
-	public void FirstTutorialMovesOnThroughPlay_ARestartFinishesIt_AndTheHireGuideStarts()
+	public void FirstTutorialPlaysToItsEnd_ARestartPastStage1FinishesIt_AndTheHireGuideStarts()
 	{
-		string data = Game.NewDataPath();
+		string data = Game.NewDataPath(), early = Game.NewDataPath();
 		Game.Start(data);
 		MainGui();
 		Assert.Equal("GuideManager", GuideManager.instance.ActiveGuide);
-		PlayTutorial("OpenFreePack");
+		PlayTutorial("FreePack");
 		Assert.True(Singleton<PlayerManager>.instance.Player.Level > 1);
-		Assert.Equal(14, PlayerPrefs.GetInt("TutorialStep"));
+		EngineLoop.SendApplicationPause(true);
+		foreach (string file in System.IO.Directory.GetFiles(data, "*", System.IO.SearchOption.AllDirectories))
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file.Replace(data, early)));
+		foreach (string file in System.IO.Directory.GetFiles(data, "*", System.IO.SearchOption.AllDirectories))
+			System.IO.File.Copy(file, file.Replace(data, early));
+		PlayTutorial(null);
+		Assert.True(GuideManager.instance.HasGuideFinished());
+		Assert.True(Singleton<TeammateManager>.instance.TeammateForIdentifier("cesaro").Level > 1);
 		EngineLoop.SendApplicationPause(true);
 		Game.Start(data);
+		Assert.True(GuideManager.instance.HasGuideFinished());
+		Game.Start(early);
 		Assert.Equal(14, GuideManager.instance.CurrentStepIndex());
 		MainGui();
 		Game.Wait(0.5f);
 		Assert.True(GuideManager.instance.HasGuideFinished());
 		Assert.Equal("HireGuide", GuideManager.instance.ActiveGuide);
 		Assert.IsType<GuideSteps.Hire.HireAnother>(HireGuide.instance.CurrentStep());
-		EngineLoop.SendApplicationPause(true);
-		Game.Start(data);
-		Assert.True(GuideManager.instance.HasGuideFinished());
 	}
 
 	[Fact]

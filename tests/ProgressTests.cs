@@ -44,7 +44,7 @@ public class ProgressTests
 		Assert.True(spawned >= 2);
 		Perks.CollectPerkPoints();
 		Assert.Equal(spawned, Inventory.InventoryOfItem("perk_point"));
-		Perk power = Perks.PerkForIdentifier("player_power");
+		Perk power = Perks.PerkForIdentifier("Player-0");
 		double damage = Players.Player.Damage();
 		Perks.LevelUpPerk(power);
 		Assert.Equal(2, power.Level);
@@ -90,7 +90,7 @@ public class ProgressTests
 	{
 		Game.Start();
 		Inventory.ChangeInventory("perk_point", 100000);
-		Perk power = Perks.PerkForIdentifier("player_power");
+		Perk power = Perks.PerkForIdentifier("Player-0");
 		while (power.PerkPurchaseableNow(Inventory.InventoryOfItem("perk_point")))
 		{
 			Perks.LevelUpPerk(power);
@@ -134,13 +134,13 @@ public class ProgressTests
 		string data = Game.NewDataPath();
 		Game.Start(data);
 		Inventory.ChangeInventory("perk_point", 10);
-		Perks.LevelUpPerk(Perks.PerkForIdentifier("player_power"));
+		Perks.LevelUpPerk(Perks.PerkForIdentifier("Player-0"));
 		Perks.SetPerkGuidePathSelection(PerkManager.PERK_GUIDE_PATH_SELECTION.Teammate);
 		ReachStage(25);
 		double gold = Inventory.InventoryOfItem("gold");
 		EngineLoop.SendApplicationPause(true);
 		Game.Start(data);
-		Assert.Equal(2, Perks.PerkForIdentifier("player_power").Level);
+		Assert.Equal(2, Perks.PerkForIdentifier("Player-0").Level);
 		Assert.Equal(0.2, PlayerDamageBoost(), 6);
 		Assert.Equal(PerkManager.PERK_GUIDE_PATH_SELECTION.Teammate, Perks.PerkGuidePathSelection);
 		Assert.False(Circuits.HasPendingReward("gold", 1));

@@ -34,7 +34,7 @@ public class SocialTests
 		Host.Play("press hire");
 		Singleton<OpponentManager>.instance.WarpToStage(4);
 		Singleton<InventoryManager>.instance.ChangeInventory("perk_point", 5, false);
-		Singleton<PerkManager>.instance.LevelUpPerk(Singleton<PerkManager>.instance.PerkForIdentifier("player_power"));
+		Singleton<PerkManager>.instance.LevelUpPerk(Singleton<PerkManager>.instance.PerkForIdentifier("Player-0"));
 		Game.Wait(3);
 		string progress = Progress();
 		double cash = Singleton<InventoryManager>.instance.CurrentCoins();
