@@ -70,7 +70,7 @@ public class GuidesTests
 		GameController gc = GameController.instance;
 		Transform gui = gc.transform;
 		gc.hideableTutorialUIElements = Enumerable.Range(0, 15).Select(i => Part<CanvasGroup>(gui, "Hideable" + i)).ToList();
-		gc.CircuitsRewardsListingDialog = Part<GenericDialog>(gui);
+		gc.CircuitsRewardsListingDialog = Part<GenericDialog>(gui, null, true, Dialog);
 		gc.revealCardDialog = Part<RevealCardDialog>(gui, null, true, r => {
 			Dialog(r.gameObject.AddComponent<GenericDialog>());
 			r.GetComponentsInChildren<Button>(true).First(b => b.name == "adForCardButton").gameObject.AddComponent<RequestAdViewButton>();
@@ -199,5 +199,42 @@ public class GuidesTests
 		TutorialSkipper skipper = Part<TutorialSkipper>(GameController.instance.transform, null, false, k => k.gameObject.AddComponent<Canvas>());
 		Game.Wait(0.1f);
 		Assert.True(skipper == null);
+	}
+	[Fact]
+	public void OtherGuidesStartWhenTheirConditionHoldsAndTheirFirstStepMovesOn()
+	{
+		Game.Start();
+		MainGui();
+		GameController.instance.revealCardDialog.gameObject.SetActive(false);
+		GuideManager.instance.GuideFinish();
+		Singleton<OpponentManager>.instance.WarpToStage(5);
+		Game.Wait(2);
+		foreach (string name in new[] { "HireGuide", "HireAgainGuide", "HireFinalGuide", "PassiveSkillsGuide", "CircuitsGuide" })
+		{
+			GuideManager.instance.AttemptOtherGuides();
+			Game.Wait(0.5f);
+			Assert.Equal(name, GuideManager.instance.ActiveGuide);
+			dynamic guide = typeof(GameController).Assembly.GetType(name).GetProperty("instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
+			Assert.Equal(0, guide.CurrentStepIndex());
+			if (name != "PassiveSkillsGuide") TapTheBlocker();
+			else for (int i = 0; i < 100 && Singleton<PlayerManager>.instance.Player.Level < PassiveSkillsGuide.instance.FirstSkill().LevelRequired; i++)
+			{
+				Singleton<InventoryManager>.instance.ChangeCoins(1e6, false);
+				Host.Play("press levelup");
+			}
+			Game.Wait(1.5f);
+			Assert.Equal(1, guide.CurrentStepIndex());
+			guide.GuideFinish(false);
+		}
+		foreach (string key in new[] { "TopHUDButtons", "AchievementsButton" })
+			GuideManager.instance.SetComponentForKey(key, Part<RectTransform>(GameController.instance.hudCanvas.transform, key).gameObject);
+		OpponentManager stages = Singleton<OpponentManager>.instance;
+		stages.WarpToStage(22);
+		Game.Wait(2);
+		for (int i = 0; i < 10 && GuideManager.instance.ActiveGuide == null; i++) { stages.KnockoutOpponent(0, 0); Game.Wait(1.2f); }
+		Assert.Equal("ObjectivesGuide", GuideManager.instance.ActiveGuide);
+		GuideManager.instance.SetComponentForKey("GoalsDialog", Part<RectTransform>(GameController.instance.dialogCanvas.transform, "GoalsDialog"));
+		Game.Wait(1);
+		Assert.True(ObjectivesGuide.instance.HasGuideFinished());
 	}
 }
