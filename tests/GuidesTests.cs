@@ -237,4 +237,60 @@ public class GuidesTests
 		Game.Wait(1);
 		Assert.True(ObjectivesGuide.instance.HasGuideFinished());
 	}
+
+	static string Config([System.Runtime.CompilerServices.CallerFilePath] string file = "") => System.IO.Path.Combine(System.IO.Path.GetDirectoryName(file), "../src/Assets/Resources/Data/config.json");
+
+	static CircuitCompleteAnimation CircuitAnimation() => (CircuitCompleteAnimation)typeof(GameController).GetField("CircuitCompleteAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameController.instance);
+
+	// The circuit-complete flow as the game runs it: the animator's end event, the player's tap, the packs and the rewards list closed.
+	static void FinishCircuit()
+	{
+		GameController gc = GameController.instance;
+		for (int i = 0, clear = 0; i < 40 && clear < 4; i++)
+		{
+			Game.Wait(0.5f);
+			clear = gc.CircuitCompletedAnimationPreppedToShow || gc.CircuitCompletedAnimationShowing || CombatManager.instance.CombatPaused || gc.revealCardDialog.isActiveAndEnabled ? 0 : clear + 1;
+			if (gc.CircuitCompletedAnimationShowing) { CircuitAnimation().TriggerCircuitAnimationComplete(); CircuitAnimation().OnClick(); }
+			if (gc.revealCardDialog.isActiveAndEnabled) { Tap(gc.revealCardDialog.GetComponentsInChildren<Button>().First(b => b.name == "invisibutton")); Game.Wait(1); gc.revealCardDialog.CollectButtonPressed(); }
+			if (gc.CircuitsRewardsListingDialog.IsVisible()) gc.CircuitsRewardsListingDialog.SetDialogVisible(false);
+		}
+	}
+
+	[Fact]
+	public void ConfigSwitchedGuidesAndCircuitGuidesStartWhenTheirConditionHolds()
+	{
+		string data = Game.NewDataPath(), config = System.IO.File.ReadAllText(Config());
+		System.IO.Directory.CreateDirectory(data);
+		foreach (string on in new[] { "jeritron", "teammate_knockedout", "boss_only" }) config = config.Replace("\"" + on + "_tutorial_enabled\": false", "\"" + on + "_tutorial_enabled\": true");
+		System.IO.File.WriteAllText(System.IO.Path.Combine(data, "config-prodstaging-5-2026-01-01T00-00-00.json"), config);
+		Game.Start(data);
+		Assert.True(ConfigManager.instance.TeammateKnockoutTutorialEnabled && ConfigManager.instance.BossOnlyTutorialEnabled);
+		MainGui();
+		GameController.instance.revealCardDialog.gameObject.SetActive(false);
+		GuideManager.instance.SetComponentForKey("CircuitsListButton", Part<RectTransform>(GameController.instance.hudCanvas.transform, "CircuitsListButton").gameObject);
+		fill.Invoke(null, new object[] { CircuitAnimation(), CircuitAnimation().transform });
+		foreach (Text text in CircuitAnimation().GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+		GuideManager.instance.GuideFinish();
+		foreach (dynamic done in new object[] { HireGuide.instance, HireAgainGuide.instance, HireFinalGuide.instance, PassiveSkillsGuide.instance, CircuitsGuide.instance }) done.GuideFinish(false);
+		Host.Play("press hire");
+		Singleton<OpponentManager>.instance.WarpToStage(5);
+		Game.Wait(2);
+		Singleton<TeammateManager>.instance.GetAllTeammates().First(t => t.IsUnlocked()).SetKnockedOut();
+		GuideManager.instance.AttemptOtherGuides();
+		Game.Wait(0.5f);
+		Assert.Equal("TeammateKnockoutGuide", GuideManager.instance.ActiveGuide);
+		TapTheBlocker();
+		Game.Wait(1.5f);
+		Assert.Equal(1, TeammateKnockoutGuide.instance.CurrentStepIndex());
+		TeammateKnockoutGuide.instance.GuideFinish(false);
+		Singleton<OpponentManager>.instance.WarpToStage(28);
+		FinishCircuit();
+		GuideManager.instance.AttemptOtherGuides();
+		Assert.Equal("JeritronGuide", GuideManager.instance.ActiveGuide);
+		JeritronGuide.instance.GuideFinish(false);
+		Singleton<OpponentManager>.instance.WarpToStage(62);
+		FinishCircuit();
+		Assert.Equal("CircuitsFinalGuide", GuideManager.instance.ActiveGuide);
+		Assert.Equal(0, CircuitsFinalGuide.instance.CurrentStepIndex());
+	}
 }
