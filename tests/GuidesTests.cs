@@ -43,6 +43,8 @@ public class GuidesTests
 		((GameObject)typeof(GenericDialog).GetField("dialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).AddComponent<CanvasGroup>();
 	}
 
+	static void CardArt(Transform card) => new GameObject("Background", typeof(RectTransform), typeof(Image), typeof(AlliedCombatantBackground)).transform.SetParent(Part<AlliedCombatantImage>(card).transform, false);
+
 	// What the MainGUI scene and the FTUE prefabs give the guides, as blank placeholders, then the scene's GameController starts.
 	static GameController MainGui()
 	{
@@ -81,8 +83,40 @@ public class GuidesTests
 				box.transform.SetParent(r.transform, false);
 				text.transform.SetParent(box.transform, false);
 				fill.Invoke(null, new object[] { text.AddComponent(t), text.transform });
+				GameObject holder = t == typeof(CashContainer) ? text : box;
+				for (int i = 0; i < 2; i++) new GameObject("Image" + i, typeof(RectTransform), typeof(Image)).transform.SetParent(holder.transform, false);
+				if (holder == box) box.AddComponent<CurrencyContainer>();
 			}
+			foreach (Type t in new[] { typeof(CardName), typeof(CardSubtitle), typeof(StarContainer) })
+				new GameObject(t.Name, typeof(RectTransform), typeof(Text), typeof(I2.Loc.Localize), t).transform.SetParent(r.GetComponentInChildren<CardInfoPanel>(true).transform, false);
+			Func<string, GameObject> field = n => ((Component)typeof(RevealCardDialog).GetField(n, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r)).gameObject;
+			foreach (FieldInfo f in typeof(RevealCardDialog).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(Text)))
+			{
+				field(f.Name).AddComponent<I2.Loc.Localize>();
+				field(f.Name).AddComponent<I2.Loc.LocalizationParamsManager>();
+				fill.Invoke(null, new object[] { field(f.Name).AddComponent<EpicElement>(), field(f.Name).transform });
+			}
+			field("summaryArea").AddComponent<CanvasGroup>();
+			Part<Image>(field("gainedFragmentsContainer").transform);
+			Part<ScrollRect>(field("summaryArea").transform, null, true, s => s.content = Part<RectTransform>(s.transform));
+			CardArt(field("wrestlerLootPrefabOverride").transform);
+			((GameObject)typeof(RevealCardDialog).GetField("revealCardFlashPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r)).AddComponent<CanvasGroup>();
+			fill.Invoke(null, new object[] { field("cardBackPrefab").GetComponent<CardBack>(), field("cardBackPrefab").transform });
+			Transform pack = Part<RectTransform>(r.transform, "PackArea");
+			foreach (FieldInfo f in new[] { "cardRevealAnim", "fragmentBar", "starBonusText" }.Select(n => typeof(RevealCardDialog).GetField(n, BindingFlags.Instance | BindingFlags.NonPublic)))
+				f.SetValue(r, typeof(GuidesTests).GetMethod("Part", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(f.FieldType).Invoke(null, new object[] { pack, f.Name, true, null }));
+			field("starBonusText").AddComponent<I2.Loc.LocalizationParamsManager>();
 		});
+		foreach (FieldInfo f in typeof(CardManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => typeof(CardPanel).IsAssignableFrom(f.FieldType)))
+			if (f.GetValue(CardManager.instance) == null)
+			{
+				Component card = (Component)typeof(GuidesTests).GetMethod("Part", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(f.FieldType).Invoke(null, new object[] { null, null, true, null });
+				foreach (Text text in card.GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.Localize>();
+				f.SetValue(CardManager.instance, card);
+				card.gameObject.SetActive(true);
+			}
+		TeammatePanel wrestler = (TeammatePanel)typeof(CardManager).GetField("wrestlerPanelPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CardManager.instance);
+		if (wrestler.GetComponentInChildren<AlliedCombatantImage>(true) == null) CardArt(wrestler.transform);
 		Dialog(SceneSingleton<DialogManager>.instance.genericDialog);
 		gc.notifPromptDialog = new AsyncDialog();
 		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gc.notifPromptDialog, "Prefabs/NotifPrompt");
@@ -249,7 +283,7 @@ public class GuidesTests
 		for (int i = 0, clear = 0; i < 40 && clear < 4; i++)
 		{
 			Game.Wait(0.5f);
-			clear = gc.CircuitCompletedAnimationPreppedToShow || gc.CircuitCompletedAnimationShowing || CombatManager.instance.CombatPaused || gc.revealCardDialog.isActiveAndEnabled ? 0 : clear + 1;
+			clear = gc.CircuitCompletedAnimationPreppedToShow || gc.CircuitCompletedAnimationShowing || gc.revealCardDialog.isActiveAndEnabled || gc.CircuitsRewardsListingDialog.IsVisible() ? 0 : clear + 1;
 			if (gc.CircuitCompletedAnimationShowing) { CircuitAnimation().TriggerCircuitAnimationComplete(); CircuitAnimation().OnClick(); }
 			if (gc.revealCardDialog.isActiveAndEnabled) { Tap(gc.revealCardDialog.GetComponentsInChildren<Button>().First(b => b.name == "invisibutton")); Game.Wait(1); gc.revealCardDialog.CollectButtonPressed(); }
 			if (gc.CircuitsRewardsListingDialog.IsVisible()) gc.CircuitsRewardsListingDialog.SetDialogVisible(false);
@@ -292,5 +326,20 @@ public class GuidesTests
 		FinishCircuit();
 		Assert.Equal("CircuitsFinalGuide", GuideManager.instance.ActiveGuide);
 		Assert.Equal(0, CircuitsFinalGuide.instance.CurrentStepIndex());
+		Assert.NotNull(GuideManager.instance.GetActiveCharacterDialog());
+		GameController.instance.CircuitsRewardsListingDialog.SetDialogVisible(true);
+		Game.Wait(0.5f);
+		Assert.True(CircuitsFinalGuide.instance.HasGuideFinished());
+		Assert.False(CombatManager.instance.CombatPaused);
+		GameController.instance.CircuitsRewardsListingDialog.SetDialogVisible(false);
+		BottomMenu menu = SceneSingleton<BottomMenu>.instance;
+		Button[] tabs = Enumerable.Range(0, 4).Select(i => Part<BottomMenuButton>(menu.transform, "Tab" + i, true, b => b.gameObject.AddComponent<Button>()).GetComponent<Button>()).ToArray();
+		typeof(BottomMenu).GetField("tabs", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, menu.GetComponentsInChildren<BottomMenuButton>());
+		for (int i = 0; i < 10 && GuideManager.instance.ActiveGuide == null; i++) { Singleton<OpponentManager>.instance.KnockoutOpponent(0, 0); Game.Wait(1.2f); }
+		Assert.Equal("PerkGuide", GuideManager.instance.ActiveGuide);
+		Assert.Equal(0, PerkGuide.instance.CurrentStepIndex());
+		Tap(tabs[(int)BottomMenu.Tab.Shop]);
+		Game.Wait(0.5f);
+		Assert.Equal(1, PerkGuide.instance.CurrentStepIndex());
 	}
 }
