@@ -317,11 +317,25 @@ public class GuidesTests
 		Game.Wait(1.5f);
 		Assert.Equal(1, TeammateKnockoutGuide.instance.CurrentStepIndex());
 		TeammateKnockoutGuide.instance.GuideFinish(false);
+		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameController.instance.jeritronDialog = new AsyncDialog(), "Prefabs/JeritronDialog");
+		typeof(DialogManager).GetField("_emptyGenericDialog", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(DialogManager.instance, Part<GenericDialog>(GameController.instance.dialogCanvas.transform, null, true, Dialog));
+		DialogManager.instance.genericDialog.SetDialogVisible(false);
+		Resources.Register("Prefabs/JeritronDialog", new GameObject("JeritronDialog", typeof(RectTransform)));
+		JeritronIcon icon = Part<JeritronIcon>(GameController.instance.hudCanvas.transform, null, true, j => {
+			Part<Button>(j.transform);
+			((Text)typeof(JeritronIcon).GetField("timerText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(j)).gameObject.AddComponent<I2.Loc.Localize>();
+			typeof(JeritronIcon).GetField("staticSprites", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(j, new System.Collections.Generic.List<Sprite> { Sprite.Create(null, default, default) });
+		});
 		Singleton<OpponentManager>.instance.WarpToStage(28);
 		FinishCircuit();
 		GuideManager.instance.AttemptOtherGuides();
 		Assert.Equal("JeritronGuide", GuideManager.instance.ActiveGuide);
-		JeritronGuide.instance.GuideFinish(false);
+		Game.Wait(1);
+		Assert.True(CombatManager.instance.CombatPaused);
+		icon.OnClick();
+		Game.Wait(1);
+		Assert.True(JeritronGuide.instance.HasGuideFinished());
+		SceneSingleton<DialogManager>.instance.genericDialog.SetDialogVisible(false);
 		Singleton<OpponentManager>.instance.WarpToStage(62);
 		FinishCircuit();
 		Assert.Equal("CircuitsFinalGuide", GuideManager.instance.ActiveGuide);
@@ -341,5 +355,15 @@ public class GuidesTests
 		Tap(tabs[(int)BottomMenu.Tab.Shop]);
 		Game.Wait(0.5f);
 		Assert.Equal(1, PerkGuide.instance.CurrentStepIndex());
+		PerkGuide.instance.GuideFinish(false);
+		Tap(tabs[(int)BottomMenu.Tab.Shop]);
+		Singleton<OpponentManager>.instance.WarpToStage(101);
+		FinishCircuit();
+		GuideManager.instance.AttemptOtherGuides();
+		Assert.Equal("PrestigeGuide", GuideManager.instance.ActiveGuide);
+		Assert.Equal(0, PrestigeGuide.instance.CurrentStepIndex());
+		Tap(tabs[(int)BottomMenuButton.PanelType.Wrestler]);
+		Game.Wait(0.5f);
+		Assert.Equal(1, PrestigeGuide.instance.CurrentStepIndex());
 	}
 }
