@@ -46,7 +46,7 @@ public class GuidesTests
 	static void CardArt(Transform card) => new GameObject("Background", typeof(RectTransform), typeof(Image), typeof(AlliedCombatantBackground)).transform.SetParent(Part<AlliedCombatantImage>(card).transform, false);
 
 	// What the MainGUI scene and the FTUE prefabs give the guides, as blank placeholders, then the scene's GameController starts.
-	static GameController MainGui()
+	static GameController MainGui(Action scene = null)
 	{
 		Prefab<TapBlocker>("FTUE/TapBlocker");
 		Prefab<TapFinger>("FTUE/TapFinger");
@@ -135,6 +135,7 @@ public class GuidesTests
 		foreach (string mask in new[] { "card-mask", "button-sig_move-mask" })
 			Resources.Register("Resources/Sprites/" + mask, Sprite.Create(null, default, default));
 		Part<OpponentHP>(gui).GetComponentInChildren<Text>(true).gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+		scene?.Invoke();
 		gc.enabled = true;
 		EngineLoop.Frame(1f / 30f);
 		return gc;
@@ -365,5 +366,54 @@ public class GuidesTests
 		Tap(tabs[(int)BottomMenuButton.PanelType.Wrestler]);
 		Game.Wait(0.5f);
 		Assert.Equal(1, PrestigeGuide.instance.CurrentStepIndex());
+	}
+
+	[Fact]
+	public void AfterAPrestigeThePostPrestigeGuideStarts_AndTheLiveEventsGuideAtTheNextStart()
+	{
+		string data = Game.NewDataPath();
+		Game.Start(data);
+		GameController gc = MainGui();
+		gc.revealCardDialog.gameObject.SetActive(false);
+		foreach (Type guide in typeof(GuideManager).Assembly.GetTypes().Where(g => g.BaseType != null && g.BaseType.IsGenericType && g.BaseType.GetGenericTypeDefinition() == typeof(IdleEngine.Guides.GuidedGameplay<>) && g != typeof(PostPrestigeGuide) && g != typeof(LiveEventsGuide)))
+			guide.GetMethod("GuideFinish").Invoke(typeof(Singleton<>).MakeGenericType(guide).GetProperty("instance").GetValue(null), new object[] { false });
+		Singleton<InventoryManager>.instance.ChangeInventory("fake_stages", 101, false);
+		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gc.chooseTypeDialog = new AsyncDialog(), "Prefabs/ChooseType");
+		Prefab<ChooseTypeDialog>("ChooseType", d => {
+			var types = ConfigManager.instance.GetAllCombatantTypes().Select(t => t.Identifier).ToList();
+			typeof(ChooseTypeDialog).GetField("combatantTypes", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(d, types);
+			typeof(ChooseTypeDialog).GetField("typeButtons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(d, types.Select(t => Part<Button>(d.transform, t, true, b => { b.gameObject.AddComponent<Animator>(); Part<Image>(b.transform, "Selected"); })).ToList());
+		});
+		fill.Invoke(null, new object[] { gc.postPrestigeDialog, gc.postPrestigeDialog.transform });
+		foreach (Text text in gc.postPrestigeDialog.GetComponentsInChildren<Text>(true)) { text.gameObject.AddComponent<I2.Loc.Localize>(); text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>(); }
+		gc.postPrestigeDialog.gameObject.AddComponent<CanvasGroup>();
+		gc.Prestige();
+		Game.Wait(10);
+		Assert.Equal("PostPrestigeGuide", GuideManager.instance.ActiveGuide);
+		Assert.Equal(0, PostPrestigeGuide.instance.CurrentStepIndex());
+		System.Threading.Thread.Sleep(700);
+		ExecuteEvents.Execute(GuideManager.instance.Spotlight.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+		Game.Wait(0.5f);
+		Assert.True(PostPrestigeGuide.instance.HasGuideFinished());
+		Singleton<OpponentManager>.instance.WarpToStage(2);
+		EngineLoop.SendApplicationPause(true);
+		Game.Start(data);
+		Singleton<BackendManager>.instance.latestManifestsDownloaded = true;
+		Singleton<LiveEventsManager>.instance.Initialize();
+		Game.Wait(2);
+		TimedCanvasButton icon = null;
+		gc = MainGui(() => icon = Part<TimedCanvasButton>(GameController.instance.hudCanvas.transform, "TimedCanvasIcon", true, b => {
+			b.currentEvent = LiveEventsManager.instance.FindActiveEvent();
+			foreach (Text text in b.GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.Localize>();
+		}));
+		gc.revealCardDialog.gameObject.SetActive(false);
+		Assert.Equal("LiveEventsGuide", GuideManager.instance.ActiveGuide);
+		Game.Wait(1);
+		Assert.Equal(0, LiveEventsGuide.instance.CurrentStepIndex());
+		gc.liveEventsDialog = Part<LiveEventDialog>(gc.dialogCanvas.transform, null, true, d => Dialog(d.gameObject.AddComponent<GenericDialog>()));
+		gc.liveEventsDialog.gameObject.SetActive(false);
+		Tap(icon.GetComponentInChildren<Button>());
+		Game.Wait(1);
+		Assert.Equal(1, LiveEventsGuide.instance.CurrentStepIndex());
 	}
 }
