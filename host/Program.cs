@@ -260,7 +260,7 @@ public static class Host
 	}
 
 	// The scene's references, as blank placeholders: a child object holding the component that each empty field names.
-	static void FillBlanks(MonoBehaviour component, Transform parent)
+	public static void FillBlanks(MonoBehaviour component, Transform parent)
 	{
 		for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
 		{

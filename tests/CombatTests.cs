@@ -38,7 +38,7 @@ public class CombatTests
 		GameObject go = new GameObject(typeof(T).Name, with.Prepend(typeof(CanvasGroup)).Prepend(typeof(RectTransform)).ToArray());
 		go.SetActive(false);
 		T part = go.AddComponent<T>();
-		typeof(Host).GetMethod("FillBlanks", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { part, go.transform });
+		Host.FillBlanks(part, go.transform);
 		if (prefab != null) Resources.Register(prefab, go);
 		go.SetActive(true);
 		return part;

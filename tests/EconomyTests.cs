@@ -33,7 +33,7 @@ public class EconomyTests
 		go.SetActive(false);
 		T component = go.AddComponent<T>();
 		wire?.Invoke(component);
-		typeof(Host).GetMethod("FillBlanks", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { component, go.transform });
+		Host.FillBlanks(component, go.transform);
 		go.SetActive(true);
 		return component;
 	}

@@ -9,15 +9,13 @@ using Xunit;
 
 public class GuidesTests
 {
-	static readonly MethodInfo fill = typeof(Host).GetMethod("FillBlanks", BindingFlags.NonPublic | BindingFlags.Static);
-
 	static T Part<T>(Transform parent, string name = null, bool blanks = true, Action<T> setup = null) where T : Component
 	{
 		GameObject go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform), typeof(CanvasGroup));
 		go.SetActive(false);
 		if (parent != null) go.transform.SetParent(parent, false);
 		T part = go.GetComponent<T>() ?? go.AddComponent<T>();
-		if (blanks && part is MonoBehaviour) fill.Invoke(null, new object[] { part, go.transform });
+		if (blanks && part is MonoBehaviour) Host.FillBlanks((MonoBehaviour)(object)part, go.transform);
 		setup?.Invoke(part);
 		if (parent != null) go.SetActive(true);
 		return part;
@@ -39,7 +37,7 @@ public class GuidesTests
 
 	static void Dialog(GenericDialog dialog)
 	{
-		fill.Invoke(null, new object[] { dialog, dialog.transform });
+		Host.FillBlanks(dialog, dialog.transform);
 		((GameObject)typeof(GenericDialog).GetField("dialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).AddComponent<CanvasGroup>();
 	}
 
@@ -82,7 +80,7 @@ public class GuidesTests
 				GameObject box = new GameObject(t.Name + "Box", typeof(RectTransform)), text = new GameObject(t.Name, typeof(RectTransform), typeof(Text));
 				box.transform.SetParent(r.transform, false);
 				text.transform.SetParent(box.transform, false);
-				fill.Invoke(null, new object[] { text.AddComponent(t), text.transform });
+				Host.FillBlanks((MonoBehaviour)text.AddComponent(t), text.transform);
 				GameObject holder = t == typeof(CashContainer) ? text : box;
 				for (int i = 0; i < 2; i++) new GameObject("Image" + i, typeof(RectTransform), typeof(Image)).transform.SetParent(holder.transform, false);
 				if (holder == box) box.AddComponent<CurrencyContainer>();
@@ -94,14 +92,14 @@ public class GuidesTests
 			{
 				field(f.Name).AddComponent<I2.Loc.Localize>();
 				field(f.Name).AddComponent<I2.Loc.LocalizationParamsManager>();
-				fill.Invoke(null, new object[] { field(f.Name).AddComponent<EpicElement>(), field(f.Name).transform });
+				Host.FillBlanks(field(f.Name).AddComponent<EpicElement>(), field(f.Name).transform);
 			}
 			field("summaryArea").AddComponent<CanvasGroup>();
 			Part<Image>(field("gainedFragmentsContainer").transform);
 			Part<ScrollRect>(field("summaryArea").transform, null, true, s => s.content = Part<RectTransform>(s.transform));
 			CardArt(field("wrestlerLootPrefabOverride").transform);
 			((GameObject)typeof(RevealCardDialog).GetField("revealCardFlashPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r)).AddComponent<CanvasGroup>();
-			fill.Invoke(null, new object[] { field("cardBackPrefab").GetComponent<CardBack>(), field("cardBackPrefab").transform });
+			Host.FillBlanks(field("cardBackPrefab").GetComponent<CardBack>(), field("cardBackPrefab").transform);
 			Transform pack = Part<RectTransform>(r.transform, "PackArea");
 			foreach (FieldInfo f in new[] { "cardRevealAnim", "fragmentBar", "starBonusText" }.Select(n => typeof(RevealCardDialog).GetField(n, BindingFlags.Instance | BindingFlags.NonPublic)))
 				f.SetValue(r, typeof(GuidesTests).GetMethod("Part", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(f.FieldType).Invoke(null, new object[] { pack, f.Name, true, null }));
@@ -303,7 +301,7 @@ public class GuidesTests
 		MainGui();
 		GameController.instance.revealCardDialog.gameObject.SetActive(false);
 		GuideManager.instance.SetComponentForKey("CircuitsListButton", Part<RectTransform>(GameController.instance.hudCanvas.transform, "CircuitsListButton").gameObject);
-		fill.Invoke(null, new object[] { CircuitAnimation(), CircuitAnimation().transform });
+		Host.FillBlanks(CircuitAnimation(), CircuitAnimation().transform);
 		foreach (Text text in CircuitAnimation().GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
 		GuideManager.instance.GuideFinish();
 		foreach (dynamic done in new object[] { HireGuide.instance, HireAgainGuide.instance, HireFinalGuide.instance, PassiveSkillsGuide.instance, CircuitsGuide.instance }) done.GuideFinish(false);
@@ -384,7 +382,7 @@ public class GuidesTests
 			typeof(ChooseTypeDialog).GetField("combatantTypes", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(d, types);
 			typeof(ChooseTypeDialog).GetField("typeButtons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(d, types.Select(t => Part<Button>(d.transform, t, true, b => { b.gameObject.AddComponent<Animator>(); Part<Image>(b.transform, "Selected"); })).ToList());
 		});
-		fill.Invoke(null, new object[] { gc.postPrestigeDialog, gc.postPrestigeDialog.transform });
+		Host.FillBlanks(gc.postPrestigeDialog, gc.postPrestigeDialog.transform);
 		foreach (Text text in gc.postPrestigeDialog.GetComponentsInChildren<Text>(true)) { text.gameObject.AddComponent<I2.Loc.Localize>(); text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>(); }
 		gc.postPrestigeDialog.gameObject.AddComponent<CanvasGroup>();
 		gc.Prestige();

@@ -9,8 +9,8 @@ using Xunit;
 
 public class MainGuiTests
 {
-	static void Fill(MonoBehaviour part) { typeof(Host).GetMethod("FillBlanks", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { part, part.transform }); }
-	static void Set(object owner, string field, object value) { owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(owner, value); }
+	internal static void Fill(MonoBehaviour part) { Host.FillBlanks(part, part.transform); }
+	internal static void Set(object owner, string field, object value) { owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(owner, value); }
 
 	// A dialog of the MainGUI scene: hidden, its panel with a CanvasGroup.
 	static GenericDialog Dialog(string name)
@@ -23,7 +23,7 @@ public class MainGuiTests
 		return dialog;
 	}
 
-	static GameObject Child(string name, Transform parent, params Type[] parts)
+	internal static GameObject Child(string name, Transform parent, params Type[] parts)
 	{
 		GameObject go = new GameObject(name, typeof(RectTransform));
 		go.transform.SetParent(parent, false);

@@ -11,17 +11,6 @@ using Xunit;
 
 public class ScreensTests
 {
-	static void Fill(MonoBehaviour part) { typeof(Host).GetMethod("FillBlanks", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { part, part.transform }); }
-	static void Set(object owner, string field, object value) { owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(owner, value); }
-
-	static GameObject Child(string name, Transform parent, params Type[] parts)
-	{
-		GameObject go = new GameObject(name, typeof(RectTransform));
-		go.transform.SetParent(parent, false);
-		foreach (Type part in parts) go.AddComponent(part);
-		return go;
-	}
-
 	// A dialog's content as its prefab holds it: the part with blank fields, its texts localized.
 	static T Content<T>(string path, Action<T> scene = null) where T : MonoBehaviour
 	{
@@ -29,7 +18,7 @@ public class ScreensTests
 		go.SetActive(false);
 		T part = go.AddComponent<T>();
 		if (scene != null) scene(part);
-		Fill(part);
+		MainGuiTests.Fill(part);
 		Localized(go);
 		Resources.Register(path, go);
 		return part;
@@ -46,9 +35,9 @@ public class ScreensTests
 	// A button with its label.
 	static Button Press(string name, Transform parent, params Type[] parts)
 	{
-		Button button = Child(name, parent, typeof(Button)).GetComponent<Button>();
+		Button button = MainGuiTests.Child(name, parent, typeof(Button)).GetComponent<Button>();
 		foreach (Type part in parts) button.gameObject.AddComponent(part);
-		Child(name + "Label", button.transform, typeof(Text), typeof(Localize));
+		MainGuiTests.Child(name + "Label", button.transform, typeof(Text), typeof(Localize));
 		return button;
 	}
 
@@ -63,20 +52,20 @@ public class ScreensTests
 				guide.GetMethod("GuideFinish").Invoke(typeof(Singleton<>).MakeGenericType(guide).GetProperty("instance").GetValue(null), new object[] { false });
 		GameController gc = GameController.instance;
 		gc.screenBlocker.gameObject.SetActive(false);
-		Set(DialogManager.instance, "_emptyGenericDialog", Dialog("GenericDialog"));
+		MainGuiTests.Set(DialogManager.instance, "_emptyGenericDialog", Dialog("GenericDialog"));
 		gc.CircuitsRewardsListingDialog = Dialog("CircuitsRewards");
 		foreach (FieldInfo field in typeof(GameController).GetFields())
 			if (field.FieldType == typeof(AsyncDialog))
 			{
 				AsyncDialog dialog = new AsyncDialog();
-				Set(dialog, "_resourcePath", "Dialogs/" + field.Name);
+				MainGuiTests.Set(dialog, "_resourcePath", "Dialogs/" + field.Name);
 				Resources.Register("Dialogs/" + field.Name, new GameObject(field.Name, typeof(RectTransform)));
 				field.SetValue(gc, dialog);
 			}
-		Child("Cash", gc.hudCanvas.transform, typeof(CashContainer));
+		MainGuiTests.Child("Cash", gc.hudCanvas.transform, typeof(CashContainer));
 		gc.rootCanvas.gameObject.AddComponent<CanvasScaler>();
-		Fill(gc.hudCanvas.gameObject.AddComponent<IntermittentAdManager>());
-		Fill(gc.hudCanvas.gameObject.AddComponent<BigTextManager>());
+		MainGuiTests.Fill(gc.hudCanvas.gameObject.AddComponent<IntermittentAdManager>());
+		MainGuiTests.Fill(gc.hudCanvas.gameObject.AddComponent<BigTextManager>());
 		foreach (string kind in new[] { "Gold", "Cash", "EventToken", "PerkPoint", "Shard" })
 			Resources.Register("Prefabs/Currency/" + kind + "3D", new GameObject(kind, typeof(FloatingCurrency)));
 		gc.enabled = true;
@@ -87,12 +76,12 @@ public class ScreensTests
 
 	static GenericDialog Dialog(string name)
 	{
-		GameObject go = Child(name, GameController.instance.dialogCanvas.transform, typeof(CanvasGroup));
+		GameObject go = MainGuiTests.Child(name, GameController.instance.dialogCanvas.transform, typeof(CanvasGroup));
 		go.SetActive(false);
 		GenericDialog dialog = go.AddComponent<GenericDialog>();
-		Set(dialog, "dialog", Child("Panel", go.transform, typeof(CanvasGroup)));
-		Set(dialog, "title", Child("Title", go.transform, typeof(Text), typeof(Localize)).GetComponent<Localize>());
-		Fill(dialog);
+		MainGuiTests.Set(dialog, "dialog", MainGuiTests.Child("Panel", go.transform, typeof(CanvasGroup)));
+		MainGuiTests.Set(dialog, "title", MainGuiTests.Child("Title", go.transform, typeof(Text), typeof(Localize)).GetComponent<Localize>());
+		MainGuiTests.Fill(dialog);
 		return dialog;
 	}
 
@@ -102,8 +91,8 @@ public class ScreensTests
 		List<string> types = ConfigManager.instance.GetAllCombatantTypes().Select(t => t.Identifier).ToList();
 		return Content<ChooseTypeDialog>("Dialogs/chooseTypeDialog", d =>
 		{
-			Set(d, "combatantTypes", types);
-			Set(d, "typeButtons", types.Select(t => { GameObject b = Child(t, d.transform, typeof(Button), typeof(Animator)); Child("Selected", b.transform, typeof(Image)); return b.GetComponent<Button>(); }).ToList());
+			MainGuiTests.Set(d, "combatantTypes", types);
+			MainGuiTests.Set(d, "typeButtons", types.Select(t => { GameObject b = MainGuiTests.Child(t, d.transform, typeof(Button), typeof(Animator)); MainGuiTests.Child("Selected", b.transform, typeof(Image)); return b.GetComponent<Button>(); }).ToList());
 		});
 	}
 
@@ -112,9 +101,9 @@ public class ScreensTests
 	{
 		GameController gc = InGame();
 		InventoryManager.instance.ChangeInventory("fake_stages", 101, false);
-		Content<PrestigeDialog>("Dialogs/prestigeDialog", d => Set(d, "prestigeButton", Press("Prestige", d.transform, typeof(StandardButton)).GetComponent<StandardButton>()));
+		Content<PrestigeDialog>("Dialogs/prestigeDialog", d => MainGuiTests.Set(d, "prestigeButton", Press("Prestige", d.transform, typeof(StandardButton)).GetComponent<StandardButton>()));
 		ChooseType();
-		Fill(gc.postPrestigeDialog);
+		MainGuiTests.Fill(gc.postPrestigeDialog);
 		Localized(gc.postPrestigeDialog.gameObject);
 		gc.postPrestigeDialog.gameObject.AddComponent<CanvasGroup>();
 		double bonus = PerkManager.instance.PerkPointsForPrestige(PlayerManager.instance.GetStagesCompleted());
@@ -139,8 +128,8 @@ public class ScreensTests
 			Button button = Press("Tab" + i, row, typeof(Image));
 			button.GetComponentInChildren<Text>(true).gameObject.AddComponent<Shadow>();
 			button.gameObject.SetActive(false);
-			Set(button.gameObject.AddComponent<T>(), "_panel", Child("Panel" + i, row.parent));
-			Fill(button.GetComponent<T>());
+			MainGuiTests.Set(button.gameObject.AddComponent<T>(), "_panel", MainGuiTests.Child("Panel" + i, row.parent));
+			MainGuiTests.Fill(button.GetComponent<T>());
 			button.gameObject.SetActive(true);
 			return button;
 		}).ToList();
@@ -150,12 +139,12 @@ public class ScreensTests
 	public void PressingATabButtonShowsItsPanelAndHidesTheOthers()
 	{
 		Game.Start();
-		GameObject menu = Child("BottomMenu", GameController.instance.hudCanvas.transform);
+		GameObject menu = MainGuiTests.Child("BottomMenu", GameController.instance.hudCanvas.transform);
 		menu.SetActive(false);
 		List<Button> tabs = Tabs<BottomMenuButton>(menu.transform, 4);
 		BottomMenu bottom = menu.AddComponent<BottomMenu>();
 		menu.SetActive(true);
-		List<Button> inner = Tabs<WrestlerTabButton>(Child("Buttons", Child("WrestlerTab", menu.transform.parent).transform).transform, 2);
+		List<Button> inner = Tabs<WrestlerTabButton>(MainGuiTests.Child("Buttons", MainGuiTests.Child("WrestlerTab", menu.transform.parent).transform).transform, 2);
 		Game.Wait(0.1f);
 		tabs[0].onClick.Invoke();
 		Game.Wait(0.5f);
@@ -176,12 +165,12 @@ public class ScreensTests
 	// A prize panel or leaderboard cell as the event dialog holds them: its labels localized, a prize's reward label with its icon and amount.
 	static T Part<T>(Transform parent) where T : MonoBehaviour
 	{
-		GameObject go = Child(typeof(T).Name, parent);
+		GameObject go = MainGuiTests.Child(typeof(T).Name, parent);
 		T part = go.AddComponent<T>();
-		GameObject reward = Child("Reward", go.transform, typeof(Image));
-		Child("Amount", reward.transform, typeof(Text));
-		if (part is PrizePanel) Set(part, "rewardLabels", new List<GameObject> { reward });
-		Fill(part);
+		GameObject reward = MainGuiTests.Child("Reward", go.transform, typeof(Image));
+		MainGuiTests.Child("Amount", reward.transform, typeof(Text));
+		if (part is PrizePanel) MainGuiTests.Set(part, "rewardLabels", new List<GameObject> { reward });
+		MainGuiTests.Fill(part);
 		Localized(go);
 		return part;
 	}
@@ -196,15 +185,15 @@ public class ScreensTests
 		Game.Wait(0.5f);
 		GenericDialog generic = Dialog("LiveEvent");
 		LiveEventDialog dialog = generic.gameObject.AddComponent<LiveEventDialog>();
-		List<Button> tabs = Tabs<WrestlerTabButton>(Child("Tabs", generic.transform).transform, 2);
-		Set(dialog, "prizeButton", tabs[0].GetComponent<WrestlerTabButton>());
-		Set(dialog, "leaderboardButton", tabs[1].GetComponent<WrestlerTabButton>());
-		Set(dialog, "collectPrizePanel", Part<PrizePanel>(generic.transform));
-		Set(dialog, "prizePanelPrefab", Part<PrizePanel>(null));
-		Set(dialog, "leaderboardCell", Part<LeaderboardCell>(generic.transform));
-		Set(dialog, "leaderboardCellPrefab", Part<LeaderboardCell>(null));
-		Fill(dialog);
-		foreach (ScrollRect scroll in generic.GetComponentsInChildren<ScrollRect>(true)) scroll.content = Child("Content", scroll.transform).GetComponent<RectTransform>();
+		List<Button> tabs = Tabs<WrestlerTabButton>(MainGuiTests.Child("Tabs", generic.transform).transform, 2);
+		MainGuiTests.Set(dialog, "prizeButton", tabs[0].GetComponent<WrestlerTabButton>());
+		MainGuiTests.Set(dialog, "leaderboardButton", tabs[1].GetComponent<WrestlerTabButton>());
+		MainGuiTests.Set(dialog, "collectPrizePanel", Part<PrizePanel>(generic.transform));
+		MainGuiTests.Set(dialog, "prizePanelPrefab", Part<PrizePanel>(null));
+		MainGuiTests.Set(dialog, "leaderboardCell", Part<LeaderboardCell>(generic.transform));
+		MainGuiTests.Set(dialog, "leaderboardCellPrefab", Part<LeaderboardCell>(null));
+		MainGuiTests.Fill(dialog);
+		foreach (ScrollRect scroll in generic.GetComponentsInChildren<ScrollRect>(true)) scroll.content = MainGuiTests.Child("Content", scroll.transform).GetComponent<RectTransform>();
 		Localized(generic.gameObject);
 		double coins = InventoryManager.instance.CurrentCoins(), gold = InventoryManager.instance.InventoryOfItem("gold");
 		BackendManager.timeCheatDiffMinutes = liveEvent.config.duration / 60 + 1;
@@ -229,9 +218,9 @@ public class ScreensTests
 		GameController gc = InGame();
 		Content<EditSuperstarDialog>("Dialogs/editSuperStarDialog", d =>
 		{
-			Set(d, "attireImages", new List<Sprite>());
-			Child("Name", d.transform, typeof(Text), typeof(InputField), typeof(PlayerName));
-			Child("Move", d.transform, typeof(Text), typeof(InputField), typeof(SignatureMoveName));
+			MainGuiTests.Set(d, "attireImages", new List<Sprite>());
+			MainGuiTests.Child("Name", d.transform, typeof(Text), typeof(InputField), typeof(PlayerName));
+			MainGuiTests.Child("Move", d.transform, typeof(Text), typeof(InputField), typeof(SignatureMoveName));
 		});
 		ChooseType();
 		gc.ShowEditSuperstarDialog();

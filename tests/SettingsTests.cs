@@ -19,7 +19,7 @@ public class SettingsTests
 		GameObject root = new GameObject("SettingsDialog", typeof(RectTransform));
 		root.SetActive(false);
 		SettingsDialog dialog = root.AddComponent<SettingsDialog>();
-		typeof(Host).GetMethod("FillBlanks", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { dialog, root.transform });
+		Host.FillBlanks(dialog, root.transform);
 		foreach (Toggle toggle in root.GetComponentsInChildren<Toggle>(true))
 			Child<Text>((toggle.graphic = Child<Image>(toggle.transform)).transform);
 		Text sync = Field<Text>(dialog, "syncText");
