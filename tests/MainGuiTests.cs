@@ -12,13 +12,14 @@ public class MainGuiTests
 	internal static void Fill(MonoBehaviour part) { Host.FillBlanks(part, part.transform); }
 	internal static void Set(object owner, string field, object value) { owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(owner, value); }
 
-	// A dialog of the MainGUI scene: hidden, its panel with a CanvasGroup.
-	static GenericDialog Dialog(string name)
+	// A dialog of the MainGUI scene: hidden, its panel with a CanvasGroup, its title.
+	internal static GenericDialog Dialog(string name)
 	{
 		GameObject go = Child(name, GameController.instance.dialogCanvas.transform, typeof(CanvasGroup));
 		go.SetActive(false);
 		GenericDialog dialog = go.AddComponent<GenericDialog>();
 		Set(dialog, "dialog", Child("Panel", go.transform, typeof(CanvasGroup)));
+		Set(dialog, "title", Child("Title", go.transform, typeof(Text), typeof(I2.Loc.Localize)).GetComponent<I2.Loc.Localize>());
 		Fill(dialog);
 		return dialog;
 	}
@@ -41,7 +42,7 @@ public class MainGuiTests
 	}
 
 	// A player past the tutorial and its guides at stage 1; then the MainGUI scene's controller starts with what it uses of its scene.
-	static GameController InGame()
+	internal static GameController InGame()
 	{
 		Game.Start();
 		Host.Play("press hire");

@@ -42,49 +42,6 @@ public class ScreensTests
 	}
 
 	// A player past the tutorial and its guides at stage 1; then the MainGUI scene's controller starts with what it uses of its scene.
-	static GameController InGame()
-	{
-		Game.Start();
-		Host.Play("press hire");
-		OpponentManager.instance.ResetProgress();
-		foreach (Type guide in typeof(GuideManager).Assembly.GetTypes())
-			if (guide.BaseType != null && guide.BaseType.IsGenericType && guide.BaseType.GetGenericTypeDefinition() == typeof(IdleEngine.Guides.GuidedGameplay<>) && guide != typeof(GuideManager))
-				guide.GetMethod("GuideFinish").Invoke(typeof(Singleton<>).MakeGenericType(guide).GetProperty("instance").GetValue(null), new object[] { false });
-		GameController gc = GameController.instance;
-		gc.screenBlocker.gameObject.SetActive(false);
-		MainGuiTests.Set(DialogManager.instance, "_emptyGenericDialog", Dialog("GenericDialog"));
-		gc.CircuitsRewardsListingDialog = Dialog("CircuitsRewards");
-		foreach (FieldInfo field in typeof(GameController).GetFields())
-			if (field.FieldType == typeof(AsyncDialog))
-			{
-				AsyncDialog dialog = new AsyncDialog();
-				MainGuiTests.Set(dialog, "_resourcePath", "Dialogs/" + field.Name);
-				Resources.Register("Dialogs/" + field.Name, new GameObject(field.Name, typeof(RectTransform)));
-				field.SetValue(gc, dialog);
-			}
-		MainGuiTests.Child("Cash", gc.hudCanvas.transform, typeof(CashContainer));
-		gc.rootCanvas.gameObject.AddComponent<CanvasScaler>();
-		MainGuiTests.Fill(gc.hudCanvas.gameObject.AddComponent<IntermittentAdManager>());
-		MainGuiTests.Fill(gc.hudCanvas.gameObject.AddComponent<BigTextManager>());
-		foreach (string kind in new[] { "Gold", "Cash", "EventToken", "PerkPoint", "Shard" })
-			Resources.Register("Prefabs/Currency/" + kind + "3D", new GameObject(kind, typeof(FloatingCurrency)));
-		gc.enabled = true;
-		Game.Wait(1);
-		for (int i = 0; i < 3 && DialogManager.instance.IsAnyDialogShowing(); i++) { Input.FeedKeyDown(KeyCode.Escape); Game.Wait(0.5f); }
-		return gc;
-	}
-
-	static GenericDialog Dialog(string name)
-	{
-		GameObject go = MainGuiTests.Child(name, GameController.instance.dialogCanvas.transform, typeof(CanvasGroup));
-		go.SetActive(false);
-		GenericDialog dialog = go.AddComponent<GenericDialog>();
-		MainGuiTests.Set(dialog, "dialog", MainGuiTests.Child("Panel", go.transform, typeof(CanvasGroup)));
-		MainGuiTests.Set(dialog, "title", MainGuiTests.Child("Title", go.transform, typeof(Text), typeof(Localize)).GetComponent<Localize>());
-		MainGuiTests.Fill(dialog);
-		return dialog;
-	}
-
 	// The type choice as its prefab holds it: a button per type, with its selection image and pulse.
 	static ChooseTypeDialog ChooseType()
 	{
@@ -99,7 +56,7 @@ public class ScreensTests
 	[Fact]
 	public void PrestigeFromItsDialogRunsTheSequenceBackToStageOneWithTheBonus()
 	{
-		GameController gc = InGame();
+		GameController gc = MainGuiTests.InGame();
 		InventoryManager.instance.ChangeInventory("fake_stages", 101, false);
 		Content<PrestigeDialog>("Dialogs/prestigeDialog", d => MainGuiTests.Set(d, "prestigeButton", Press("Prestige", d.transform, typeof(StandardButton)).GetComponent<StandardButton>()));
 		ChooseType();
@@ -178,12 +135,12 @@ public class ScreensTests
 	[Fact]
 	public void CollectingAFinishedEventGrantsItsRewardsAndHandsThemToTheNextLootRoll()
 	{
-		GameController gc = InGame();
+		GameController gc = MainGuiTests.InGame();
 		gc.revealCardDialog = null;
 		LiveEvent liveEvent = LiveEventsManager.instance.MostRelevantEvent();
 		LiveEventsManager.instance.JoinLiveEvent(liveEvent, null, r => { });
 		Game.Wait(0.5f);
-		GenericDialog generic = Dialog("LiveEvent");
+		GenericDialog generic = MainGuiTests.Dialog("LiveEvent");
 		LiveEventDialog dialog = generic.gameObject.AddComponent<LiveEventDialog>();
 		List<Button> tabs = Tabs<WrestlerTabButton>(MainGuiTests.Child("Tabs", generic.transform).transform, 2);
 		MainGuiTests.Set(dialog, "prizeButton", tabs[0].GetComponent<WrestlerTabButton>());
@@ -215,7 +172,7 @@ public class ScreensTests
 	[Fact]
 	public void TheProfileEditRefusesBadNamesAndSetsNameMoveAndTypeIntoThePublicInfo()
 	{
-		GameController gc = InGame();
+		GameController gc = MainGuiTests.InGame();
 		Content<EditSuperstarDialog>("Dialogs/editSuperStarDialog", d =>
 		{
 			MainGuiTests.Set(d, "attireImages", new List<Sprite>());
