@@ -141,7 +141,7 @@ public class EconomyTests
 		jeritron.ExtendJeritronBoost();
 		Assert.Equal(2 * 14400, jeritron.CurrentBoost.Duration);
 		Assert.Equal(reward * (jeritron.GetCurrentBonus() + 1), opponents.RewardForKnockout());
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 
 		Game.Start(data);
 		jeritron = Singleton<JeritronManager>.instance;

@@ -24,6 +24,16 @@ public static class Game
 		return Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 	}
 
+	// Suspends the app as a player leaving it. The game skips the pause save while another save waits for the backend's answer, so that answer lands first.
+	public static void Leave()
+	{
+		while (IdleEngine.Modules.SaveManager.instance.IsSaving)
+		{
+			Wait(1f / 30f);
+		}
+		EngineLoop.SendApplicationPause(true);
+	}
+
 	public static void Wait(float seconds)
 	{
 		Host.Play("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));

@@ -9,7 +9,7 @@ using Xunit;
 
 public class GuidesTests
 {
-	static T Part<T>(Transform parent, string name = null, bool blanks = true, Action<T> setup = null) where T : Component
+	internal static T Part<T>(Transform parent, string name = null, bool blanks = true, Action<T> setup = null) where T : Component
 	{
 		GameObject go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform), typeof(CanvasGroup));
 		go.SetActive(false);
@@ -21,13 +21,13 @@ public class GuidesTests
 		return part;
 	}
 
-	static void Hud<T>(T panel, params Type[] children) where T : Component
+	internal static void Hud<T>(T panel, params Type[] children) where T : Component
 	{
 		typeof(T).GetField("_location", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, AlliedCombatantPanel.Location.HUD);
 		foreach (Type child in children) new GameObject(child.Name, typeof(RectTransform), child).transform.SetParent(panel.transform, false);
 	}
 
-	static void Prefab<T>(string path, Action<T> wire = null) where T : Component
+	internal static void Prefab<T>(string path, Action<T> wire = null) where T : Component
 	{
 		T part = Part<T>(null, path);
 		wire?.Invoke(part);
@@ -35,7 +35,7 @@ public class GuidesTests
 		part.gameObject.SetActive(true);
 	}
 
-	static void Dialog(GenericDialog dialog)
+	internal static void Dialog(GenericDialog dialog)
 	{
 		Host.FillBlanks(dialog, dialog.transform);
 		((GameObject)typeof(GenericDialog).GetField("dialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).AddComponent<CanvasGroup>();
@@ -44,7 +44,7 @@ public class GuidesTests
 	static void CardArt(Transform card) => new GameObject("Background", typeof(RectTransform), typeof(Image), typeof(AlliedCombatantBackground)).transform.SetParent(Part<AlliedCombatantImage>(card).transform, false);
 
 	// What the MainGUI scene and the FTUE prefabs give the guides, as blank placeholders, then the scene's GameController starts.
-	static GameController MainGui(Action scene = null)
+	internal static GameController MainGui(Action scene = null)
 	{
 		Prefab<TapBlocker>("FTUE/TapBlocker");
 		Prefab<TapFinger>("FTUE/TapFinger");
@@ -139,7 +139,7 @@ public class GuidesTests
 		return gc;
 	}
 
-	static void Tap(Button button)
+	internal static void Tap(Button button)
 	{
 		ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 		EngineLoop.Frame(1f / 30f);
@@ -147,7 +147,7 @@ public class GuidesTests
 
 	// A tap on the guide's blocker once its dialog has shown (the blocker takes taps a second after it shows).
 	static TapBlocker wired;
-	static void TapTheBlocker()
+	internal static void TapTheBlocker()
 	{
 		Game.Wait(2);
 		TapBlocker blocker = GuideManager.instance.Blocker;
@@ -159,7 +159,7 @@ public class GuidesTests
 	}
 
 	// Plays the first tutorial's current step as a player would, until the step named stop.
-	static void PlayTutorial(string stop)
+	internal static void PlayTutorial(string stop)
 	{
 		GuideManager guide = GuideManager.instance;
 		for (int n = 0; n < 40 && !guide.HasGuideFinished() && guide.CurrentStep().GetType().Name != stop; n++)
@@ -197,7 +197,7 @@ public class GuidesTests
 		Assert.Equal("GuideManager", GuideManager.instance.ActiveGuide);
 		PlayTutorial("FreePack");
 		Assert.True(Singleton<PlayerManager>.instance.Player.Level > 1);
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		foreach (string file in System.IO.Directory.GetFiles(data, "*", System.IO.SearchOption.AllDirectories))
 			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file.Replace(data, early)));
 		foreach (string file in System.IO.Directory.GetFiles(data, "*", System.IO.SearchOption.AllDirectories))
@@ -205,7 +205,7 @@ public class GuidesTests
 		PlayTutorial(null);
 		Assert.True(GuideManager.instance.HasGuideFinished());
 		Assert.True(Singleton<TeammateManager>.instance.TeammateForIdentifier("cesaro").Level > 1);
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		Game.Start(data);
 		Assert.True(GuideManager.instance.HasGuideFinished());
 		Game.Start(early);
@@ -271,12 +271,12 @@ public class GuidesTests
 		Assert.True(ObjectivesGuide.instance.HasGuideFinished());
 	}
 
-	static string Config([System.Runtime.CompilerServices.CallerFilePath] string file = "") => System.IO.Path.Combine(System.IO.Path.GetDirectoryName(file), "../src/Assets/Resources/Data/config.json");
+	internal static string Config([System.Runtime.CompilerServices.CallerFilePath] string file = "") => System.IO.Path.Combine(System.IO.Path.GetDirectoryName(file), "../src/Assets/Resources/Data/config.json");
 
-	static CircuitCompleteAnimation CircuitAnimation() => (CircuitCompleteAnimation)typeof(GameController).GetField("CircuitCompleteAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameController.instance);
+	internal static CircuitCompleteAnimation CircuitAnimation() => (CircuitCompleteAnimation)typeof(GameController).GetField("CircuitCompleteAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameController.instance);
 
 	// The circuit-complete flow as the game runs it: the animator's end event, the player's tap, the packs and the rewards list closed.
-	static void FinishCircuit()
+	internal static void FinishCircuit()
 	{
 		GameController gc = GameController.instance;
 		for (int i = 0, clear = 0; i < 40 && clear < 4; i++)
@@ -394,7 +394,7 @@ public class GuidesTests
 		Game.Wait(0.5f);
 		Assert.True(PostPrestigeGuide.instance.HasGuideFinished());
 		Singleton<OpponentManager>.instance.WarpToStage(2);
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		Game.Start(data);
 		Singleton<BackendManager>.instance.latestManifestsDownloaded = true;
 		Singleton<LiveEventsManager>.instance.Initialize();

@@ -48,7 +48,7 @@ public class ObjectivesTests
 		double perkPoints = Item("perk_point");
 		objective.Claim();
 		Assert.DoesNotContain(objective, ObjectiveManager.instance.activeObjectives);
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		Game.Start(data);
 		Assert.True(Item("perk_point") >= perkPoints + 5);
 	}
@@ -84,7 +84,7 @@ public class ObjectivesTests
 		Assert.Equal("coin", accepted.Constant);
 		Assert.Equal(500, accepted.Amount);
 		Assert.False(daily.CanAcceptReward());
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		Game.Start(data);
 		Game.Wait(1);
 		Assert.Equal(1, DailyRewardManager.instance.DaysCheckedIn());

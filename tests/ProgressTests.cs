@@ -138,7 +138,7 @@ public class ProgressTests
 		Perks.SetPerkGuidePathSelection(PerkManager.PERK_GUIDE_PATH_SELECTION.Teammate);
 		ReachStage(25);
 		double gold = Inventory.InventoryOfItem("gold");
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		Game.Start(data);
 		Assert.Equal(2, Perks.PerkForIdentifier("Player-0").Level);
 		Assert.Equal(0.2, PlayerDamageBoost(), 6);

@@ -41,7 +41,7 @@ public class SocialTests
 		Dictionary<string, int> team = Singleton<TeammateManager>.instance.GetAllTeammates().Where(t => t.IsUnlocked()).ToDictionary(t => t.Identifier, t => t.Level);
 		Assert.Contains("stage 4 perks 2", progress);
 		Assert.NotEmpty(team);
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		Game.Wait(0.1f);
 		Game.Start(data);
 		AssertLoaded(progress, cash, team);
@@ -61,7 +61,7 @@ public class SocialTests
 		Game.Start(data);
 		Assert.Equal("Sorry!", Singleton<SaveManager>.instance.AdminMessage);
 		Assert.InRange(Singleton<InventoryManager>.instance.CurrentCoins(), 1e9, 2e9);
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		Game.Wait(0.1f);
 		Game.Start(data);
 		Assert.Null(Singleton<SaveManager>.instance.AdminMessage);
@@ -83,7 +83,7 @@ public class SocialTests
 		Singleton<OpponentManager>.instance.WarpToStage(3);
 		Game.Wait(1);
 		Assert.Equal(3, liveEvent.playerEntry.score);
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		Game.Start(data);
 		Singleton<BackendManager>.instance.latestManifestsDownloaded = true;
 		Singleton<LiveEventsManager>.instance.Initialize();

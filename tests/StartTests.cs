@@ -22,7 +22,7 @@ public class StartTests
 		Host.Play("press attack");
 		Singleton<InventoryManager>.instance.ChangeCoins(250, false);
 		string name = Singleton<PlayerManager>.instance.Player.Name;
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		Game.Start(data);
 		Assert.Equal(name, Singleton<PlayerManager>.instance.Player.Name);
 		Assert.True(Singleton<InventoryManager>.instance.CurrentCoins() >= 250);

@@ -174,7 +174,7 @@ public class TeammatesTests
 		Start(500, data);
 		Loot.RigOneLoot(new Loot(LootType.Wrestler, "the_rock", 1));
 		Buy("standard_pack");
-		EngineLoop.SendApplicationPause(true);
+		Game.Leave();
 		Game.Start(data);
 		Assert.True(Teammates.TeammateForIdentifier("the_rock").IsUnlocked());
 	}
