@@ -21,7 +21,7 @@ public class GuidesTests
 		return part;
 	}
 
-	internal static void Hud<T>(T panel, params Type[] children) where T : Component
+	static void Hud<T>(T panel, params Type[] children) where T : Component
 	{
 		typeof(T).GetField("_location", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, AlliedCombatantPanel.Location.HUD);
 		foreach (Type child in children) new GameObject(child.Name, typeof(RectTransform), child).transform.SetParent(panel.transform, false);
@@ -159,7 +159,7 @@ public class GuidesTests
 	}
 
 	// Plays the first tutorial's current step as a player would, until the step named stop.
-	internal static void PlayTutorial(string stop)
+	static void PlayTutorial(string stop)
 	{
 		GuideManager guide = GuideManager.instance;
 		for (int n = 0; n < 40 && !guide.HasGuideFinished() && guide.CurrentStep().GetType().Name != stop; n++)
@@ -233,43 +233,6 @@ public class GuidesTests
 		Game.Wait(0.1f);
 		Assert.True(skipper == null);
 	}
-	[Fact]
-	public void OtherGuidesStartWhenTheirConditionHoldsAndTheirFirstStepMovesOn()
-	{
-		Game.Start();
-		MainGui();
-		GameController.instance.revealCardDialog.gameObject.SetActive(false);
-		GuideManager.instance.GuideFinish();
-		Singleton<OpponentManager>.instance.WarpToStage(5);
-		Game.Wait(2);
-		foreach (string name in new[] { "HireGuide", "HireAgainGuide", "HireFinalGuide", "PassiveSkillsGuide", "CircuitsGuide" })
-		{
-			GuideManager.instance.AttemptOtherGuides();
-			Game.Wait(0.5f);
-			Assert.Equal(name, GuideManager.instance.ActiveGuide);
-			dynamic guide = typeof(GameController).Assembly.GetType(name).GetProperty("instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
-			Assert.Equal(0, guide.CurrentStepIndex());
-			if (name != "PassiveSkillsGuide") TapTheBlocker();
-			else for (int i = 0; i < 100 && Singleton<PlayerManager>.instance.Player.Level < PassiveSkillsGuide.instance.FirstSkill().LevelRequired; i++)
-			{
-				Singleton<InventoryManager>.instance.ChangeCoins(1e6, false);
-				Host.Play("press levelup");
-			}
-			Game.Wait(1.5f);
-			Assert.Equal(1, guide.CurrentStepIndex());
-			guide.GuideFinish(false);
-		}
-		foreach (string key in new[] { "TopHUDButtons", "AchievementsButton" })
-			GuideManager.instance.SetComponentForKey(key, Part<RectTransform>(GameController.instance.hudCanvas.transform, key).gameObject);
-		OpponentManager stages = Singleton<OpponentManager>.instance;
-		stages.WarpToStage(22);
-		Game.Wait(2);
-		for (int i = 0; i < 10 && GuideManager.instance.ActiveGuide == null; i++) { stages.KnockoutOpponent(0, 0); Game.Wait(1.2f); }
-		Assert.Equal("ObjectivesGuide", GuideManager.instance.ActiveGuide);
-		GuideManager.instance.SetComponentForKey("GoalsDialog", Part<RectTransform>(GameController.instance.dialogCanvas.transform, "GoalsDialog"));
-		Game.Wait(1);
-		Assert.True(ObjectivesGuide.instance.HasGuideFinished());
-	}
 
 	internal static string Config([System.Runtime.CompilerServices.CallerFilePath] string file = "") => System.IO.Path.Combine(System.IO.Path.GetDirectoryName(file), "../src/Assets/Resources/Data/config.json");
 
@@ -287,131 +250,5 @@ public class GuidesTests
 			if (gc.revealCardDialog.isActiveAndEnabled) { Tap(gc.revealCardDialog.GetComponentsInChildren<Button>().First(b => b.name == "invisibutton")); Game.Wait(1); gc.revealCardDialog.CollectButtonPressed(); }
 			if (gc.CircuitsRewardsListingDialog.IsVisible()) gc.CircuitsRewardsListingDialog.SetDialogVisible(false);
 		}
-	}
-
-	[Fact]
-	public void ConfigSwitchedGuidesAndCircuitGuidesStartWhenTheirConditionHolds()
-	{
-		string data = Game.NewDataPath(), config = System.IO.File.ReadAllText(Config());
-		System.IO.Directory.CreateDirectory(data);
-		foreach (string on in new[] { "jeritron", "teammate_knockedout", "boss_only" }) config = config.Replace("\"" + on + "_tutorial_enabled\": false", "\"" + on + "_tutorial_enabled\": true");
-		System.IO.File.WriteAllText(System.IO.Path.Combine(data, "config-prodstaging-5-2026-01-01T00-00-00.json"), config);
-		Game.Start(data);
-		Assert.True(ConfigManager.instance.TeammateKnockoutTutorialEnabled && ConfigManager.instance.BossOnlyTutorialEnabled);
-		MainGui();
-		GameController.instance.revealCardDialog.gameObject.SetActive(false);
-		GuideManager.instance.SetComponentForKey("CircuitsListButton", Part<RectTransform>(GameController.instance.hudCanvas.transform, "CircuitsListButton").gameObject);
-		Host.FillBlanks(CircuitAnimation(), CircuitAnimation().transform);
-		foreach (Text text in CircuitAnimation().GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
-		GuideManager.instance.GuideFinish();
-		foreach (dynamic done in new object[] { HireGuide.instance, HireAgainGuide.instance, HireFinalGuide.instance, PassiveSkillsGuide.instance, CircuitsGuide.instance }) done.GuideFinish(false);
-		Host.Play("press hire");
-		Singleton<OpponentManager>.instance.WarpToStage(5);
-		Game.Wait(2);
-		Singleton<TeammateManager>.instance.GetAllTeammates().First(t => t.IsUnlocked()).SetKnockedOut();
-		GuideManager.instance.AttemptOtherGuides();
-		Game.Wait(0.5f);
-		Assert.Equal("TeammateKnockoutGuide", GuideManager.instance.ActiveGuide);
-		TapTheBlocker();
-		Game.Wait(1.5f);
-		Assert.Equal(1, TeammateKnockoutGuide.instance.CurrentStepIndex());
-		TeammateKnockoutGuide.instance.GuideFinish(false);
-		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameController.instance.jeritronDialog = new AsyncDialog(), "Prefabs/JeritronDialog");
-		typeof(DialogManager).GetField("_emptyGenericDialog", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(DialogManager.instance, Part<GenericDialog>(GameController.instance.dialogCanvas.transform, null, true, Dialog));
-		DialogManager.instance.genericDialog.SetDialogVisible(false);
-		Resources.Register("Prefabs/JeritronDialog", new GameObject("JeritronDialog", typeof(RectTransform)));
-		JeritronIcon icon = Part<JeritronIcon>(GameController.instance.hudCanvas.transform, null, true, j => {
-			Part<Button>(j.transform);
-			((Text)typeof(JeritronIcon).GetField("timerText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(j)).gameObject.AddComponent<I2.Loc.Localize>();
-			typeof(JeritronIcon).GetField("staticSprites", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(j, new System.Collections.Generic.List<Sprite> { Sprite.Create(null, default, default) });
-		});
-		Singleton<OpponentManager>.instance.WarpToStage(28);
-		FinishCircuit();
-		GuideManager.instance.AttemptOtherGuides();
-		Assert.Equal("JeritronGuide", GuideManager.instance.ActiveGuide);
-		Game.Wait(1);
-		Assert.True(CombatManager.instance.CombatPaused);
-		icon.OnClick();
-		Game.Wait(1);
-		Assert.True(JeritronGuide.instance.HasGuideFinished());
-		SceneSingleton<DialogManager>.instance.genericDialog.SetDialogVisible(false);
-		Singleton<OpponentManager>.instance.WarpToStage(62);
-		FinishCircuit();
-		Assert.Equal("CircuitsFinalGuide", GuideManager.instance.ActiveGuide);
-		Assert.Equal(0, CircuitsFinalGuide.instance.CurrentStepIndex());
-		Assert.NotNull(GuideManager.instance.GetActiveCharacterDialog());
-		GameController.instance.CircuitsRewardsListingDialog.SetDialogVisible(true);
-		Game.Wait(0.5f);
-		Assert.True(CircuitsFinalGuide.instance.HasGuideFinished());
-		Assert.False(CombatManager.instance.CombatPaused);
-		GameController.instance.CircuitsRewardsListingDialog.SetDialogVisible(false);
-		BottomMenu menu = SceneSingleton<BottomMenu>.instance;
-		Button[] tabs = Enumerable.Range(0, 4).Select(i => Part<BottomMenuButton>(menu.transform, "Tab" + i, true, b => b.gameObject.AddComponent<Button>()).GetComponent<Button>()).ToArray();
-		typeof(BottomMenu).GetField("tabs", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, menu.GetComponentsInChildren<BottomMenuButton>());
-		for (int i = 0; i < 10 && GuideManager.instance.ActiveGuide == null; i++) { Singleton<OpponentManager>.instance.KnockoutOpponent(0, 0); Game.Wait(1.2f); }
-		Assert.Equal("PerkGuide", GuideManager.instance.ActiveGuide);
-		Assert.Equal(0, PerkGuide.instance.CurrentStepIndex());
-		Tap(tabs[(int)BottomMenu.Tab.Shop]);
-		Game.Wait(0.5f);
-		Assert.Equal(1, PerkGuide.instance.CurrentStepIndex());
-		PerkGuide.instance.GuideFinish(false);
-		Tap(tabs[(int)BottomMenu.Tab.Shop]);
-		Singleton<OpponentManager>.instance.WarpToStage(101);
-		FinishCircuit();
-		GuideManager.instance.AttemptOtherGuides();
-		Assert.Equal("PrestigeGuide", GuideManager.instance.ActiveGuide);
-		Assert.Equal(0, PrestigeGuide.instance.CurrentStepIndex());
-		Tap(tabs[(int)BottomMenuButton.PanelType.Wrestler]);
-		Game.Wait(0.5f);
-		Assert.Equal(1, PrestigeGuide.instance.CurrentStepIndex());
-	}
-
-	[Fact]
-	public void AfterAPrestigeThePostPrestigeGuideStarts_AndTheLiveEventsGuideAtTheNextStart()
-	{
-		string data = Game.NewDataPath();
-		Game.Start(data);
-		GameController gc = MainGui();
-		gc.revealCardDialog.gameObject.SetActive(false);
-		foreach (Type guide in typeof(GuideManager).Assembly.GetTypes().Where(g => g.BaseType != null && g.BaseType.IsGenericType && g.BaseType.GetGenericTypeDefinition() == typeof(IdleEngine.Guides.GuidedGameplay<>) && g != typeof(PostPrestigeGuide) && g != typeof(LiveEventsGuide)))
-			guide.GetMethod("GuideFinish").Invoke(typeof(Singleton<>).MakeGenericType(guide).GetProperty("instance").GetValue(null), new object[] { false });
-		Singleton<InventoryManager>.instance.ChangeInventory("fake_stages", 101, false);
-		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gc.chooseTypeDialog = new AsyncDialog(), "Prefabs/ChooseType");
-		Prefab<ChooseTypeDialog>("ChooseType", d => {
-			var types = ConfigManager.instance.GetAllCombatantTypes().Select(t => t.Identifier).ToList();
-			typeof(ChooseTypeDialog).GetField("combatantTypes", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(d, types);
-			typeof(ChooseTypeDialog).GetField("typeButtons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(d, types.Select(t => Part<Button>(d.transform, t, true, b => { b.gameObject.AddComponent<Animator>(); Part<Image>(b.transform, "Selected"); })).ToList());
-		});
-		Host.FillBlanks(gc.postPrestigeDialog, gc.postPrestigeDialog.transform);
-		foreach (Text text in gc.postPrestigeDialog.GetComponentsInChildren<Text>(true)) { text.gameObject.AddComponent<I2.Loc.Localize>(); text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>(); }
-		gc.postPrestigeDialog.gameObject.AddComponent<CanvasGroup>();
-		gc.Prestige();
-		Game.Wait(10);
-		Assert.Equal("PostPrestigeGuide", GuideManager.instance.ActiveGuide);
-		Assert.Equal(0, PostPrestigeGuide.instance.CurrentStepIndex());
-		System.Threading.Thread.Sleep(700);
-		ExecuteEvents.Execute(GuideManager.instance.Spotlight.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-		Game.Wait(0.5f);
-		Assert.True(PostPrestigeGuide.instance.HasGuideFinished());
-		Singleton<OpponentManager>.instance.WarpToStage(2);
-		Game.Leave();
-		Game.Start(data);
-		Singleton<BackendManager>.instance.latestManifestsDownloaded = true;
-		Singleton<LiveEventsManager>.instance.Initialize();
-		Game.Wait(2);
-		TimedCanvasButton icon = null;
-		gc = MainGui(() => icon = Part<TimedCanvasButton>(GameController.instance.hudCanvas.transform, "TimedCanvasIcon", true, b => {
-			b.currentEvent = LiveEventsManager.instance.FindActiveEvent();
-			foreach (Text text in b.GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.Localize>();
-		}));
-		gc.revealCardDialog.gameObject.SetActive(false);
-		Assert.Equal("LiveEventsGuide", GuideManager.instance.ActiveGuide);
-		Game.Wait(1);
-		Assert.Equal(0, LiveEventsGuide.instance.CurrentStepIndex());
-		gc.liveEventsDialog = Part<LiveEventDialog>(gc.dialogCanvas.transform, null, true, d => Dialog(d.gameObject.AddComponent<GenericDialog>()));
-		gc.liveEventsDialog.gameObject.SetActive(false);
-		Tap(icon.GetComponentInChildren<Button>());
-		Game.Wait(1);
-		Assert.Equal(1, LiveEventsGuide.instance.CurrentStepIndex());
 	}
 }

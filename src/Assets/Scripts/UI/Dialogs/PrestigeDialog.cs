@@ -42,14 +42,14 @@ public class PrestigeDialog : MonoBehaviour
         {
             descriptionText.GetComponent<Localize>().SetTerm(descterm);
             descriptionText.GetComponent<LocalizationParamsManager>().SetParameterValue("STAGE", LocalizationManager.GetTermTranslation("Dialogs/Prestige/DescriptionStage"));
-            prestigeButton.GetComponentInChildren<Localize>().SetTerm("Dialogs/Prestige/Button/PrestigeEvents");
+            prestigeButton.GetComponentInChildren<Localize>(true).SetTerm("Dialogs/Prestige/Button/PrestigeEvents");
             prestigeButton.SetButtonStyle(eventStyle);
         }
         else
         {
             descriptionText.GetComponent<Localize>().SetTerm(descterm);
             descriptionText.GetComponent<LocalizationParamsManager>().SetParameterValue("STAGE", LocalizationManager.GetTermTranslation("Dialogs/Prestige/DescriptionStage"));
-            prestigeButton.GetComponentInChildren<Localize>().SetTerm("Dialogs/Prestige/Button/Prestige");
+            prestigeButton.GetComponentInChildren<Localize>(true).SetTerm("Dialogs/Prestige/Button/Prestige");
             prestigeButton.SetButtonStyle(prestigeStyle);
         }
         stageAttainedText.text = StringFormatter.FormatValueString(PlayerManager.instance.GetStagesCompleted());

@@ -1,0 +1,162 @@
+using System.Linq;
+using System.Reflection;
+using I2.Loc;
+using IdleEngine.Modules;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+using Xunit;
+
+public class GuidesHireTests
+{
+	static Button[] tabs;
+	static TeammatesTab team;
+
+	static void Localized(Component part) { foreach (Text text in part.GetComponentsInChildren<Text>(true)) { text.gameObject.AddComponent<Localize>(); text.gameObject.AddComponent<LocalizationParamsManager>(); } }
+
+	// A card as the prefab holds it: its art, its hire, select and swap buttons (the hire button's press wired as the prefab wires it).
+	static void Card(TeammatePanel card)
+	{
+		new GameObject("Background", typeof(RectTransform), typeof(Image), typeof(AlliedCombatantBackground)).transform.SetParent(GuidesTests.Part<AlliedCombatantImage>(card.transform).transform, false);
+		TeammateHireButton hire = GuidesTests.Part<TeammateHireButton>(card.transform);
+		hire.GetComponent<Button>().onClick.AddListener(hire.OnClick);
+		GuidesTests.Part<TeammateSelectButton>(card.transform);
+		GuidesTests.Part<TeammateSelectForSwapButton>(card.transform);
+		Localized(card);
+	}
+
+	// A pack button's prefab: the cell holding the button, its texts localized.
+	static GameObject PackButton<T>() where T : CardPackButton
+	{
+		GameObject cell = new GameObject(typeof(T).Name + "Cell", typeof(RectTransform));
+		GuidesTests.Part<T>(cell.transform, null, true, b => { MainGuiTests.Set(b, "buyButton", b.gameObject.AddComponent<Button>()); Localized(b); });
+		return cell;
+	}
+
+	// A player past the first tutorial with teammates hired from the debug scene, at stage 5.
+	static void Start(int hired)
+	{
+		Game.Start();
+		ReusablePrefabContainer.ClearStatic(); // as the game's ClearScene does: the card prefab of an earlier game is gone
+		RevealCardDialog reveal = GuidesTests.MainGui().revealCardDialog;
+		Transform skip = ((Button)typeof(RevealCardDialog).GetField("skipButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reveal)).transform;
+		skip.SetParent(GuidesTests.Part<RectTransform>(reveal.transform, "SkipArea"), false); // the skip button's own area, which a one-card pack hides
+		reveal.gameObject.SetActive(false);
+		for (int i = 0; i < hired; i++) Host.Play("press hire");
+		// Then what the hire guides point at in the MainGUI scene, as blank placeholders registered as the scene registers them: the bottom
+		// menu's tabs, the shop with its pack buttons, the pack dialog, and the teammates tab with its slots, its cards and its hire panel.
+		GameController gc = GameController.instance;
+		Transform hud = gc.hudCanvas.transform;
+		ShopPanel shop = GuidesTests.Part<ShopPanel>(hud);
+		PackCategoryContentPanel packs = GuidesTests.Part<PackCategoryContentPanel>(shop.transform, null, false, p => {
+			MainGuiTests.Set(p, "freePackButtonPrefab", PackButton<FreeCardPackButton>());
+			MainGuiTests.Set(p, "packButtonPrefab", PackButton<CardPackButton>());
+		});
+		gc.purchasePackDialog = GuidesTests.Part<PurchasePackDialog>(gc.dialogCanvas.transform, null, false, d => {
+			GuidesTests.Dialog(d.gameObject.AddComponent<GenericDialog>());
+			MainGuiTests.Set(d, "shopPanel", shop);
+			MainGuiTests.Set(d, "purchaseOptionsPanel", GuidesTests.Part<PurchasePackOptionsPanel>(d.transform));
+			MainGuiTests.Set(d, "possibleCardsPanel", GuidesTests.Part<PurchasePackPossibleCardsPanel>(d.transform));
+			MainGuiTests.Set(d, "packNameContainer", GuidesTests.Part<CardPackNameContainer>(d.transform));
+			MainGuiTests.Set(d, "bundlePreviewContainer", GuidesTests.Part<BundlePreviewContainer>(d.transform));
+			MainGuiTests.Fill(d);
+			Localized(d);
+		});
+		packs.SetPacks(new[] { "card_pack.free_pack", "card_pack.basic" }.Select(id => InventoryManager.instance.packages[id]).ToList());
+		foreach (CardPackButton pack in packs.GetComponentsInChildren<CardPackButton>())
+			pack.BuyButton.onClick.AddListener(() => typeof(CardPackButton).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pack, null));
+		team = GuidesTests.Part<TeammatesTab>(hud, null, true, t => {
+			((Image)typeof(TeammatesTab).GetField("previewPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(t)).gameObject.AddComponent<LocalizationParamsManager>();
+			GuidesTests.Part<TeamPowerCompareLabel>(t.transform, null, true, l => l.gameObject.AddComponent<Text>());
+			GuidesTests.Part<HirePanel>(t.transform, null, true, h => {
+				foreach (string stat in new[] { "lvlLabel", "pwrLabel", "dmgLabel", "hpLabel" })
+					MainGuiTests.Set(h, stat, GuidesTests.Part<SwapStat>(h.transform, stat, true, Localized));
+				GuidesTests.Part<TeammatePanel>(h.transform, "Card", true, Card);
+				Transform row = GuidesTests.Part<HorizontalLayoutGroup>(h.transform).transform;
+				for (int i = 0; i < 2; i++) GuidesTests.Part<SwapTeammateButton>(row, "Swap" + i, true, s => { GuidesTests.Part<Button>(s.transform); Localized(s); });
+			});
+			SupportDeckPanel deck = GuidesTests.Part<SupportDeckPanel>(t.transform);
+			for (int slot = 0; slot < 4; slot++)
+				GuidesTests.Part<TeammatePanel>(deck.transform, "TeammateSlot" + (slot + 1), true, p => { MainGuiTests.Set(p, "_location", AlliedCombatantPanel.Location.TeammatesTabHired); MainGuiTests.Set(p, "_slot", slot); Card(p); });
+			ScrollRect scroll = GuidesTests.Part<ScrollRect>(t.transform, "Collection");
+			GuidesTests.Part<CardCollectionSection>(scroll.content, "Owned", true, c => {
+				Localized(c);
+				GameObject stars = (GameObject)typeof(CardCollectionSection).GetField("starBonusTextContainer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c);
+				GuidesTests.Part<Button>(stars.transform);
+				GuidesTests.Part<TextWithIcons>(stars.transform).gameObject.AddComponent<LocalizationParamsManager>();
+				TeammatePanel prefab = GuidesTests.Part<TeammatePanel>(null, "TeammatePanelPrefab", true, Card);
+				GuidesTests.Part<CardCollectionContainer>(c.transform, null, true, k => MainGuiTests.Set(k, "teammatePanelPrefab", prefab));
+			});
+		});
+		team.hirePanel.gameObject.SetActive(false);
+		EngineLoop.Frame(1f / 30f);
+		gc.purchasePackDialog.gameObject.SetActive(false);
+		BottomMenu menu = SceneSingleton<BottomMenu>.instance;
+		GameObject[] panels = { null, team.gameObject, null, shop.gameObject };
+		tabs = Enumerable.Range(0, 4).Select(i => GuidesTests.Part<BottomMenuButton>(menu.transform, "Tab" + i, true, b => {
+			b.gameObject.AddComponent<Button>();
+			if (panels[i] != null) MainGuiTests.Set(b, "_panel", panels[i]);
+		}).GetComponent<Button>()).ToArray();
+		MainGuiTests.Set(menu, "tabs", menu.GetComponentsInChildren<BottomMenuButton>());
+		Singleton<OpponentManager>.instance.WarpToStage(5);
+		Game.Wait(2);
+		GuideManager.instance.GuideFinish();
+		GuideManager.instance.AttemptOtherGuides();
+		Game.Wait(0.5f);
+	}
+
+	// Plays the guide's steps as a player would, each step moving on, until the guide finishes with the wrestler hired in the slot.
+	static void Play(dynamic guide, int slot, string wrestler)
+	{
+		Assert.Equal((string)guide.GetType().Name, GuideManager.instance.ActiveGuide);
+		for (int n = 0; n < 12 && !guide.HasGuideFinished(); n++)
+		{
+			int at = guide.CurrentStepIndex();
+			string step = guide.CurrentStep().GetType().Name;
+			switch (step)
+			{
+				case "HireAnother": GuidesTests.TapTheBlocker(); break;
+				case "AnotherFreePack": case "TryPremiumPack": case "AnotherPremiumPack": GuidesTests.Tap(tabs[3]); break;
+				case "LetsHire": case "Awesome": case "MuchStronger": GuidesTests.Tap(tabs[1]); break;
+				case "TapFreePack": GuidesTests.Tap(((CardPackButton)GuideManager.instance.ComponentForKey("FreeCardPanel")).BuyButton); break;
+				case "TapPremiumPack": GuidesTests.Tap(((CardPackButton)GuideManager.instance.ComponentForKey("CardPackButton-card_pack.basic")).BuyButton); break;
+				case "BuyPremiumPack": GuidesTests.Tap(((Component)GuideManager.instance.ComponentForKey("PurchasePackOptionsPanel")).GetComponentInChildren<Button>()); break;
+				case "OpenFreePack": case "OpenPremiumPack":
+					RevealCardDialog reveal = GameController.instance.revealCardDialog;
+					for (int i = 0; i < 20 && reveal.isActiveAndEnabled; i++) { Button screen = reveal.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == "invisibutton"); if (screen != null) GuidesTests.Tap(screen); Game.Wait(1); reveal.CollectButtonPressed(); Game.Wait(1); }
+					break;
+				case "TapSlot": GuidesTests.Tap(((TeammatePanel)GuideManager.instance.ComponentForKey("TeammateSlot" + (slot + 1))).GetComponentInChildren<TeammateHireButton>().GetComponent<Button>()); break;
+				case "TapTeammate":
+					// the scroll view's on-screen trigger shows the cards (the stand-in has no 2D physics)
+					foreach (OnScreenObserver cell in team.GetComponentsInChildren<OnScreenObserver>()) cell.EnteredScreen();
+					TeammatePanel card = team.GetComponentsInChildren<TeammatePanel>().First(p => p.location == AlliedCombatantPanel.Location.HireableGrid && p.teammate.Identifier == wrestler);
+					ExecuteEvents.Execute(card.GetComponentInChildren<TeammateSelectForSwapButton>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+					break;
+				case "TapHire": GuidesTests.Tap(team.hirePanel.GetComponentsInChildren<SwapTeammateButton>()[0].GetComponentInChildren<Button>()); break;
+			}
+			Game.Wait(1.5f);
+			Assert.True(guide.CurrentStepIndex() > at, step + " did not move on");
+		}
+		Assert.True(guide.HasGuideFinished());
+		Assert.Equal(wrestler, CombatManager.instance.GetTeammate(slot).Identifier);
+		Assert.False(CombatManager.instance.CombatPaused);
+	}
+
+	[Fact]
+	public void TheHireGuideHiresItsFreePacksWrestler_AndTheHireAgainGuideThePremiumPacks()
+	{
+		Start(1);
+		Play(HireGuide.instance, 1, GuideSteps.Hire.TapFreePack.FREE_WRESTLER_ID);
+		GuideManager.instance.AttemptOtherGuides();
+		Game.Wait(0.5f);
+		Play(HireAgainGuide.instance, 2, GuideSteps.HireAgain.TapPremiumPack.FREE_WRESTLER_ID);
+	}
+
+	[Fact]
+	public void TheHireFinalGuideHiresThePremiumPacksWrestlerInTheLastSlot()
+	{
+		Start(3);
+		Play(HireFinalGuide.instance, 3, GuideSteps.HireFinal.TapPremiumPack.FREE_WRESTLER_ID);
+	}
+}
