@@ -1,8 +1,4 @@
-using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using IdleEngine.Guides;
 using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,20 +6,6 @@ using Xunit;
 
 public class GuidesGameplayTests
 {
-	// A game past its first tutorial, every guide finished but the ones played, the named tutorial switched on in the data folder's config.
-	static GameController Begin(string on, params Type[] play)
-	{
-		string data = Game.NewDataPath();
-		Directory.CreateDirectory(data);
-		if (on != null) File.WriteAllText(Path.Combine(data, "config-prodstaging-5-2026-01-01T00-00-00.json"), File.ReadAllText(GuidesTests.Config()).Replace("\"" + on + "_tutorial_enabled\": false", "\"" + on + "_tutorial_enabled\": true"));
-		Game.Start(data);
-		GameController gc = GuidesTests.MainGui();
-		gc.revealCardDialog.gameObject.SetActive(false);
-		foreach (Type guide in typeof(GuideManager).Assembly.GetTypes().Where(g => g.BaseType != null && g.BaseType.IsGenericType && g.BaseType.GetGenericTypeDefinition() == typeof(GuidedGameplay<>) && !play.Contains(g)))
-			guide.GetMethod("GuideFinish").Invoke(typeof(Singleton<>).MakeGenericType(guide).GetProperty("instance").GetValue(null), new object[] { false });
-		return gc;
-	}
-
 	// A scene object the guides find by the key its GuideComponentRegister gives, a button doing what the scene wires it to.
 	static Button Registered(string key, Transform parent, UnityEngine.Events.UnityAction click = null)
 	{
@@ -43,17 +25,10 @@ public class GuidesGameplayTests
 		Assert.Equal(at + 1, guide.CurrentStepIndex());
 	}
 
-	// The circuit-complete animation's placeholders, for GuidesTests.FinishCircuit.
-	static void CircuitScene()
-	{
-		Host.FillBlanks(GuidesTests.CircuitAnimation(), GuidesTests.CircuitAnimation().transform);
-		foreach (Text text in GuidesTests.CircuitAnimation().GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
-	}
-
 	[Fact]
 	public void TeammateKnockoutGuide_TwoMessagesTappedThrough()
 	{
-		Begin("teammate_knockedout", typeof(TeammateKnockoutGuide));
+		GuidesTests.Begin("teammate_knockedout", typeof(TeammateKnockoutGuide));
 		Host.Play("press hire");
 		Singleton<OpponentManager>.instance.WarpToStage(5);
 		Game.Wait(2);
@@ -70,16 +45,14 @@ public class GuidesGameplayTests
 	[Fact]
 	public void JeritronGuide_TheIconTappedOpensTheDialog()
 	{
-		GameController gc = Begin("jeritron", typeof(JeritronGuide));
-		CircuitScene();
-		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gc.jeritronDialog = new AsyncDialog(), "Prefabs/JeritronDialog");
-		typeof(DialogManager).GetField("_emptyGenericDialog", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(DialogManager.instance, GuidesTests.Part<GenericDialog>(gc.dialogCanvas.transform, null, true, GuidesTests.Dialog));
-		DialogManager.instance.genericDialog.SetDialogVisible(false);
-		Resources.Register("Prefabs/JeritronDialog", new GameObject("JeritronDialog", typeof(RectTransform)));
+		GameController gc = GuidesTests.Begin("jeritron", typeof(JeritronGuide));
+		GuidesTests.CircuitScene();
+		gc.jeritronDialog = MainGuiTests.Async("Prefabs/JeritronDialog");
+		GuidesTests.SceneDialog(gc);
 		JeritronIcon icon = GuidesTests.Part<JeritronIcon>(gc.hudCanvas.transform, null, true, j => {
 			GuidesTests.Part<Button>(j.transform).onClick.AddListener(j.OnClick);
-			((Text)typeof(JeritronIcon).GetField("timerText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(j)).gameObject.AddComponent<I2.Loc.Localize>();
-			typeof(JeritronIcon).GetField("staticSprites", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(j, new System.Collections.Generic.List<Sprite> { Sprite.Create(null, default, default) });
+			MainGuiTests.Field<Text>(j, "timerText").gameObject.AddComponent<I2.Loc.Localize>();
+			MainGuiTests.Set(j, "staticSprites", new System.Collections.Generic.List<Sprite> { Sprite.Create(null, default, default) });
 		});
 		Singleton<OpponentManager>.instance.WarpToStage(ConfigManager.instance.JeritronTutorialStage);
 		GuidesTests.FinishCircuit();
@@ -97,8 +70,8 @@ public class GuidesGameplayTests
 	[Fact]
 	public void CircuitsGuideAndCircuitsFinalGuide_TheListButtonTappedOpensTheRewards()
 	{
-		GameController gc = Begin(null, typeof(CircuitsGuide), typeof(CircuitsFinalGuide));
-		CircuitScene();
+		GameController gc = GuidesTests.Begin(null, typeof(CircuitsGuide), typeof(CircuitsFinalGuide));
+		GuidesTests.CircuitScene();
 		Button list = Registered("CircuitsListButton", gc.hudCanvas.transform, () => gc.CircuitsRewardsListingDialog.SetDialogVisible(true));
 		Singleton<OpponentManager>.instance.WarpToStage(5);
 		Game.Wait(2);
@@ -124,10 +97,10 @@ public class GuidesGameplayTests
 	[Fact]
 	public void PassiveSkillsGuide_LevelUpBuyTheSkillAndTapThrough()
 	{
-		Begin(null, typeof(PassiveSkillsGuide));
+		GuidesTests.Begin(null, typeof(PassiveSkillsGuide));
 		PlayerPanel card = (PlayerPanel)GuideManager.instance.ComponentForKey("PlayerCard");
 		GuidesTests.Part<AlliedCombatantLevelButton>(card.transform, null, false, b => {
-			typeof(AlliedCombatantLevelButton).GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(b, card);
+			MainGuiTests.Set(b, "owner", card);
 			Host.FillBlanks(b, b.transform);
 		});
 		Singleton<OpponentManager>.instance.WarpToStage(ConfigManager.instance.PassiveSkillTutorialStage);
@@ -154,15 +127,14 @@ public class GuidesGameplayTests
 	[Fact]
 	public void ObjectivesGuide_TheAchievementsButtonTappedOpensTheGoals()
 	{
-		GameController gc = Begin(null, typeof(ObjectivesGuide));
+		GameController gc = GuidesTests.Begin(null, typeof(ObjectivesGuide));
 		GameObject goals = GuidesTests.Part<RectTransform>(gc.dialogCanvas.transform, "GoalsDialog", true, d => d.gameObject.AddComponent<GuideComponentRegister>().RegistryKey = "GoalsDialog").gameObject;
 		goals.SetActive(false);
 		Registered("TopHUDButtons", gc.hudCanvas.transform);
 		Button achievements = Registered("AchievementsButton", gc.hudCanvas.transform, () => goals.SetActive(true));
-		OpponentManager stages = Singleton<OpponentManager>.instance;
-		stages.WarpToStage(ConfigManager.instance.ObjectivesTutorialStage);
+		Singleton<OpponentManager>.instance.WarpToStage(ConfigManager.instance.ObjectivesTutorialStage);
 		Game.Wait(2);
-		for (int i = 0; i < 10 && GuideManager.instance.ActiveGuide == null; i++) { stages.KnockoutOpponent(0, 0); Game.Wait(1.2f); }
+		GuidesTests.KnockoutsUntilAGuideStarts();
 		Assert.Equal("ObjectivesGuide", GuideManager.instance.ActiveGuide);
 		Assert.Equal(0, ObjectivesGuide.instance.CurrentStepIndex());
 		Assert.True(CombatManager.instance.CombatPaused);
@@ -175,7 +147,7 @@ public class GuidesGameplayTests
 	[Fact]
 	public void BossOnlyGuide_AfterPrestigesTheFightBossButtonTappedStartsTheBoss()
 	{
-		GameController gc = Begin("boss_only", typeof(BossOnlyGuide));
+		GameController gc = GuidesTests.Begin("boss_only", typeof(BossOnlyGuide));
 		FightBossButton boss = GuidesTests.Part<FightBossButton>(gc.hudCanvas.transform, null, true, b => GuidesTests.Part<I2.Loc.Localize>(b.transform));
 		boss.GetComponent<Button>().onClick.AddListener(boss.OnClick);
 		for (int i = 0; i < ConfigManager.instance.BossOnlyTutorialPrestigeCount; i++) gc.PrestigeActions();

@@ -13,24 +13,22 @@ public class GuidesHireTests
 	static Button[] tabs;
 	static TeammatesTab team;
 
-	static void Localized(Component part) { foreach (Text text in part.GetComponentsInChildren<Text>(true)) { text.gameObject.AddComponent<Localize>(); text.gameObject.AddComponent<LocalizationParamsManager>(); } }
-
 	// A card as the prefab holds it: its art, its hire, select and swap buttons (the hire button's press wired as the prefab wires it).
 	static void Card(TeammatePanel card)
 	{
-		new GameObject("Background", typeof(RectTransform), typeof(Image), typeof(AlliedCombatantBackground)).transform.SetParent(GuidesTests.Part<AlliedCombatantImage>(card.transform).transform, false);
+		GuidesTests.CardArt(card.transform);
 		TeammateHireButton hire = GuidesTests.Part<TeammateHireButton>(card.transform);
 		hire.GetComponent<Button>().onClick.AddListener(hire.OnClick);
 		GuidesTests.Part<TeammateSelectButton>(card.transform);
 		GuidesTests.Part<TeammateSelectForSwapButton>(card.transform);
-		Localized(card);
+		GuidesTests.Localized(card);
 	}
 
 	// A pack button's prefab: the cell holding the button, its texts localized.
 	static GameObject PackButton<T>() where T : CardPackButton
 	{
 		GameObject cell = new GameObject(typeof(T).Name + "Cell", typeof(RectTransform));
-		GuidesTests.Part<T>(cell.transform, null, true, b => { MainGuiTests.Set(b, "buyButton", b.gameObject.AddComponent<Button>()); Localized(b); });
+		GuidesTests.Part<T>(cell.transform, null, true, b => { MainGuiTests.Set(b, "buyButton", b.gameObject.AddComponent<Button>()); GuidesTests.Localized(b); });
 		return cell;
 	}
 
@@ -40,7 +38,7 @@ public class GuidesHireTests
 		Game.Start();
 		ReusablePrefabContainer.ClearStatic(); // as the game's ClearScene does: the card prefab of an earlier game is gone
 		RevealCardDialog reveal = GuidesTests.MainGui().revealCardDialog;
-		Transform skip = ((Button)typeof(RevealCardDialog).GetField("skipButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reveal)).transform;
+		Transform skip = MainGuiTests.Field<Button>(reveal, "skipButton").transform;
 		skip.SetParent(GuidesTests.Part<RectTransform>(reveal.transform, "SkipArea"), false); // the skip button's own area, which a one-card pack hides
 		reveal.gameObject.SetActive(false);
 		for (int i = 0; i < hired; i++) Host.Play("press hire");
@@ -61,28 +59,28 @@ public class GuidesHireTests
 			MainGuiTests.Set(d, "packNameContainer", GuidesTests.Part<CardPackNameContainer>(d.transform));
 			MainGuiTests.Set(d, "bundlePreviewContainer", GuidesTests.Part<BundlePreviewContainer>(d.transform));
 			MainGuiTests.Fill(d);
-			Localized(d);
+			GuidesTests.Localized(d);
 		});
 		packs.SetPacks(new[] { "card_pack.free_pack", "card_pack.basic" }.Select(id => InventoryManager.instance.packages[id]).ToList());
 		foreach (CardPackButton pack in packs.GetComponentsInChildren<CardPackButton>())
 			pack.BuyButton.onClick.AddListener(() => typeof(CardPackButton).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pack, null));
 		team = GuidesTests.Part<TeammatesTab>(hud, null, true, t => {
-			((Image)typeof(TeammatesTab).GetField("previewPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(t)).gameObject.AddComponent<LocalizationParamsManager>();
+			MainGuiTests.Field<Image>(t, "previewPanel").gameObject.AddComponent<LocalizationParamsManager>();
 			GuidesTests.Part<TeamPowerCompareLabel>(t.transform, null, true, l => l.gameObject.AddComponent<Text>());
 			GuidesTests.Part<HirePanel>(t.transform, null, true, h => {
 				foreach (string stat in new[] { "lvlLabel", "pwrLabel", "dmgLabel", "hpLabel" })
-					MainGuiTests.Set(h, stat, GuidesTests.Part<SwapStat>(h.transform, stat, true, Localized));
+					MainGuiTests.Set(h, stat, GuidesTests.Part<SwapStat>(h.transform, stat, true, GuidesTests.Localized));
 				GuidesTests.Part<TeammatePanel>(h.transform, "Card", true, Card);
 				Transform row = GuidesTests.Part<HorizontalLayoutGroup>(h.transform).transform;
-				for (int i = 0; i < 2; i++) GuidesTests.Part<SwapTeammateButton>(row, "Swap" + i, true, s => { GuidesTests.Part<Button>(s.transform); Localized(s); });
+				for (int i = 0; i < 2; i++) GuidesTests.Part<SwapTeammateButton>(row, "Swap" + i, true, s => { GuidesTests.Part<Button>(s.transform); GuidesTests.Localized(s); });
 			});
 			SupportDeckPanel deck = GuidesTests.Part<SupportDeckPanel>(t.transform);
 			for (int slot = 0; slot < 4; slot++)
 				GuidesTests.Part<TeammatePanel>(deck.transform, "TeammateSlot" + (slot + 1), true, p => { MainGuiTests.Set(p, "_location", AlliedCombatantPanel.Location.TeammatesTabHired); MainGuiTests.Set(p, "_slot", slot); Card(p); });
 			ScrollRect scroll = GuidesTests.Part<ScrollRect>(t.transform, "Collection");
 			GuidesTests.Part<CardCollectionSection>(scroll.content, "Owned", true, c => {
-				Localized(c);
-				GameObject stars = (GameObject)typeof(CardCollectionSection).GetField("starBonusTextContainer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c);
+				GuidesTests.Localized(c);
+				GameObject stars = MainGuiTests.Field<GameObject>(c, "starBonusTextContainer");
 				GuidesTests.Part<Button>(stars.transform);
 				GuidesTests.Part<TextWithIcons>(stars.transform).gameObject.AddComponent<LocalizationParamsManager>();
 				TeammatePanel prefab = GuidesTests.Part<TeammatePanel>(null, "TeammatePanelPrefab", true, Card);
@@ -92,13 +90,7 @@ public class GuidesHireTests
 		team.hirePanel.gameObject.SetActive(false);
 		EngineLoop.Frame(1f / 30f);
 		gc.purchasePackDialog.gameObject.SetActive(false);
-		BottomMenu menu = SceneSingleton<BottomMenu>.instance;
-		GameObject[] panels = { null, team.gameObject, null, shop.gameObject };
-		tabs = Enumerable.Range(0, 4).Select(i => GuidesTests.Part<BottomMenuButton>(menu.transform, "Tab" + i, true, b => {
-			b.gameObject.AddComponent<Button>();
-			if (panels[i] != null) MainGuiTests.Set(b, "_panel", panels[i]);
-		}).GetComponent<Button>()).ToArray();
-		MainGuiTests.Set(menu, "tabs", menu.GetComponentsInChildren<BottomMenuButton>());
+		tabs = GuidesTests.Tabs(null, team.gameObject, null, shop.gameObject);
 		Singleton<OpponentManager>.instance.WarpToStage(5);
 		Game.Wait(2);
 		GuideManager.instance.GuideFinish();

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -9,30 +8,6 @@ using Xunit;
 
 public class GuidesPerkTests
 {
-	// The player past the first tutorial and every other guide but the ones given, in the MainGUI scene.
-	static GameController Start(params Type[] playing)
-	{
-		Game.Start();
-		GameController gc = GuidesTests.MainGui();
-		gc.revealCardDialog.gameObject.SetActive(false);
-		foreach (Type guide in typeof(GuideManager).Assembly.GetTypes().Where(g => g.BaseType != null && g.BaseType.IsGenericType && g.BaseType.GetGenericTypeDefinition() == typeof(IdleEngine.Guides.GuidedGameplay<>) && !playing.Contains(g)))
-			guide.GetMethod("GuideFinish").Invoke(typeof(Singleton<>).MakeGenericType(guide).GetProperty("instance").GetValue(null), new object[] { false });
-		return gc;
-	}
-
-	// The bottom menu's four tabs as the scene holds them, each opening its panel (a blank one where none is given), wired to the menu as its Start does.
-	static Button[] Tabs(params GameObject[] panels)
-	{
-		BottomMenu menu = SceneSingleton<BottomMenu>.instance;
-		Button[] tabs = Enumerable.Range(0, 4).Select(i => GuidesTests.Part<BottomMenuButton>(menu.transform, "Tab" + i, true, b => {
-			b.gameObject.AddComponent<Button>();
-			if (i < panels.Length && panels[i] != null) MainGuiTests.Set(b, "_panel", panels[i]);
-			b.OnTabClicked += menu.OnTabClicked;
-		}).GetComponent<Button>()).ToArray();
-		MainGuiTests.Set(menu, "tabs", menu.GetComponentsInChildren<BottomMenuButton>());
-		return tabs;
-	}
-
 	static GameObject Panel(string name)
 	{
 		GameObject panel = MainGuiTests.Child(name, GameController.instance.dialogCanvas.transform);
@@ -40,32 +15,16 @@ public class GuidesPerkTests
 		return panel;
 	}
 
-	// The scene's generic dialog, hidden, on the dialog canvas.
-	static void SceneDialog(GameController gc)
-	{
-		MainGuiTests.Set(DialogManager.instance, "_emptyGenericDialog", GuidesTests.Part<GenericDialog>(gc.dialogCanvas.transform, null, true, GuidesTests.Dialog));
-		DialogManager.instance.genericDialog.SetDialogVisible(false);
-	}
-
 	// A perk collection making its perk panels from their prefab; with no parent, a prefab itself.
 	static PerkCollection Perks(Transform parent)
 	{
-		GuidesTests.Prefab<PerkPanel>("PerkPanel", p => Localized(Field<Component>(p, "lockedText")));
+		GuidesTests.Prefab<PerkPanel>("PerkPanel", p => GuidesTests.Localized(MainGuiTests.Field<Component>(p, "lockedText")));
 		PerkCollection perks = GuidesTests.Part<PerkCollection>(parent, "PerkCollection", true, c => {
 			MainGuiTests.Set(c, "perkPanelPrefab", Resources.Load<GameObject>("Prefabs/PerkPanel").GetComponent<PerkPanel>());
-			Localized(Field<Component>(c, "headerText"));
+			GuidesTests.Localized(MainGuiTests.Field<Component>(c, "headerText"));
 		});
 		if (parent == null) { Resources.Register("Prefabs/PerkCollection", perks.gameObject); perks.gameObject.SetActive(true); }
 		return perks;
-	}
-
-	static void Localized(Component text) { text.gameObject.AddComponent<I2.Loc.Localize>(); text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>(); }
-
-	static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
-
-	static void KnockoutsUntilAGuideStarts()
-	{
-		for (int i = 0; i < 10 && GuideManager.instance.ActiveGuide == null; i++) { Singleton<OpponentManager>.instance.KnockoutOpponent(0, 0); Game.Wait(1.2f); }
 	}
 
 	// Plays the guide's step at as the player does, and sees the guide move on.
@@ -80,13 +39,13 @@ public class GuidesPerkTests
 	[Fact]
 	public void PerkGuideCollectsFreePerkPointsAndTakesTheSuperstarPath_WhoseGuideLevelsTheDamagePerkTwice()
 	{
-		GameController gc = Start(typeof(PerkGuide), typeof(PerkGuideUpgradeSuperstar));
+		GameController gc = GuidesTests.Begin(null, typeof(PerkGuide), typeof(PerkGuideUpgradeSuperstar));
 		// The shop tab: its free perk points item and perk point counter.
 		GameObject shopTab = Panel("ShopTab"), wrestlerTab = Panel("WrestlerTab");
 		ShopPanel shop = GuidesTests.Part<ShopPanel>(shopTab.transform);
 		GuidesTests.Part<PerkPointContainer>(shop.transform, null, false, c => { GuidesTests.Part<Image>(c.transform); GuidesTests.Part<Image>(c.transform); });
 		BoostItemPanel free = GuidesTests.Part<BoostItemPanel>(GuidesTests.Part<RectTransform>(shop.transform, "FreePerkPointsItem"), null, true, b => b.boostItemType = BoostItemPanel.BoostItemType.PerkPointsFree);
-		Field<Button>(free, "buyButton").onClick.AddListener(free.BuyButtonClicked);
+		MainGuiTests.Field<Button>(free, "buyButton").onClick.AddListener(free.BuyButtonClicked);
 		// The wrestler tab's inner tabs, perks second; its perks panel scrolls the perk collections.
 		Transform row = MainGuiTests.Child("Buttons", wrestlerTab.transform).transform;
 		WrestlerTabButton[] inner = new[] { "Prestige", "Perks" }.Select(tab => GuidesTests.Part<WrestlerTabButton>(row, tab + "Tab", false, t => {
@@ -94,41 +53,36 @@ public class GuidesPerkTests
 			MainGuiTests.Child("Label", t.transform, typeof(Text), typeof(Shadow));
 			MainGuiTests.Set(t, "_panel", MainGuiTests.Child(tab + "Panel", wrestlerTab.transform));
 		})).ToArray();
-		GameObject perksPanel = Field<GameObject>(inner[1], "_panel");
+		GameObject perksPanel = MainGuiTests.Field<GameObject>(inner[1], "_panel");
 		inner[1].gameObject.AddComponent<GuideComponentRegister>().RegistryKey = "SuperstarTabPerksTabButton";
 		perksPanel.AddComponent<GuideComponentRegister>().RegistryKey = "SuperstarTabPerksPanel";
 		GuidesTests.Part<PerksScroll>(perksPanel.transform, null, true, s => {
 			MainGuiTests.Set(s, "perkCollectionPrefab", Perks(null));
-			Localized(Field<Component>(s, "levelCapText"));
+			GuidesTests.Localized(MainGuiTests.Field<Component>(s, "levelCapText"));
 			GuidesTests.Part<ScrollRect>(s.transform, null, true, r => r.content = GuidesTests.Part<RectTransform>(r.transform, "Content", true, c => c.gameObject.AddComponent<GuideComponentRegister>().RegistryKey = "SuperstarTabPerkPanelScroll"));
 		});
-		Button[] tabs = Tabs(wrestlerTab, null, null, shopTab);
+		Button[] tabs = GuidesTests.Tabs(wrestlerTab, null, null, shopTab);
 		// The path dialog, shown in the generic dialog.
-		SceneDialog(gc);
-		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gc.PerkGuideChoosePathDialog = new AsyncDialog(), "Prefabs/PerkGuideChoosePath");
+		GuidesTests.SceneDialog(gc);
+		MainGuiTests.Set(gc.PerkGuideChoosePathDialog = new AsyncDialog(), "_resourcePath", "Prefabs/PerkGuideChoosePath");
 		GuidesTests.Prefab<PerkGuideChoosePathUI>("PerkGuideChoosePath", u => {
 			MainGuiTests.Set(u, "ParamsToReplaceBR", new I2.Loc.LocalizationParamsManager[0]);
-			MainGuiTests.Set(u, "characterDialog", GuidesTests.Part<CharacterDialog>(u.transform, null, true, d => {
-				d.possibleSprites = new[] { Sprite.Create(null, default, default), Sprite.Create(null, default, default) };
-				d.HeaderText.gameObject.AddComponent<I2.Loc.Localize>();
-				d.ContinueText.gameObject.AddComponent<CanvasGroup>();
-			}));
+			MainGuiTests.Set(u, "characterDialog", GuidesTests.Part<CharacterDialog>(u.transform, null, true, GuidesTests.Speaker));
 		});
 		// A boss past the perk tutorial's stage starts the guide.
-		Host.FillBlanks(GuidesTests.CircuitAnimation(), GuidesTests.CircuitAnimation().transform);
-		foreach (Text text in GuidesTests.CircuitAnimation().GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+		GuidesTests.CircuitScene();
 		GuideManager.instance.SetComponentForKey("CircuitsListButton", GuidesTests.Part<RectTransform>(gc.hudCanvas.transform, "CircuitsListButton").gameObject);
 		Singleton<OpponentManager>.instance.WarpToStage(28);
 		GuidesTests.FinishCircuit();
-		KnockoutsUntilAGuideStarts();
+		GuidesTests.KnockoutsUntilAGuideStarts();
 		Assert.Equal("PerkGuide", GuideManager.instance.ActiveGuide);
 		PerkGuide perk = PerkGuide.instance;
 		Step(perk, 0, () => GuidesTests.Tap(tabs[(int)BottomMenu.Tab.Shop]));
-		Step(perk, 1, () => GuidesTests.Tap(Field<Button>(GuideManager.instance.ComponentForKey("FreePerkPoints"), "buyButton")));
+		Step(perk, 1, () => GuidesTests.Tap(MainGuiTests.Field<Button>(GuideManager.instance.ComponentForKey("FreePerkPoints"), "buyButton")));
 		Step(perk, 2, () => gc.PerkGuideChoosePathDialog.gameObject.GetComponent<PerkGuideChoosePathUI>().SuperstarSelected()); // as its Superstar button does
 		Assert.True(perk.HasGuideFinished());
 		Assert.Equal(PerkManager.PERK_GUIDE_PATH_SELECTION.Superstar, PerkManager.instance.PerkGuidePathSelection);
-		KnockoutsUntilAGuideStarts();
+		GuidesTests.KnockoutsUntilAGuideStarts();
 		Assert.Equal("PerkGuideUpgradeSuperstar", GuideManager.instance.ActiveGuide);
 		PerkGuideUpgradeSuperstar superstar = PerkGuideUpgradeSuperstar.instance;
 		Step(superstar, 0, () => GuidesTests.Tap(tabs[(int)BottomMenu.Tab.Player]));
@@ -145,11 +99,11 @@ public class GuidesPerkTests
 	[Fact]
 	public void OnTheTeammatePathItsGuideOpensKofisDetailsAndLevelsHisPerkTwice()
 	{
-		GameController gc = Start(typeof(PerkGuideUpgradeTeammate));
+		GameController gc = GuidesTests.Begin(null, typeof(PerkGuideUpgradeTeammate));
 		IdleEngine.Models.Teammate kofi = Singleton<TeammateManager>.instance.TeammateForIdentifier("kofi_kingston");
 		Singleton<TeammateManager>.instance.UnlockTeammate(kofi); // as his card from a pack does
 		Singleton<CombatManager>.instance.HireTeammate(kofi, 0);
-		SceneDialog(gc);
+		GuidesTests.SceneDialog(gc);
 		// The teammates tab: the support deck with Kofi's card in the first slot, its glow holding the info button; the card collection, hire panel and preview.
 		GameObject teammatesTab = Panel("TeammatesTab");
 		GuidesTests.Part<ScrollRect>(teammatesTab.transform, null, true, r => GuidesTests.Part<CardCollectionContainer>(r.content = GuidesTests.Part<RectTransform>(r.transform)).gameObject.SetActive(false));
@@ -173,20 +127,20 @@ public class GuidesPerkTests
 		});
 		TeammatesTab tab = teammatesTab.AddComponent<TeammatesTab>();
 		Host.FillBlanks(tab, teammatesTab.transform);
-		Localized(Field<Image>(tab, "previewPanel").gameObject.AddComponent<Text>());
-		Button[] tabs = Tabs(null, teammatesTab);
+		GuidesTests.Localized(MainGuiTests.Field<Image>(tab, "previewPanel").gameObject.AddComponent<Text>());
+		Button[] tabs = GuidesTests.Tabs(null, teammatesTab);
 		// The superstar detail dialog: its perk collection down its scroll.
-		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gc.superstarDetailDialog = new AsyncDialog(), "Prefabs/SuperstarDetail");
+		MainGuiTests.Set(gc.superstarDetailDialog = new AsyncDialog(), "_resourcePath", "Prefabs/SuperstarDetail");
 		GuidesTests.Prefab<SuperstarDetailDialog>("SuperstarDetail", d => {
 			MainGuiTests.Set(d, "_teammatePanels", new TeammatePanel[0]);
-			Localized(Field<Component>(d, "levelCapText"));
+			GuidesTests.Localized(MainGuiTests.Field<Component>(d, "levelCapText"));
 			SwipeableScrollRect scroll = GuidesTests.Part<SwipeableScrollRect>(d.transform, null, true, r => r.content = GuidesTests.Part<RectTransform>(r.transform));
 			MainGuiTests.Set(d, "_scrollRect", scroll);
 			MainGuiTests.Set(d, "_perkCollection", Perks(scroll.content));
 			d.GetComponentInChildren<PerkCollection>(true).transform.localPosition = new Vector3(0, -400); // below the card, as the layout puts it
 		});
 		Singleton<PerkManager>.instance.SetPerkGuidePathSelection(PerkManager.PERK_GUIDE_PATH_SELECTION.Teammate); // as the path dialog's Teammates button does
-		KnockoutsUntilAGuideStarts();
+		GuidesTests.KnockoutsUntilAGuideStarts();
 		Assert.Equal("PerkGuideUpgradeTeammate", GuideManager.instance.ActiveGuide);
 		PerkGuideUpgradeTeammate guide = PerkGuideUpgradeTeammate.instance;
 		Step(guide, 0, () => GuidesTests.Tap(tabs[(int)BottomMenu.Tab.Teammates]));
@@ -204,21 +158,13 @@ public class GuidesPerkTests
 	[Fact]
 	public void AfterAPrestigeWithBothPerkPathsPlayedThePostPerkGuideHasItsWord()
 	{
-		GameController gc = Start(typeof(PostPerkGuide));
+		GameController gc = GuidesTests.Begin(null, typeof(PostPerkGuide));
 		Singleton<InventoryManager>.instance.ChangeInventory("fake_stages", 101, false);
-		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gc.chooseTypeDialog = new AsyncDialog(), "Prefabs/ChooseType");
-		GuidesTests.Prefab<ChooseTypeDialog>("ChooseType", d => {
-			var types = ConfigManager.instance.GetAllCombatantTypes().Select(t => t.Identifier).ToList();
-			MainGuiTests.Set(d, "combatantTypes", types);
-			MainGuiTests.Set(d, "typeButtons", types.Select(t => GuidesTests.Part<Button>(d.transform, t, true, b => { b.gameObject.AddComponent<Animator>(); GuidesTests.Part<Image>(b.transform, "Selected"); })).ToList());
-		});
-		Host.FillBlanks(gc.postPrestigeDialog, gc.postPrestigeDialog.transform);
-		foreach (Text text in gc.postPrestigeDialog.GetComponentsInChildren<Text>(true)) Localized(text);
-		gc.postPrestigeDialog.gameObject.AddComponent<CanvasGroup>();
+		GuidesTests.PrestigeScene(gc);
 		gc.Prestige();
 		Game.Wait(10);
 		Assert.True(Singleton<PlayerManager>.instance.HasPrestiged());
-		KnockoutsUntilAGuideStarts();
+		GuidesTests.KnockoutsUntilAGuideStarts();
 		Assert.Equal("PostPerkGuide", GuideManager.instance.ActiveGuide);
 		Step(PostPerkGuide.instance, 0, GuidesTests.TapTheBlocker);
 		Assert.True(PostPerkGuide.instance.HasGuideFinished());

@@ -35,13 +35,35 @@ public class GuidesTests
 		part.gameObject.SetActive(true);
 	}
 
+	// A dialog frame as the scene holds it: its panel with a CanvasGroup, its title with its text.
 	internal static void Dialog(GenericDialog dialog)
 	{
 		Host.FillBlanks(dialog, dialog.transform);
 		((GameObject)typeof(GenericDialog).GetField("dialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).AddComponent<CanvasGroup>();
+		Component title = MainGuiTests.Field<Component>(dialog, "title");
+		if (title.GetComponent<Text>() == null) title.gameObject.AddComponent<Text>();
 	}
 
-	static void CardArt(Transform card) => new GameObject("Background", typeof(RectTransform), typeof(Image), typeof(AlliedCombatantBackground)).transform.SetParent(Part<AlliedCombatantImage>(card).transform, false);
+	// The scene's generic dialog, hidden, on the dialog canvas.
+	internal static void SceneDialog(GameController gc)
+	{
+		MainGuiTests.Set(DialogManager.instance, "_emptyGenericDialog", Part<GenericDialog>(gc.dialogCanvas.transform, null, true, Dialog));
+		DialogManager.instance.genericDialog.SetDialogVisible(false);
+	}
+
+	internal static void Localized(Component part)
+	{
+		foreach (Text text in part.GetComponentsInChildren<Text>(true)) { text.gameObject.AddComponent<I2.Loc.Localize>(); text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>(); }
+	}
+
+	internal static void Speaker(CharacterDialog d)
+	{
+		d.possibleSprites = new[] { Sprite.Create(null, default, default), Sprite.Create(null, default, default) };
+		d.HeaderText.gameObject.AddComponent<I2.Loc.Localize>();
+		d.ContinueText.gameObject.AddComponent<CanvasGroup>();
+	}
+
+	internal static void CardArt(Transform card) => new GameObject("Background", typeof(RectTransform), typeof(Image), typeof(AlliedCombatantBackground)).transform.SetParent(Part<AlliedCombatantImage>(card).transform, false);
 
 	// What the MainGUI scene and the FTUE prefabs give the guides, as blank placeholders, then the scene's GameController starts.
 	internal static GameController MainGui(Action scene = null)
@@ -53,11 +75,7 @@ public class GuidesTests
 		foreach (string currency in new[] { "Gold3D", "Cash3D", "EventToken3D", "PerkPoint3D", "Shard3D" })
 			Prefab<FloatingCurrency>("Currency/" + currency);
 		foreach (string side in new[] { "Left", "Right" })
-			Prefab<CharacterDialog>("FTUE/" + side + "CharacterDialog", d => {
-				d.possibleSprites = new[] { Sprite.Create(null, default, default), Sprite.Create(null, default, default) };
-				d.HeaderText.gameObject.AddComponent<I2.Loc.Localize>();
-				d.ContinueText.gameObject.AddComponent<CanvasGroup>();
-			});
+			Prefab<CharacterDialog>("FTUE/" + side + "CharacterDialog", Speaker);
 		GameObject sound = new GameObject("AudioManager");
 		sound.SetActive(false);
 		for (int i = 0; i < 8; i++) sound.AddComponent<AudioSource>();
@@ -117,7 +135,7 @@ public class GuidesTests
 		if (wrestler.GetComponentInChildren<AlliedCombatantImage>(true) == null) CardArt(wrestler.transform);
 		Dialog(SceneSingleton<DialogManager>.instance.genericDialog);
 		gc.notifPromptDialog = new AsyncDialog();
-		typeof(AsyncDialog).GetField("_resourcePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gc.notifPromptDialog, "Prefabs/NotifPrompt");
+		MainGuiTests.Set(gc.notifPromptDialog, "_resourcePath", "Prefabs/NotifPrompt");
 		Prefab<NotificationPromptDialog>("NotifPrompt");
 		Part<EventSystem>(gui);
 		Part<CashContainer>(gc.hudCanvas.transform);
@@ -250,5 +268,65 @@ public class GuidesTests
 			if (gc.revealCardDialog.isActiveAndEnabled) { Tap(gc.revealCardDialog.GetComponentsInChildren<Button>().First(b => b.name == "invisibutton")); Game.Wait(1); gc.revealCardDialog.CollectButtonPressed(); }
 			if (gc.CircuitsRewardsListingDialog.IsVisible()) gc.CircuitsRewardsListingDialog.SetDialogVisible(false);
 		}
+	}
+
+	// Every guide finished but the ones given.
+	internal static void FinishGuidesBut(params Type[] playing)
+	{
+		foreach (Type guide in typeof(GuideManager).Assembly.GetTypes().Where(g => g.BaseType != null && g.BaseType.IsGenericType && g.BaseType.GetGenericTypeDefinition() == typeof(IdleEngine.Guides.GuidedGameplay<>) && !playing.Contains(g)))
+			guide.GetMethod("GuideFinish").Invoke(typeof(Singleton<>).MakeGenericType(guide).GetProperty("instance").GetValue(null), new object[] { false });
+	}
+
+	// A game past its first tutorial in the MainGUI scene, every guide finished but the ones played, the named tutorial switched on in the data folder's config.
+	internal static GameController Begin(string on, params Type[] play)
+	{
+		string data = Game.NewDataPath();
+		System.IO.Directory.CreateDirectory(data);
+		if (on != null) System.IO.File.WriteAllText(System.IO.Path.Combine(data, "config-prodstaging-5-2026-01-01T00-00-00.json"), System.IO.File.ReadAllText(Config()).Replace("\"" + on + "_tutorial_enabled\": false", "\"" + on + "_tutorial_enabled\": true"));
+		Game.Start(data);
+		GameController gc = MainGui();
+		gc.revealCardDialog.gameObject.SetActive(false);
+		FinishGuidesBut(play);
+		return gc;
+	}
+
+	// The bottom menu's four tabs as the scene holds them, each opening its panel (a blank one where none is given), wired to the menu as its Start does.
+	internal static Button[] Tabs(params GameObject[] panels)
+	{
+		BottomMenu menu = SceneSingleton<BottomMenu>.instance;
+		Button[] tabs = Enumerable.Range(0, 4).Select(i => Part<BottomMenuButton>(menu.transform, "Tab" + i, true, b => {
+			b.gameObject.AddComponent<Button>();
+			if (i < panels.Length && panels[i] != null) MainGuiTests.Set(b, "_panel", panels[i]);
+			b.OnTabClicked += menu.OnTabClicked;
+		}).GetComponent<Button>()).ToArray();
+		MainGuiTests.Set(menu, "tabs", menu.GetComponentsInChildren<BottomMenuButton>());
+		return tabs;
+	}
+
+	internal static void KnockoutsUntilAGuideStarts()
+	{
+		for (int i = 0; i < 10 && GuideManager.instance.ActiveGuide == null; i++) { Singleton<OpponentManager>.instance.KnockoutOpponent(0, 0); Game.Wait(1.2f); }
+	}
+
+	// The circuit-complete animation's placeholders, for FinishCircuit.
+	internal static void CircuitScene()
+	{
+		Host.FillBlanks(CircuitAnimation(), CircuitAnimation().transform);
+		foreach (Text text in CircuitAnimation().GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+	}
+
+	// What a prestige shows after its sequence: the type choice as its prefab holds it, then the post-prestige dialog.
+	internal static void PrestigeScene(GameController gc)
+	{
+		gc.chooseTypeDialog = new AsyncDialog();
+		MainGuiTests.Set(gc.chooseTypeDialog, "_resourcePath", "Prefabs/ChooseType");
+		Prefab<ChooseTypeDialog>("ChooseType", d => {
+			var types = ConfigManager.instance.GetAllCombatantTypes().Select(t => t.Identifier).ToList();
+			MainGuiTests.Set(d, "combatantTypes", types);
+			MainGuiTests.Set(d, "typeButtons", types.Select(t => Part<Button>(d.transform, t, false, b => { b.gameObject.AddComponent<Animator>(); Part<Image>(b.transform, "Selected"); })).ToList());
+		});
+		Host.FillBlanks(gc.postPrestigeDialog, gc.postPrestigeDialog.transform);
+		Localized(gc.postPrestigeDialog);
+		gc.postPrestigeDialog.gameObject.AddComponent<CanvasGroup>();
 	}
 }

@@ -11,6 +11,7 @@ public class MainGuiTests
 {
 	internal static void Fill(MonoBehaviour part) { Host.FillBlanks(part, part.transform); }
 	internal static void Set(object owner, string field, object value) { owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(owner, value); }
+	internal static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
 
 	// A dialog of the MainGUI scene: hidden, its panel with a CanvasGroup, its title.
 	internal static GenericDialog Dialog(string name)
@@ -33,7 +34,7 @@ public class MainGuiTests
 	}
 
 	// An AsyncDialog as the scene sets it: the path of its content prefab.
-	static AsyncDialog Async(string path, GameObject content = null)
+	internal static AsyncDialog Async(string path, GameObject content = null)
 	{
 		AsyncDialog dialog = new AsyncDialog();
 		Set(dialog, "_resourcePath", path);
@@ -47,9 +48,7 @@ public class MainGuiTests
 		Game.Start();
 		Host.Play("press hire");
 		OpponentManager.instance.ResetProgress();
-		foreach (Type guide in typeof(GuideManager).Assembly.GetTypes())
-			if (guide.BaseType != null && guide.BaseType.IsGenericType && guide.BaseType.GetGenericTypeDefinition() == typeof(IdleEngine.Guides.GuidedGameplay<>) && guide != typeof(GuideManager))
-				guide.GetMethod("GuideFinish").Invoke(typeof(Singleton<>).MakeGenericType(guide).GetProperty("instance").GetValue(null), new object[] { false });
+		GuidesTests.FinishGuidesBut(typeof(GuideManager));
 		GameController gc = GameController.instance;
 		gc.screenBlocker.gameObject.SetActive(false);
 		Set(DialogManager.instance, "_emptyGenericDialog", Dialog("GenericDialog"));
