@@ -17,6 +17,7 @@ public static class Host
 	const float FrameTime = 1f / 30f;
 	static Dictionary<string, Button> buttons = new Dictionary<string, Button>();
 	static CombatTestScene scene;
+	static CircuitCompleteAnimation circuitScreen;
 
 	public static int Main(string[] args)
 	{
@@ -134,6 +135,7 @@ public static class Host
 		GameController controller = gui.AddComponent<GameController>();
 		FillBlanks(controller, gui.transform);
 		controller.enabled = false;
+		CircuitScreen(controller);
 		gui.SetActive(true);
 		new GameObject("EventSystem", typeof(EventSystem));
 		new GameObject("RingCamera", typeof(Camera), typeof(CameraShaker));
@@ -152,6 +154,63 @@ public static class Host
 		typeof(ClickReceiver).GetField("_clickAnimation", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(clickReceiver, Prefab("ClickAnimation", typeof(SkeletonAnimation)));
 		typeof(ClickReceiver).GetField("particlePrefabs", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(clickReceiver, new List<GameObject> { Prefab("TapParticles", typeof(ParticleSystem)) });
 		receiver.SetActive(true);
+	}
+
+	// The circuit-complete screen and the circuit rewards listing as the scene holds them, hidden: each amount's text in its own box, the
+	// texts taking parameters, the clip that the missing animation would play; and what the currency bursts take: the root canvas's
+	// scaler, blank currency prefabs, the scene's sprite manager.
+	static void CircuitScreen(GameController controller)
+	{
+		circuitScreen = ScenePart<CircuitCompleteAnimation>(controller.transform);
+		typeof(GameController).GetField("CircuitCompleteAnimation", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, circuitScreen);
+		foreach (Text text in circuitScreen.GetComponentsInChildren<Text>(true))
+		{
+			GameObject box = new GameObject(text.name + "Box", typeof(RectTransform));
+			box.transform.SetParent(circuitScreen.transform, false);
+			text.transform.SetParent(box.transform, false);
+			text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+		}
+		circuitScreen.gameObject.AddComponent<CircuitCompleteClip>();
+		controller.CircuitsRewardsListingDialog = ScenePart<GenericDialog>(controller.transform);
+		((GameObject)typeof(GenericDialog).GetField("dialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller.CircuitsRewardsListingDialog)).AddComponent<CanvasGroup>();
+		controller.GetComponent<DialogManager>().TrackDialog(controller.CircuitsRewardsListingDialog);
+		controller.rootCanvas.gameObject.AddComponent<CanvasScaler>();
+		typeof(GameController).GetField("mainCashContainer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, ScenePart<CashContainer>(controller.hudCanvas.transform));
+		foreach (string currency in new[] { "Gold3D", "Cash3D", "EventToken3D", "PerkPoint3D", "Shard3D" })
+		{
+			Placeholder<FloatingCurrency>("Prefabs/Currency/" + currency);
+		}
+		GameObject sprites = new GameObject("SpriteManager");
+		sprites.SetActive(false);
+		sprites.AddComponent<SpriteManager>().dynamicSprites = new List<Sprite>();
+		sprites.SetActive(true);
+		Placeholder<TapBlocker>("Prefabs/FTUE/TapBlocker");
+		foreach (string side in new[] { "Left", "Right" })
+		{
+			CharacterDialog speaker = Placeholder<CharacterDialog>("Prefabs/FTUE/" + side + "CharacterDialog");
+			speaker.possibleSprites = new[] { Sprite.Create(null, default, default), Sprite.Create(null, default, default) };
+			speaker.HeaderText.gameObject.AddComponent<I2.Loc.Localize>();
+			speaker.ContinueText.gameObject.AddComponent<CanvasGroup>();
+		}
+	}
+
+	static T Placeholder<T>(string path) where T : MonoBehaviour
+	{
+		T part = ScenePart<T>(null);
+		part.gameObject.AddComponent<CanvasGroup>();
+		Resources.Register(path, part.gameObject);
+		part.gameObject.SetActive(true);
+		return part;
+	}
+
+	static T ScenePart<T>(Transform parent) where T : MonoBehaviour
+	{
+		GameObject part = new GameObject(typeof(T).Name, typeof(RectTransform));
+		part.SetActive(false);
+		part.transform.SetParent(parent, false);
+		T component = part.AddComponent<T>();
+		FillBlanks(component, part.transform);
+		return component;
 	}
 
 	static GameObject Fighter<T>(string name) where T : MonoBehaviour
@@ -205,7 +264,7 @@ public static class Host
 		switch (words[0])
 		{
 			case "tap":
-				Input.FeedMouseClick(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+				Touch();
 				EngineLoop.Frame(FrameTime);
 				break;
 			case "press":
@@ -235,10 +294,39 @@ public static class Host
 		}
 	}
 
+	// A touch at the screen's centre lands on what is shown over the ring: an encounter's blocker (once it takes touches, a second after it
+	// shows), the circuit-complete screen, the circuit rewards listing (which it closes); else on the ring.
+	static void Touch()
+	{
+		GameController controller = GameController.instance;
+		TapBlocker blocker = GuideManager.instance.Blocker;
+		if (blocker != null && blocker.isActiveAndEnabled)
+		{
+			TimeSpan left = TimeSpan.FromSeconds(blocker.TapToContinueDelay + 0.05) - (DateTime.Now - blocker.TimeAdded);
+			if (left > TimeSpan.Zero)
+			{
+				System.Threading.Thread.Sleep(left);
+			}
+			blocker.OnClick();
+		}
+		else if (controller.CircuitCompletedAnimationShowing)
+		{
+			circuitScreen.OnClick();
+		}
+		else if (controller.CircuitsRewardsListingDialog.IsVisible())
+		{
+			controller.CircuitsRewardsListingDialog.SetDialogVisible(false);
+		}
+		else
+		{
+			Input.FeedMouseClick(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+		}
+	}
+
 	public static string Texts()
 	{
 		List<string> shown = new List<string>();
-		foreach (Text text in scene.GetComponentsInChildren<Text>(true))
+		foreach (Text text in scene.GetComponentsInChildren<Text>(true).Concat(circuitScreen.GetComponentsInChildren<Text>(true)).Concat(GameController.instance.dialogCanvas.GetComponentsInChildren<Text>(true)))
 		{
 			if (text.gameObject.activeInHierarchy && !string.IsNullOrEmpty(text.text))
 			{
@@ -321,5 +409,39 @@ public static class Host
 			label.transform.SetParent(blank.transform, false);
 		}
 		return component;
+	}
+}
+
+// The animator's part for the circuit-complete clip, which is missing: it raises the clip's events in turn, each reward waiting for the screen's tap.
+public class CircuitCompleteClip : MonoBehaviour
+{
+	void OnEnable()
+	{
+		StartCoroutine(Play(GetComponent<CircuitCompleteAnimation>(), GetComponentInChildren<Animator>(true)));
+	}
+
+	IEnumerator Play(CircuitCompleteAnimation screen, Animator animator)
+	{
+		foreach (string reward in new[] { "GoldReward", "PerkReward" })
+		{
+			yield return new WaitForSeconds(1f);
+			if (animator.GetBool(reward))
+			{
+				screen.SetAllowAnimClick();
+				while (!animator.GetBool("Clicked"))
+				{
+					yield return null;
+				}
+				if (reward == "GoldReward")
+				{
+					screen.PresentGoldCurrencyAnimation();
+				}
+				else
+				{
+					screen.PresentPerkCurrencyAnimation();
+				}
+			}
+		}
+		screen.TriggerCircuitAnimationComplete();
 	}
 }

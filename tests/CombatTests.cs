@@ -243,11 +243,6 @@ public class CombatTests
 	public void AnEncounterIsCalledOutThenFoughtAtItsStageAsAStrongerBoss()
 	{
 		Game.Start();
-		Part<TapBlocker>("Prefabs/FTUE/TapBlocker");
-		CharacterDialog dialog = Part<CharacterDialog>("Prefabs/FTUE/LeftCharacterDialog");
-		dialog.possibleSprites = new[] { Sprite.Create(null, default, default) };
-		dialog.HeaderText.gameObject.AddComponent<I2.Loc.Localize>();
-		dialog.ContinueText.gameObject.AddComponent<CanvasGroup>();
 		_ = Singleton<EncounterManager>.instance; // the MainGUI scene's; the host doesn't create it
 		Opponents.WarpToStage(8);
 		Game.Wait(2);

@@ -46,7 +46,6 @@ public class GuidesGameplayTests
 	public void JeritronGuide_TheIconTappedOpensTheDialog()
 	{
 		GameController gc = GuidesTests.Begin("jeritron", typeof(JeritronGuide));
-		GuidesTests.CircuitScene();
 		gc.jeritronDialog = MainGuiTests.Async("Prefabs/JeritronDialog");
 		GuidesTests.SceneDialog(gc);
 		JeritronIcon icon = GuidesTests.Part<JeritronIcon>(gc.hudCanvas.transform, null, true, j => {
@@ -71,7 +70,6 @@ public class GuidesGameplayTests
 	public void CircuitsGuideAndCircuitsFinalGuide_TheListButtonTappedOpensTheRewards()
 	{
 		GameController gc = GuidesTests.Begin(null, typeof(CircuitsGuide), typeof(CircuitsFinalGuide));
-		GuidesTests.CircuitScene();
 		Button list = Registered("CircuitsListButton", gc.hudCanvas.transform, () => gc.CircuitsRewardsListingDialog.SetDialogVisible(true));
 		Singleton<OpponentManager>.instance.WarpToStage(5);
 		Game.Wait(2);

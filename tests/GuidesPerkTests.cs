@@ -70,7 +70,6 @@ public class GuidesPerkTests
 			MainGuiTests.Set(u, "characterDialog", GuidesTests.Part<CharacterDialog>(u.transform, null, true, GuidesTests.Speaker));
 		});
 		// A boss past the perk tutorial's stage starts the guide.
-		GuidesTests.CircuitScene();
 		GuideManager.instance.SetComponentForKey("CircuitsListButton", GuidesTests.Part<RectTransform>(gc.hudCanvas.transform, "CircuitsListButton").gameObject);
 		Singleton<OpponentManager>.instance.WarpToStage(28);
 		GuidesTests.FinishCircuit();

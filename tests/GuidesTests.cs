@@ -68,14 +68,9 @@ public class GuidesTests
 	// What the MainGUI scene and the FTUE prefabs give the guides, as blank placeholders, then the scene's GameController starts.
 	internal static GameController MainGui(Action scene = null)
 	{
-		Prefab<TapBlocker>("FTUE/TapBlocker");
 		Prefab<TapFinger>("FTUE/TapFinger");
 		Prefab<TapArrow>("FTUE/TapArrow");
 		Prefab<OverlayWithCutout>("FTUE/SpotlightOverlay");
-		foreach (string currency in new[] { "Gold3D", "Cash3D", "EventToken3D", "PerkPoint3D", "Shard3D" })
-			Prefab<FloatingCurrency>("Currency/" + currency);
-		foreach (string side in new[] { "Left", "Right" })
-			Prefab<CharacterDialog>("FTUE/" + side + "CharacterDialog", Speaker);
 		GameObject sound = new GameObject("AudioManager");
 		sound.SetActive(false);
 		for (int i = 0; i < 8; i++) sound.AddComponent<AudioSource>();
@@ -306,13 +301,6 @@ public class GuidesTests
 	internal static void KnockoutsUntilAGuideStarts()
 	{
 		for (int i = 0; i < 10 && GuideManager.instance.ActiveGuide == null; i++) { Singleton<OpponentManager>.instance.KnockoutOpponent(0, 0); Game.Wait(1.2f); }
-	}
-
-	// The circuit-complete animation's placeholders, for FinishCircuit.
-	internal static void CircuitScene()
-	{
-		Host.FillBlanks(CircuitAnimation(), CircuitAnimation().transform);
-		foreach (Text text in CircuitAnimation().GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
 	}
 
 	// What a prestige shows after its sequence: the type choice as its prefab holds it, then the post-prestige dialog.

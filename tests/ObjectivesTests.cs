@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using IdleEngine.Models;
 using IdleEngine.Modules;
 using PlayFab;
@@ -109,7 +110,7 @@ public class ObjectivesTests
 	}
 
 	[Fact]
-	public void AFreedObjectiveSlotRefillsOnlyAfterTheWait()
+	public void AFreedObjectiveSlotRefillsOnlyAfterTheWaitAndAPackObjectiveRollsItsCardOnlyWhenClaimed()
 	{
 		Start();
 		Game.Wait(1);
@@ -118,6 +119,8 @@ public class ObjectivesTests
 		objective.Claim();
 		Game.Wait(1);
 		Assert.Single(ObjectiveManager.instance.activeObjectives);
+		List<Loot> rolled = new List<Loot>();
+		LootTableManager.instance.OnLootRolled += (loot, table) => rolled.AddRange(loot);
 		try
 		{
 			BackendManager.timeCheatDiffMinutes += ConfigManager.instance.ObjectiveWaitMinutes + 1;
@@ -128,6 +131,11 @@ public class ObjectivesTests
 		{
 			BackendManager.timeCheatDiffMinutes = 0;
 		}
+		Objective pack = ObjectiveManager.instance.activeObjectives.First(o => o.template.rewardKind == "pack");
+		Assert.Empty(rolled);
+		AttackUntil(() => pack.completed);
+		pack.Claim();
+		Assert.Equal(pack.loot.name, rolled.Single().name);
 	}
 
 	[Fact]

@@ -86,6 +86,31 @@ public class ProgressTests
 	}
 
 	[Fact]
+	public void TypedPlayGoesPastACircuitsEndScreenAndItsGoldIsGrantedOnce()
+	{
+		Game.Start();
+		ReachStage(24);
+		double gold = Inventory.InventoryOfItem("gold");
+		for (int i = 0; i < 10 && !GameController.instance.CircuitCompletedAnimationShowing; i++)
+		{
+			Singleton<OpponentManager>.instance.KnockoutOpponent(0, 0);
+			Game.Wait(2);
+		}
+		Assert.Equal("circuit_2", Circuits.PlayersCurrentCircuit.Identifier);
+		Assert.Contains("GoldAmountText: 25", Host.Texts());
+		for (int i = 0; i < 10 && Singleton<CombatManager>.instance.CombatPaused; i++)
+		{
+			Host.Play("tap");
+			Game.Wait(2);
+		}
+		Assert.False(GameController.instance.CircuitsRewardsListingDialog.IsVisible());
+		Assert.Equal(gold + 25, Inventory.InventoryOfItem("gold"));
+		string shown = Host.Texts();
+		Host.Play("tap");
+		Assert.NotEqual(shown, Host.Texts());
+	}
+
+	[Fact]
 	public void PerkLevelCapRisesWithThePrestigeCount()
 	{
 		Game.Start();

@@ -105,7 +105,7 @@ public class SettingsTests
 		PlayerName field = new GameObject("PlayerName", typeof(RectTransform), typeof(Text)).AddComponent<PlayerName>();
 		Game.Wait(0.1f);
 		string before = Singleton<PlayerManager>.instance.Player.Name;
-		foreach (string refused in new[] { "BadWord", "the-curseword", "" })
+		foreach (string refused in new[] { "BadWord", "the-curseword", "Badword Bob", "" })
 		{
 			field.ChangeName(refused);
 			Assert.Equal(before, Singleton<PlayerManager>.instance.Player.Name);

@@ -165,7 +165,7 @@ public class CircuitCompleteAnimation : MonoBehaviour
             return;
         }
 
-        Singleton<InventoryManager>.instance.ChangeInventory("gold", this.goldAmount);
+        Singleton<InventoryManager>.instance.ChangeInventory("gold", this.goldAmount, true);
 
         FloatingCurrencyConfig currencyConfig = new FloatingCurrencyConfig();
         currencyConfig.startPosition = this.GoldImage.transform.TransformPoint(Vector3.zero);
@@ -173,7 +173,6 @@ public class CircuitCompleteAnimation : MonoBehaviour
         currencyConfig.burstRadius = 2.0f;
         currencyConfig.callback = () =>
         {
-            Singleton<InventoryManager>.instance.ChangeInventory("gold", this.goldAmount);
             Singleton<InventoryManager>.instance.RedeemPendingCurrency("gold", this.goldAmount);
 
             Singleton<CircuitsManager>.instance.RemovePendingReward("gold", this.goldAmount);
@@ -196,7 +195,7 @@ public class CircuitCompleteAnimation : MonoBehaviour
             return;
         }
 
-        Singleton<InventoryManager>.instance.ChangeInventory("perk_point", this.perkAmount);
+        Singleton<InventoryManager>.instance.ChangeInventory("perk_point", this.perkAmount, true);
 
         FloatingCurrencyConfig currencyConfig = new FloatingCurrencyConfig();
         currencyConfig.startPosition = this.PerkImage.transform.TransformPoint(Vector3.zero);
@@ -204,7 +203,6 @@ public class CircuitCompleteAnimation : MonoBehaviour
         currencyConfig.burstRadius = 2.0f;
         currencyConfig.callback = () =>
         {
-            Singleton<InventoryManager>.instance.ChangeInventory("perk_point", this.perkAmount);
             Singleton<InventoryManager>.instance.RedeemPendingCurrency("perk_point", this.perkAmount);
             Singleton<CircuitsManager>.instance.RemovePendingReward("perk_point", this.perkAmount);
 

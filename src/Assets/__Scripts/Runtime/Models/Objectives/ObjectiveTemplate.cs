@@ -96,7 +96,7 @@ namespace IdleEngine.Models
                     UnityEngine.Debug.LogErrorFormat("Data says to roll {0} loot on table {1}, but only 1 roll at a time is supported", rewardAmount, rewardIdentifier);
                 }
 
-                Loot[] loots = LootTableManager.instance.RollLoot(rewardIdentifier, 1);
+                Loot[] loots = LootTableManager.instance.RollLoot(rewardIdentifier, 1, false);
                 return loots[0];
             }
             else
