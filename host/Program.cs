@@ -95,6 +95,8 @@ public static class Host
 			}
 		}
 		sound.SetActive(true);
+		FriendManager friends = new GameObject("FriendManager").AddComponent<FriendManager>();
+		friends.friendGiftBoost = new IdleEngine.Models.Boost(0.1, "global_damage", friends.friendGiftCooldown);
 		new GameObject("GameManager").AddComponent<GameManager>();
 		loading.SetActive(true);
 		for (int frame = 0; loading != null; frame++)

@@ -79,9 +79,19 @@ public class SettingsTests
 		after();
 	}
 
-	static string DataFolder([System.Runtime.CompilerServices.CallerFilePath] string file = "")
+	internal static string DataFolder([System.Runtime.CompilerServices.CallerFilePath] string file = "")
 	{
 		return Path.Combine(Path.GetDirectoryName(file), "..", "src", "Assets", "Resources", "Data");
+	}
+
+	// Starts the game with its content downloaded from the local replacement of the content server, serving the given folder.
+	internal static void StartServed(string served, string data = null)
+	{
+		using (ContentServer server = new ContentServer(served))
+		{
+			Environment.SetEnvironmentVariable("CONTENT_SERVER_URL", server.Url);
+			try { Game.Start(data); } finally { Environment.SetEnvironmentVariable("CONTENT_SERVER_URL", null); }
+		}
 	}
 
 	[Fact]
@@ -169,12 +179,7 @@ public class SettingsTests
 			File.Copy(file, Path.Combine(served, Path.GetFileName(file)));
 		string localization = Path.Combine(served, "localization.csv");
 		File.WriteAllText(localization, File.ReadAllText(localization).Replace("Sync error,", "Served sync error,"));
-		using (ContentServer server = new ContentServer(served))
-		{
-			Environment.SetEnvironmentVariable("CONTENT_SERVER_URL", server.Url);
-			Game.Start();
-			Environment.SetEnvironmentVariable("CONTENT_SERVER_URL", null);
-		}
+		StartServed(served);
 		Assert.True(Singleton<BackendManager>.instance.latestManifestsDownloaded);
 		Assert.Equal("Served sync error", LocalizationManager.GetTermTranslation("Dialogs/Settings/Sync/Error", "English"));
 		Assert.Single(Directory.GetFiles(Application.persistentDataPath, "opponents-prodstaging-5-*.csv"));

@@ -68,10 +68,9 @@ public class SocialTests
 		Assert.InRange(Singleton<InventoryManager>.instance.CurrentCoins(), 1e9, 2e9);
 	}
 
-	[Fact]
-	public void AJoinedEventReportsTheStageWonAndReadsItsLeaderboardBack()
+	// A player starts in the data folder and joins the most relevant live event.
+	static LiveEvent Join(string data)
 	{
-		string data = Game.NewDataPath();
 		Game.Start(data);
 		LiveEvent liveEvent = Singleton<LiveEventsManager>.instance.MostRelevantEvent();
 		Assert.True(liveEvent.IsActive());
@@ -79,31 +78,47 @@ public class SocialTests
 		Singleton<LiveEventsManager>.instance.JoinLiveEvent(liveEvent, null, r => joined = r);
 		Game.Wait(0.1f);
 		Assert.True(joined);
+		return liveEvent;
+	}
+
+	// A second player's data folder, sharing the backend stand-in's data of the first.
+	static string SharingBackendWith(string first)
+	{
+		string second = Game.NewDataPath();
+		Directory.CreateDirectory(second);
+		File.CreateSymbolicLink(Path.Combine(second, "playfab.json"), Path.Combine(first, "playfab.json"));
+		return second;
+	}
+
+	[Fact]
+	public void AJoinedPlayersRelaunchReportsTheStageWonAndReadsTheSharedLeaderboardBack()
+	{
+		string a = Game.NewDataPath(), b = SharingBackendWith(a);
+		LiveEvent liveEvent = Join(a);
 		Assert.Equal(100, liveEvent.leaderboard.Count);
 		Singleton<OpponentManager>.instance.WarpToStage(3);
 		Game.Wait(1);
 		Assert.Equal(3, liveEvent.playerEntry.score);
 		Game.Leave();
-		Game.Start(data);
-		Singleton<BackendManager>.instance.latestManifestsDownloaded = true;
-		Singleton<LiveEventsManager>.instance.Initialize();
+		Join(b);
+		string idB = Singleton<BackendManager>.instance.playfabID;
+		SettingsTests.StartServed(SettingsTests.DataFolder(), a);
 		Game.Wait(0.5f);
 		liveEvent = Singleton<LiveEventsManager>.instance.liveEvents[liveEvent.eventIdentifier];
+		Assert.True(Singleton<LiveEventsManager>.instance.initialized);
 		Assert.Equal(3, liveEvent.playerEntry.score);
+		Assert.Contains(liveEvent.leaderboard, e => e.playerId == idB);
 		Assert.Equal(liveEvent.playerRank, liveEvent.leaderboard.IndexOf(liveEvent.playerEntry) + 1);
 	}
 
-	[Fact]
-	public void AFriendRequestIsAcceptedChattedAndRemoved()
+	// Two players sharing the backend stand-in: b asks a by a's friend code and a accepts; a is left in the game.
+	static (string, string) Befriend(string a, string b)
 	{
-		string a = Game.NewDataPath(), b = Game.NewDataPath();
 		Game.Start(a);
 		Game.Wait(5);
 		EngineLoop.SendApplicationPause(true);
 		Game.Wait(0.1f);
 		string codeA = Friends.friendCode, idA = Singleton<BackendManager>.instance.playfabID;
-		Directory.CreateDirectory(b);
-		File.CreateSymbolicLink(Path.Combine(b, "playfab.json"), Path.Combine(a, "playfab.json"));
 		Game.Start(b);
 		string idB = Singleton<BackendManager>.instance.playfabID, error = "none";
 		Friends.AddFriendByFriendCode(codeA, e => error = e);
@@ -113,6 +128,23 @@ public class SocialTests
 		Game.Start(a);
 		Assert.Equal(FriendManager.vTheyRequested, Friends.allFriends[idB].status);
 		Friends.AcceptFriend(idB, null);
+		return (idA, idB);
+	}
+
+	// The friends dialog's cell of a friend, as its scene gives it.
+	static FriendCell Cell(string friendId)
+	{
+		FriendCell cell = MainGuiTests.Child("FriendCell", null, typeof(FriendCell)).GetComponent<FriendCell>();
+		MainGuiTests.Fill(cell);
+		cell.Setup(Friends.allFriends[friendId]);
+		return cell;
+	}
+
+	[Fact]
+	public void AFriendRequestIsAcceptedChattedAndRemoved()
+	{
+		string a = Game.NewDataPath(), b = SharingBackendWith(a);
+		(string idA, string idB) = Befriend(a, b);
 		Friends.SendChat(idB, "hello", null);
 		Game.Wait(0.2f);
 		Game.Start(b);
@@ -123,6 +155,26 @@ public class SocialTests
 		Game.Wait(0.2f);
 		Game.Start(a);
 		Assert.False(Friends.allFriends.ContainsKey(idB));
+	}
+
+	[Fact]
+	public void AFriendsBoostIsSentAcceptedAndRaisesTheDamage()
+	{
+		string a = Game.NewDataPath(), b = SharingBackendWith(a);
+		(string idA, string idB) = Befriend(a, b);
+		Game.Wait(0.2f);
+		Game.Start(b);
+		Cell(idA).OnSendGift();
+		Game.Wait(0.1f);
+		System.Threading.Thread.Sleep(3000);
+		Game.Wait(0.1f);
+		Game.Start(a);
+		double damage = Singleton<PlayerManager>.instance.Player.Damage();
+		Assert.True(Friends.BoostAvailable(idB));
+		Cell(idB).OnReceiveGift();
+		Assert.False(Friends.BoostAvailable(idB));
+		Assert.True(Friends.GetTotalFriendBoosts() > 0);
+		Assert.True(Singleton<PlayerManager>.instance.Player.Damage() > damage);
 	}
 
 	[Fact]

@@ -110,12 +110,12 @@ public class GameManager : Singleton<GameManager>
 		saveManager.Load();
 		yield return ManagerAwoken();
 
+		UpdatePublicInfo();
 		Singleton<LiveEventsManager>.instance.Initialize();
 		Singleton<AudioManager>.instance.AttachListeners();
 		Singleton<FriendManager>.instance.GameLoaded();
 		Singleton<NotificationManager>.instance.ClearNotifications();
 		Singleton<LegalModule>.instance.LoadData();
-		UpdatePublicInfo();
 		Singleton<DailyRewardManager>.instance.GetServerInventory();
 
 		if (Singleton<BackendManager>.instance.loadingListener != null)
