@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using IdleEngine.Models;
 using IdleEngine.Modules;
@@ -115,6 +117,42 @@ public class EconomyTests
 		Game.Wait(1);
 		Assert.Equal(gold, Inventory.InventoryOfItem("gold"));
 		Assert.Contains(Inventory.packages["starter_pack"], Inventory.GetTimedPackages());
+	}
+
+	// The card packs, gold and perk point packages the shop lists, shown or not.
+	static string[] Listed(ShopPanel shop)
+	{
+		return shop.GetComponentsInChildren<CardPackButton>(true).Select(b => MainGuiTests.Field<Package>(b, "pack").Identifier)
+			.Concat(shop.GetComponentsInChildren<PackageButton>(true).Select(b => MainGuiTests.Field<Package>(b, "pack").Identifier)).ToArray();
+	}
+
+	[Fact]
+	public void TheShopTabListsTheCurrentCircuitsCardPacksAndTheGoldAndPerkPointPackages_AStandardPackBoughtThereOpensItsReveal()
+	{
+		// The content server has sent a card pack of the second circuit.
+		string data = Game.NewDataPath();
+		Directory.CreateDirectory(data);
+		File.WriteAllText(Path.Combine(data, "package-prodstaging-5-2026-01-01T00-00-00.csv"), File.ReadAllText(Path.Combine(Path.GetDirectoryName(GuidesTests.Config()), "package.csv"))
+			+ "circuit_2_pack,card_pack,,,Panels/Shop/Packs/premium_pack,Panels/Shop/Packs/premium_pack/Details,card_pack-premium_pack,coin,500,3,,,,0,,,,,3,,,0,0,circuit_2,,,loot_drop-premium_pack,3,card_pack-premium_pack,,,\n");
+		GameController gc = GuidesTests.BeginIn(data);
+		ShopPanel shop = GuidesTests.Shop(gc);
+		Button[] tabs = GuidesTests.Tabs(null, null, null, shop.gameObject);
+		EngineLoop.Frame(1f / 30f);
+		GuidesTests.Tap(tabs[(int)BottomMenu.Tab.Shop]);
+		Assert.Superset(new HashSet<string> { "standard_pack", "premium_pack", "card_pack.free_pack", "card_pack.basic", "gold_small", "gold_large", "perk_points_small" }, new HashSet<string>(Listed(shop)));
+		Assert.DoesNotContain("circuit_2_pack", Listed(shop));
+
+		Inventory.ChangeCoins(500);
+		GuidesTests.Tap(((CardPackButton)GuideManager.instance.ComponentForKey("CardPackButton-standard_pack")).BuyButton);
+		GuidesTests.Tap(gc.purchasePackDialog.GetComponentInChildren<PurchasePackOptionButton>().GetComponent<Button>());
+		Game.Wait(1);
+		Assert.True(gc.revealCardDialog.isActiveAndEnabled);
+		Assert.Equal(0, Inventory.CurrentCoins());
+
+		Singleton<OpponentManager>.instance.WarpToStage(26);
+		Game.Wait(1);
+		Assert.Equal("circuit_2", CircuitsManager.instance.PlayersCurrentCircuit.Identifier);
+		Assert.Contains("circuit_2_pack", Listed(shop));
 	}
 
 	[Fact]

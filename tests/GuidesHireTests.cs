@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using I2.Loc;
 using IdleEngine.Modules;
 using UnityEngine;
@@ -24,14 +23,6 @@ public class GuidesHireTests
 		GuidesTests.Localized(card);
 	}
 
-	// A pack button's prefab: the cell holding the button, its texts localized.
-	static GameObject PackButton<T>() where T : CardPackButton
-	{
-		GameObject cell = new GameObject(typeof(T).Name + "Cell", typeof(RectTransform));
-		GuidesTests.Part<T>(cell.transform, null, true, b => { MainGuiTests.Set(b, "buyButton", b.gameObject.AddComponent<Button>()); GuidesTests.Localized(b); });
-		return cell;
-	}
-
 	// A player past the first tutorial with teammates hired from the debug scene, at stage 5.
 	static void Start(int hired)
 	{
@@ -43,27 +34,10 @@ public class GuidesHireTests
 		reveal.gameObject.SetActive(false);
 		for (int i = 0; i < hired; i++) Host.Play("press hire");
 		// Then what the hire guides point at in the MainGUI scene, as blank placeholders registered as the scene registers them: the bottom
-		// menu's tabs, the shop with its pack buttons, the pack dialog, and the teammates tab with its slots, its cards and its hire panel.
+		// menu's tabs, the shop with its pack categories and the pack dialog, and the teammates tab with its slots, its cards and its hire panel.
 		GameController gc = GameController.instance;
 		Transform hud = gc.hudCanvas.transform;
-		ShopPanel shop = GuidesTests.Part<ShopPanel>(hud);
-		PackCategoryContentPanel packs = GuidesTests.Part<PackCategoryContentPanel>(shop.transform, null, false, p => {
-			MainGuiTests.Set(p, "freePackButtonPrefab", PackButton<FreeCardPackButton>());
-			MainGuiTests.Set(p, "packButtonPrefab", PackButton<CardPackButton>());
-		});
-		gc.purchasePackDialog = GuidesTests.Part<PurchasePackDialog>(gc.dialogCanvas.transform, null, false, d => {
-			GuidesTests.Dialog(d.gameObject.AddComponent<GenericDialog>());
-			MainGuiTests.Set(d, "shopPanel", shop);
-			MainGuiTests.Set(d, "purchaseOptionsPanel", GuidesTests.Part<PurchasePackOptionsPanel>(d.transform));
-			MainGuiTests.Set(d, "possibleCardsPanel", GuidesTests.Part<PurchasePackPossibleCardsPanel>(d.transform));
-			MainGuiTests.Set(d, "packNameContainer", GuidesTests.Part<CardPackNameContainer>(d.transform));
-			MainGuiTests.Set(d, "bundlePreviewContainer", GuidesTests.Part<BundlePreviewContainer>(d.transform));
-			MainGuiTests.Fill(d);
-			GuidesTests.Localized(d);
-		});
-		packs.SetPacks(new[] { "card_pack.free_pack", "card_pack.basic" }.Select(id => InventoryManager.instance.packages[id]).ToList());
-		foreach (CardPackButton pack in packs.GetComponentsInChildren<CardPackButton>())
-			pack.BuyButton.onClick.AddListener(() => typeof(CardPackButton).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pack, null));
+		ShopPanel shop = GuidesTests.Shop(gc);
 		team = GuidesTests.Part<TeammatesTab>(hud, null, true, t => {
 			MainGuiTests.Field<Image>(t, "previewPanel").gameObject.AddComponent<LocalizationParamsManager>();
 			GuidesTests.Part<TeamPowerCompareLabel>(t.transform, null, true, l => l.gameObject.AddComponent<Text>());

@@ -283,11 +283,55 @@ public class GuidesTests
 		string data = Game.NewDataPath();
 		System.IO.Directory.CreateDirectory(data);
 		if (on != null) System.IO.File.WriteAllText(System.IO.Path.Combine(data, "config-prodstaging-5-2026-01-01T00-00-00.json"), System.IO.File.ReadAllText(Config()).Replace("\"" + on + "_tutorial_enabled\": false", "\"" + on + "_tutorial_enabled\": true"));
+		return BeginIn(data, play);
+	}
+
+	// The same in the given data folder, with what the content server has sent there.
+	internal static GameController BeginIn(string data, params Type[] play)
+	{
 		Game.Start(data);
 		GameController gc = MainGui();
 		gc.revealCardDialog.gameObject.SetActive(false);
 		FinishGuidesBut(play);
 		return gc;
+	}
+
+	// A pack button's prefab: the cell holding the button, its texts localized.
+	static GameObject PackButton<T>() where T : MonoBehaviour
+	{
+		GameObject cell = new GameObject(typeof(T).Name + "Cell", typeof(RectTransform));
+		Part<T>(cell.transform, null, true, b => { MainGuiTests.Set(b, "buyButton", b.gameObject.AddComponent<Button>()); Localized(b); });
+		return cell;
+	}
+
+	// The shop of the MainGUI scene: its card pack, gold and perk point categories, each titled and listing its packs with the pack button prefabs,
+	// and the pack dialog its card packs open. The card packs' presses are wired as their prefab wires them.
+	internal static ShopPanel Shop(GameController gc)
+	{
+		ShopPanel shop = Part<ShopPanel>(gc.hudCanvas.transform, null, true, s => {
+			foreach (string category in new[] { "cardPacks", "goldPackages", "perkPointPackages" })
+				MainGuiTests.Set(s, category, Part<PackCategoryWidget>(s.transform, category, true, w => {
+					Localized(w);
+					MainGuiTests.Set(w, "packPanel", Part<PackCategoryContentPanel>(w.transform, null, false, p => {
+						MainGuiTests.Set(p, "freePackButtonPrefab", PackButton<FreeCardPackButton>());
+						MainGuiTests.Set(p, "packButtonPrefab", PackButton<CardPackButton>());
+						MainGuiTests.Set(p, "packageButtonPrefab", PackButton<PackageButton>());
+					}));
+				}));
+			gc.purchasePackDialog = Part<PurchasePackDialog>(gc.dialogCanvas.transform, null, false, d => {
+				Dialog(d.gameObject.AddComponent<GenericDialog>());
+				MainGuiTests.Set(d, "shopPanel", s);
+				MainGuiTests.Set(d, "purchaseOptionsPanel", Part<PurchasePackOptionsPanel>(d.transform));
+				MainGuiTests.Set(d, "possibleCardsPanel", Part<PurchasePackPossibleCardsPanel>(d.transform));
+				MainGuiTests.Set(d, "packNameContainer", Part<CardPackNameContainer>(d.transform));
+				MainGuiTests.Set(d, "bundlePreviewContainer", Part<BundlePreviewContainer>(d.transform));
+				MainGuiTests.Fill(d);
+				Localized(d);
+			});
+		});
+		foreach (CardPackButton pack in shop.GetComponentsInChildren<CardPackButton>())
+			pack.BuyButton.onClick.AddListener(() => typeof(CardPackButton).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pack, null));
+		return shop;
 	}
 
 	// The bottom menu's four tabs as the scene holds them, each opening its panel (a blank one where none is given), wired to the menu as its Start does.

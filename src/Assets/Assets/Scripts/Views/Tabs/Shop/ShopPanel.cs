@@ -3,6 +3,9 @@ using UnityEngine.UI;
 
 public class ShopPanel : TimedDealPanel {
     [SerializeField] private ScrollRect scrollRect;
+    [SerializeField] private PackCategoryWidget cardPacks;
+    [SerializeField] private PackCategoryWidget goldPackages;
+    [SerializeField] private PackCategoryWidget perkPointPackages;
 
     private int lastTime;
 
@@ -11,7 +14,19 @@ public class ShopPanel : TimedDealPanel {
     }
 
     void OnEnable() {
+        RefreshPackages(CircuitsManager.instance.PlayersCurrentCircuit);
+        CircuitsManager.instance.OnCircuitChanged += RefreshPackages;
         RefreshTimedPackages();
+    }
+
+    void OnDisable() {
+        CircuitsManager.instance.OnCircuitChanged -= RefreshPackages;
+    }
+
+    void RefreshPackages(CircuitsManager.CircuitConfig circuit) {
+        cardPacks.SetContent("Panels/Shop/Subcategories/card_pack", InventoryManager.instance.PackagesByCategory("card_pack", true));
+        goldPackages.SetContent("Panels/Shop/Subcategories/gold", InventoryManager.instance.PackagesByCategory("gold"));
+        perkPointPackages.SetContent("Panels/Shop/Subcategories/perk_point", InventoryManager.instance.PackagesByCategory("perk_point"));
     }
 
     void Update() {
