@@ -190,7 +190,11 @@ public class SettingsTests
 	{
 		Game.Start();
 		string terms = Singleton<LegalModule>.instance.TermsLink;
-		Assert.Equal(terms, LoadLegal("us").TermsLink);
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try { Assert.Equal(terms, LoadLegal("us").TermsLink); } finally { Console.SetOut(console); }
+		Assert.Contains("ERROR while download legal: no setting points https://social.publisher.example/", log.ToString());
 		using (LegalServer server = new LegalServer("us", "fr"))
 		{
 			Environment.SetEnvironmentVariable("LEGAL_SERVER_URL", server.Url);

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: WWW, a real HTTP GET on a background task that completes on a later frame.
+// Stand-in for the Unity engine: WWW, a real HTTP GET on a background task that completes on a later frame, sent only where a
+// setting points the game's server (CONTENT_SERVER_URL, LEGAL_SERVER_URL); any other URL fails at once.
 using System;
 using System.Net;
 using System.Net.Http;
@@ -13,9 +14,6 @@ namespace UnityEngine
 		const string LegalServerBase = "https://social.publisher.example/";
 
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
-
-		// Stand-in only: the host may rewrite every requested URL (applied after CONTENT_SERVER_URL and LEGAL_SERVER_URL).
-		public static Func<string, string> UrlRewrite;
 
 		readonly Fetch fetch;
 
@@ -80,7 +78,12 @@ namespace UnityEngine
 			fetch = new Fetch();
 			try
 			{
-				fetch.request = client.GetAsync(Rewrite(url));
+				string target = Redirect(url, ContentServerBase, "CONTENT_SERVER_URL") ?? Redirect(url, LegalServerBase, "LEGAL_SERVER_URL");
+				if (target == null)
+				{
+					throw new HttpRequestException("no setting points " + url + " at a server");
+				}
+				fetch.request = client.GetAsync(target);
 			}
 			catch (Exception e)
 			{
@@ -89,21 +92,20 @@ namespace UnityEngine
 			fetch.Begin();
 		}
 
-		static string Rewrite(string url)
-		{
-			url = Redirect(url, ContentServerBase, "CONTENT_SERVER_URL");
-			url = Redirect(url, LegalServerBase, "LEGAL_SERVER_URL");
-			return UrlRewrite != null ? UrlRewrite(url) : url;
-		}
-
+		// Where the setting points the URL: at the setting's address in place of the game's server, or as it is if it is at that address already.
 		static string Redirect(string url, string serverBase, string setting)
 		{
 			string server = Environment.GetEnvironmentVariable(setting);
-			if (!string.IsNullOrEmpty(server) && url != null && url.StartsWith(serverBase, StringComparison.Ordinal))
+			if (string.IsNullOrEmpty(server) || url == null)
 			{
-				url = server.TrimEnd('/') + "/" + url.Substring(serverBase.Length);
+				return null;
 			}
-			return url;
+			server = server.TrimEnd('/') + "/";
+			if (url.StartsWith(serverBase, StringComparison.Ordinal))
+			{
+				return server + url.Substring(serverBase.Length);
+			}
+			return url.StartsWith(server, StringComparison.Ordinal) ? url : null;
 		}
 
 		public bool isDone
