@@ -119,6 +119,7 @@ public class GuidesTests
 			((GameObject)typeof(RevealCardDialog).GetField("revealCardFlashPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r)).AddComponent<CanvasGroup>();
 			Host.FillBlanks(field("cardBackPrefab").GetComponent<CardBack>(), field("cardBackPrefab").transform);
 			Transform pack = Part<RectTransform>(r.transform, "PackArea");
+			field("skipButton").transform.SetParent(Part<RectTransform>(r.transform, "SkipArea"), false);
 			foreach (FieldInfo f in new[] { "cardRevealAnim", "fragmentBar", "starBonusText" }.Select(n => typeof(RevealCardDialog).GetField(n, BindingFlags.Instance | BindingFlags.NonPublic)))
 				f.SetValue(r, typeof(GuidesTests).GetMethod("Part", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(f.FieldType).Invoke(null, new object[] { pack, f.Name, true, null }));
 			field("starBonusText").AddComponent<I2.Loc.LocalizationParamsManager>();
@@ -207,7 +208,7 @@ public class GuidesTests
 	}
 
 	[Fact]
-	public void FirstTutorialPlaysToItsEnd_ARestartPastStage1FinishesIt_AndTheHireGuideStarts()
+	public void FirstTutorialPlaysToItsEnd_ItsWrestlerIsBackAtARestart_ARestartPastStage1FinishesIt_AndTheHireGuideStarts()
 	{
 		string data = Game.NewDataPath(), early = Game.NewDataPath();
 		Game.Start(data);
@@ -222,10 +223,16 @@ public class GuidesTests
 			System.IO.File.Copy(file, file.Replace(data, early));
 		PlayTutorial(null);
 		Assert.True(GuideManager.instance.HasGuideFinished());
-		Assert.True(Singleton<TeammateManager>.instance.TeammateForIdentifier("cesaro").Level > 1);
+		var cesaro = Singleton<TeammateManager>.instance.TeammateForIdentifier("cesaro");
+		Assert.True(cesaro.Level > 1);
+		var kept = (cesaro.Identifier, cesaro.Level, cesaro.Grade);
+		double damage = cesaro.Damage();
 		Game.Leave();
 		Game.Start(data);
 		Assert.True(GuideManager.instance.HasGuideFinished());
+		cesaro = CombatManager.instance.GetTeammate(0);
+		Assert.Equal(kept, (cesaro.Identifier, cesaro.Level, cesaro.Grade));
+		Assert.True(cesaro.Damage() >= damage); // the circuit's packs granted at the start can only add stars and shards
 		Game.Start(early);
 		Assert.Equal(14, GuideManager.instance.CurrentStepIndex());
 		MainGui();

@@ -28,7 +28,7 @@ namespace GuideSteps.Tutorial {
 			SetCornerButtonsEnabled (false);
 			
 			Loot[] loot = {
-				new Loot (LootType.Shard, FREE_WRESTLER_ID, 0, 0.0f, 0.0f)
+				new Loot (LootType.Wrestler, FREE_WRESTLER_ID, 0, 0.0f, 0.0f)
 			};
 			
 			GameController.instance.revealCardDialog.GetComponent<GenericDialog> ().SetDialogVisible (true);
