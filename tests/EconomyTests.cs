@@ -118,6 +118,24 @@ public class EconomyTests
 	}
 
 	[Fact]
+	public void AnEventPackageIsOfferedWhileItsEventRunsAndIsBoughtWithGold()
+	{
+		Game.Start();
+		Singleton<GameController>.instance.revealCardDialog = null;
+		LiveEvent tournament = Singleton<LiveEventsManager>.instance.MostRelevantEvent();
+		Assert.True(tournament.IsActive());
+		Package pack = Assert.Single(Inventory.GetTimedPackages("event_pack"));
+		Assert.Equal(tournament.config.identifier, Assert.Single(Inventory.GetTimedPackages("event_bundle")).AssociatedEventId);
+		Assert.Equal(tournament.config.identifier, pack.AssociatedEventId);
+		Assert.Equal(tournament.end, pack.Expiration());
+		double gold = Inventory.InventoryOfItem("gold");
+		Inventory.ChangeInventory("gold", pack.CostAmount);
+		Assert.True(Inventory.PurchasePackage(pack));
+		Assert.Equal(gold, Inventory.InventoryOfItem("gold"));
+		Assert.Equal(3, Inventory.InventoryOfItem("loot_drop-event_pack"));
+	}
+
+	[Fact]
 	public void TimeAwayPaysIdleCash()
 	{
 		StartPastTheTutorial();
@@ -189,9 +207,10 @@ public class EconomyTests
 	}
 
 	[Fact]
-	public void NoInAppPurchaseCanStartWhileOneIsInProgressAndAnUnpaidOneGrantsNothing()
+	public void NoInAppPurchaseCanStartWhileOneIsInProgressAndAnUnpaidOneSaysSoGrantsNothingAndLetsTheNextStart()
 	{
-		Game.Start();
+		MainGuiTests.InGame();
+		MainGuiTests.PopupPrefab();
 		try
 		{
 			StandInStore.Paid = true;
@@ -211,6 +230,7 @@ public class EconomyTests
 		Assert.False(Singleton<GameManager>.instance.CanMakeIAPPurchase());
 		Game.Wait(0.1f);
 		Assert.Equal("gold_small", failed);
+		Assert.Equal("The purchase could not be completed. Please try again.", MainGuiTests.Popup());
 		Assert.True(Singleton<GameManager>.instance.CanMakeIAPPurchase());
 		Assert.Equal(gold, Inventory.InventoryOfItem("gold"));
 	}

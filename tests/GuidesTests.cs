@@ -113,6 +113,7 @@ public class GuidesTests
 				Host.FillBlanks(field(f.Name).AddComponent<EpicElement>(), field(f.Name).transform);
 			}
 			field("summaryArea").AddComponent<CanvasGroup>();
+			field("skipButton").transform.SetParent(Part<RectTransform>(r.transform, "SkipArea"), false);
 			Part<Image>(field("gainedFragmentsContainer").transform);
 			Part<ScrollRect>(field("summaryArea").transform, null, true, s => s.content = Part<RectTransform>(s.transform));
 			CardArt(field("wrestlerLootPrefabOverride").transform);

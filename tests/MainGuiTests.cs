@@ -42,6 +42,31 @@ public class MainGuiTests
 		return dialog;
 	}
 
+	// The scene's popup prefab: a dialog with its label and buttons.
+	internal static void PopupPrefab()
+	{
+		GenericPopup popup = Dialog("GenericPopup").gameObject.AddComponent<GenericPopup>();
+		Fill(popup);
+		GameController.instance.genericPopupPrefab = popup;
+	}
+
+	// What the popup on screen says; its OK then closes it.
+	internal static string Popup()
+	{
+		GenericPopup popup = UnityEngine.Object.FindObjectOfType<GenericPopup>();
+		string text = popup.label.text;
+		popup.OkButtonClicked();
+		Game.Wait(0.1f);
+		return text;
+	}
+
+	// The controller's dialogs loaded on demand, each from its path.
+	internal static void AsyncDialogs(GameController gc)
+	{
+		foreach (FieldInfo field in typeof(GameController).GetFields())
+			if (field.FieldType == typeof(AsyncDialog)) field.SetValue(gc, Async("Dialogs/" + field.Name));
+	}
+
 	// A player past the tutorial and its guides at stage 1; then the MainGUI scene's controller starts with what it uses of its scene.
 	internal static GameController InGame()
 	{
@@ -53,8 +78,7 @@ public class MainGuiTests
 		gc.screenBlocker.gameObject.SetActive(false);
 		Set(DialogManager.instance, "_emptyGenericDialog", Dialog("GenericDialog"));
 		gc.CircuitsRewardsListingDialog = Dialog("CircuitsRewards");
-		foreach (FieldInfo field in typeof(GameController).GetFields())
-			if (field.FieldType == typeof(AsyncDialog)) field.SetValue(gc, Async("Dialogs/" + field.Name));
+		AsyncDialogs(gc);
 		Child("Cash", gc.hudCanvas.transform, typeof(CashContainer));
 		gc.rootCanvas.gameObject.AddComponent<CanvasScaler>();
 		Fill(gc.hudCanvas.gameObject.AddComponent<BigTextManager>());

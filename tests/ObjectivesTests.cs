@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using IdleEngine.Models;
 using IdleEngine.Modules;
 using PlayFab;
@@ -89,6 +90,31 @@ public class ObjectivesTests
 		Game.Wait(1);
 		Assert.Equal(1, DailyRewardManager.instance.DaysCheckedIn());
 		Assert.False(DailyRewardManager.instance.CanAcceptReward());
+	}
+
+	// The second day: the backend has granted one day; the MainGUI scene's controller then starts and hands out the day's reward.
+	[Fact]
+	public void TheSecondDaysGoldIsPresentedOnEnteringTheGameAndCounted()
+	{
+		Game.Start();
+		Host.Play("press hire");
+		PlayFabClientAPI.AddUserVirtualCurrency(new AddUserVirtualCurrencyRequest { VirtualCurrency = "DG", Amount = 1 });
+		DailyRewardManager.instance.GetServerInventory();
+		Game.Wait(1);
+		double gold = Item("gold");
+		GameController gc = GuidesTests.MainGui(() => { GuidesTests.FinishGuidesBut(typeof(GuideManager)); MainGuiTests.AsyncDialogs(GameController.instance); });
+		gc.revealCardDialog.gameObject.SetActive(false);
+		Game.Wait(2);
+		Assert.Equal(2, DailyRewardManager.instance.DaysCheckedIn());
+		Assert.True(gc.revealCardDialog.isActiveAndEnabled);
+		for (int i = 0; i < 10 && gc.revealCardDialog.isActiveAndEnabled; i++)
+		{
+			GuidesTests.Tap(gc.revealCardDialog.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.name == "invisibutton"));
+			Game.Wait(1);
+			gc.revealCardDialog.CollectButtonPressed();
+			Game.Wait(1);
+		}
+		Assert.Equal(gold + 5, InventoryManager.instance.InventoryOfItem("gold", false));
 	}
 
 	[Fact]

@@ -50,6 +50,7 @@ public class ProgressTests
 		Assert.Equal(2, power.Level);
 		Assert.Equal(spawned - power.CostBase * 2, Inventory.InventoryOfItem("perk_point"), 3);
 		Assert.Equal(0.2, PlayerDamageBoost(), 6);
+		Assert.Equal("+20% Player Damage", power.Description());
 		Assert.True(Players.Player.Damage() > damage);
 	}
 
@@ -86,9 +87,10 @@ public class ProgressTests
 	}
 
 	[Fact]
-	public void PerkLevelCapRisesWithThePrestigeCount()
+	public void PerkLevelCapRisesWithThePrestigeCountAndItsPanelSaysSoAtTheCap()
 	{
 		Game.Start();
+		MainGuiTests.PopupPrefab();
 		Inventory.ChangeInventory("perk_point", 100000);
 		Perk power = Perks.PerkForIdentifier("Player-0");
 		while (power.PerkPurchaseableNow(Inventory.InventoryOfItem("perk_point")))
@@ -96,10 +98,16 @@ public class ProgressTests
 			Perks.LevelUpPerk(power);
 		}
 		Assert.Equal(10, power.Level);
+		PerkPanel panel = GuidesTests.Part<PerkPanel>(GameController.instance.dialogCanvas.transform, null, true, p => GuidesTests.Localized(MainGuiTests.Field<Component>(p, "lockedText")));
+		panel.SetPerk(power);
+		panel.LevelUpPressed();
+		Assert.Equal("This perk is at its level cap. Prestige to raise the cap.", MainGuiTests.Popup());
+		Assert.Equal(10, power.Level);
 		ReachStage(102);
 		Prestige();
 		Assert.Equal(25, power.CurrentLevelCap());
-		Assert.True(power.PerkPurchaseableNow(Inventory.InventoryOfItem("perk_point")));
+		panel.LevelUpPressed();
+		Assert.Equal(11, power.Level);
 	}
 
 	[Fact]

@@ -67,6 +67,7 @@ public class ScreensTests
 		gc.prestigeDialog.LoadAndShow();
 		Game.Wait(0.5f);
 		gc.prestigeDialog.gameObject.GetComponent<PrestigeDialog>().Present(false);
+		Assert.Equal("PRESTIGE 1", MainGuiTests.Field<Localize>(gc.prestigeDialog.gameObject.GetComponentInParent<GenericDialog>(), "title").GetComponent<Text>().text);
 		gc.prestigeDialog.gameObject.GetComponent<PrestigeDialog>().GetComponentInChildren<StandardButton>().GetComponent<Button>().onClick.Invoke();
 		Game.Wait(5);
 		Assert.Equal(1, OpponentManager.instance.Stage);
@@ -184,7 +185,7 @@ public class ScreensTests
 		Game.Wait(0.5f);
 		PlayerName name = gc.editSuperStarDialog.gameObject.GetComponentInChildren<PlayerName>();
 		string first = PlayerManager.instance.Player.Name;
-		name.ChangeName("BadWord");
+		name.ChangeName("Bitch");
 		name.ChangeName("");
 		Assert.Equal(first, PlayerManager.instance.Player.Name);
 		Assert.Equal(first, name.GetComponent<InputField>().text);

@@ -105,7 +105,7 @@ public class SettingsTests
 		PlayerName field = new GameObject("PlayerName", typeof(RectTransform), typeof(Text)).AddComponent<PlayerName>();
 		Game.Wait(0.1f);
 		string before = Singleton<PlayerManager>.instance.Player.Name;
-		foreach (string refused in new[] { "BadWord", "the-curseword", "" })
+		foreach (string refused in new[] { "Shit", "la-mierda", "" })
 		{
 			field.ChangeName(refused);
 			Assert.Equal(before, Singleton<PlayerManager>.instance.Player.Name);
@@ -120,12 +120,16 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void AnAttireUnlocksByItsRecordAndIsWorn()
+	public void ALockedAttireSaysHowItUnlocksInEitherLanguageThenUnlocksByItsRecordAndIsWorn()
 	{
 		Game.Start();
 		AttireManager attires = Singleton<AttireManager>.instance;
 		IdleEngine.Models.Attire champion = attires.GetAttireByIdentifier("body_champion");
 		Assert.False(champion.unlocked);
+		Assert.Equal("Tap 500 times to unlock.", champion.UnlockDescription());
+		LocalizationManager.CurrentLanguage = "Spanish";
+		try { Assert.Equal("Toca 500 veces para desbloquearlo.", champion.UnlockDescription()); }
+		finally { LocalizationManager.CurrentLanguage = "English"; }
 		Singleton<AchievementManager>.instance.SetRecord("num_taps", 500);
 		Assert.True(champion.unlocked);
 		attires.SetAttire(champion);
@@ -168,7 +172,7 @@ public class SettingsTests
 		foreach (string file in Directory.GetFiles(DataFolder()))
 			File.Copy(file, Path.Combine(served, Path.GetFileName(file)));
 		string localization = Path.Combine(served, "localization.csv");
-		File.WriteAllText(localization, File.ReadAllText(localization).Replace("Sync error,", "Served sync error,"));
+		File.WriteAllText(localization, File.ReadAllText(localization).Replace("Could not sync your progress. Try again later.,", "Served sync error,"));
 		using (ContentServer server = new ContentServer(served))
 		{
 			Environment.SetEnvironmentVariable("CONTENT_SERVER_URL", server.Url);
@@ -228,7 +232,7 @@ public class SettingsTests
 	{
 		Game.Start();
 		SettingsDialog settings = OpenSettings();
-		Assert.Equal("Sync locked desc", Field<Text>(settings, "syncText").text);
+		Assert.Equal("Sync is unavailable: sign in to Google Play in your device settings.", Field<Text>(settings, "syncText").text);
 		Assert.False(Field<Button>(settings, "syncButton").gameObject.activeSelf);
 		PlayerManager player = Singleton<PlayerManager>.instance;
 		Singleton<GameManager>.instance.Relaunch(true);
