@@ -137,7 +137,7 @@ public static class Host
 		GameController controller = gui.AddComponent<GameController>();
 		FillBlanks(controller, gui.transform);
 		controller.enabled = false;
-		CircuitScreen(controller);
+		Overlays(controller);
 		gui.SetActive(true);
 		new GameObject("EventSystem", typeof(EventSystem));
 		new GameObject("RingCamera", typeof(Camera), typeof(CameraShaker));
@@ -158,10 +158,11 @@ public static class Host
 		receiver.SetActive(true);
 	}
 
-	// The circuit-complete screen and the circuit rewards listing as the scene holds them, hidden: each amount's text in its own box, the
-	// texts taking parameters, the clip that the missing animation would play; and what the currency bursts take: the root canvas's
-	// scaler, blank currency prefabs, the scene's sprite manager.
-	static void CircuitScreen(GameController controller)
+	// What MainGUI shows over the ring, as the scene holds it: the circuit-complete screen (hidden, each amount's text in its own box, the
+	// texts taking parameters, the clip that the missing animation would play) and the circuit rewards listing; what the currency bursts
+	// take (the root canvas's scaler, the cash container, blank currency prefabs, the scene's sprite manager); the blank FTUE prefabs of
+	// the encounters' dialogs.
+	static void Overlays(GameController controller)
 	{
 		circuitScreen = ScenePart<CircuitCompleteAnimation>(controller.transform);
 		typeof(GameController).GetField("CircuitCompleteAnimation", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, circuitScreen);
