@@ -190,11 +190,16 @@ public static class Host
 		Placeholder<TapBlocker>("Prefabs/FTUE/TapBlocker");
 		foreach (string side in new[] { "Left", "Right" })
 		{
-			CharacterDialog speaker = Placeholder<CharacterDialog>("Prefabs/FTUE/" + side + "CharacterDialog");
-			speaker.possibleSprites = new[] { Sprite.Create(null, default, default), Sprite.Create(null, default, default) };
-			speaker.HeaderText.gameObject.AddComponent<I2.Loc.Localize>();
-			speaker.ContinueText.gameObject.AddComponent<CanvasGroup>();
+			Speaker(Placeholder<CharacterDialog>("Prefabs/FTUE/" + side + "CharacterDialog"));
 		}
+	}
+
+	// A character dialog as its prefab holds it: its speaker's sprites, its localized header, its fading continue text.
+	public static void Speaker(CharacterDialog dialog)
+	{
+		dialog.possibleSprites = new[] { Sprite.Create(null, default, default), Sprite.Create(null, default, default) };
+		dialog.HeaderText.gameObject.AddComponent<I2.Loc.Localize>();
+		dialog.ContinueText.gameObject.AddComponent<CanvasGroup>();
 	}
 
 	static T Placeholder<T>(string path) where T : MonoBehaviour

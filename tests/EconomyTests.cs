@@ -67,7 +67,6 @@ public class EconomyTests
 		Field(controller, "mainCashContainer").SetValue(controller, SceneObject<CashContainer>("CashContainer"));
 		controller.hudCanvas.gameObject.AddComponent<GraphicRaycaster>();
 		controller.dialogCanvas.gameObject.AddComponent<GraphicRaycaster>();
-		controller.rootCanvas.gameObject.AddComponent<CanvasScaler>();
 		GameObject prefab = new GameObject("IntermittentAd", typeof(Animator));
 		prefab.SetActive(false);
 		new GameObject("Case", typeof(SpriteRenderer)).transform.SetParent(prefab.transform, false);

@@ -67,7 +67,7 @@ public class GuidesPerkTests
 		MainGuiTests.Set(gc.PerkGuideChoosePathDialog = new AsyncDialog(), "_resourcePath", "Prefabs/PerkGuideChoosePath");
 		GuidesTests.Prefab<PerkGuideChoosePathUI>("PerkGuideChoosePath", u => {
 			MainGuiTests.Set(u, "ParamsToReplaceBR", new I2.Loc.LocalizationParamsManager[0]);
-			MainGuiTests.Set(u, "characterDialog", GuidesTests.Part<CharacterDialog>(u.transform, null, true, GuidesTests.Speaker));
+			MainGuiTests.Set(u, "characterDialog", GuidesTests.Part<CharacterDialog>(u.transform, null, true, Host.Speaker));
 		});
 		// A boss past the perk tutorial's stage starts the guide.
 		GuideManager.instance.SetComponentForKey("CircuitsListButton", GuidesTests.Part<RectTransform>(gc.hudCanvas.transform, "CircuitsListButton").gameObject);

@@ -56,13 +56,6 @@ public class GuidesTests
 		foreach (Text text in part.GetComponentsInChildren<Text>(true)) { text.gameObject.AddComponent<I2.Loc.Localize>(); text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>(); }
 	}
 
-	internal static void Speaker(CharacterDialog d)
-	{
-		d.possibleSprites = new[] { Sprite.Create(null, default, default), Sprite.Create(null, default, default) };
-		d.HeaderText.gameObject.AddComponent<I2.Loc.Localize>();
-		d.ContinueText.gameObject.AddComponent<CanvasGroup>();
-	}
-
 	internal static void CardArt(Transform card) => new GameObject("Background", typeof(RectTransform), typeof(Image), typeof(AlliedCombatantBackground)).transform.SetParent(Part<AlliedCombatantImage>(card).transform, false);
 
 	// What the MainGUI scene and the FTUE prefabs give the guides, as blank placeholders, then the scene's GameController starts.
@@ -108,7 +101,6 @@ public class GuidesTests
 				Host.FillBlanks(field(f.Name).AddComponent<EpicElement>(), field(f.Name).transform);
 			}
 			field("summaryArea").AddComponent<CanvasGroup>();
-			field("skipButton").transform.SetParent(Part<RectTransform>(r.transform, "SkipArea"), false);
 			Part<Image>(field("gainedFragmentsContainer").transform);
 			Part<ScrollRect>(field("summaryArea").transform, null, true, s => s.content = Part<RectTransform>(s.transform));
 			CardArt(field("wrestlerLootPrefabOverride").transform);
@@ -136,7 +128,6 @@ public class GuidesTests
 		Prefab<NotificationPromptDialog>("NotifPrompt");
 		Part<EventSystem>(gui);
 		Part<CashContainer>(gc.hudCanvas.transform);
-		gc.rootCanvas.gameObject.AddComponent<CanvasScaler>();
 		SigMoveEpicElement sigMove = Part<SigMoveEpicElement>(null, "SigMove");
 		sigMove.gameObject.AddComponent<UnityEngine.UI.Gradient>();
 		Part<Text>(sigMove.transform);

@@ -80,7 +80,6 @@ public class MainGuiTests
 		gc.CircuitsRewardsListingDialog = Dialog("CircuitsRewards");
 		AsyncDialogs(gc);
 		Child("Cash", gc.hudCanvas.transform, typeof(CashContainer));
-		gc.rootCanvas.gameObject.AddComponent<CanvasScaler>();
 		Fill(gc.hudCanvas.gameObject.AddComponent<BigTextManager>());
 		foreach (string kind in new[] { "Gold", "Cash", "EventToken", "PerkPoint", "Shard" })
 			Resources.Register("Prefabs/Currency/" + kind + "3D", new GameObject(kind, typeof(FloatingCurrency)));
