@@ -140,6 +140,7 @@ public class EconomyTests
 		GuidesTests.Tap(tabs[(int)BottomMenu.Tab.Shop]);
 		Assert.Superset(new HashSet<string> { "standard_pack", "premium_pack", "card_pack.free_pack", "card_pack.basic", "gold_small", "gold_large", "perk_points_small" }, new HashSet<string>(Listed(shop)));
 		Assert.DoesNotContain("circuit_2_pack", Listed(shop));
+		Assert.Empty(Listed(shop).Intersect(Inventory.GetTimedPackages().Select(pack => pack.Identifier)));
 
 		Inventory.ChangeCoins(500);
 		GuidesTests.Tap(((CardPackButton)GuideManager.instance.ComponentForKey("CardPackButton-standard_pack")).BuyButton);
@@ -157,8 +158,11 @@ public class EconomyTests
 	[Fact]
 	public void AnEventPackageIsOfferedWhileItsEventRunsAndIsBoughtWithGold()
 	{
-		Game.Start();
+		string data = Game.NewDataPath();
+		Game.Start(data);
 		Singleton<GameController>.instance.revealCardDialog = null;
+		Loot[] cards = null;
+		Singleton<LootTableManager>.instance.OnLootRolled += (loot, table) => cards = loot;
 		LiveEvent tournament = Singleton<LiveEventsManager>.instance.MostRelevantEvent();
 		Assert.True(tournament.IsActive());
 		Package pack = Assert.Single(Inventory.GetTimedPackages("event_pack"));
@@ -170,6 +174,10 @@ public class EconomyTests
 		Assert.True(Inventory.PurchasePackage(pack));
 		Assert.Equal(gold, Inventory.InventoryOfItem("gold"));
 		Assert.Equal(3, Inventory.InventoryOfItem("loot_drop-event_pack"));
+		Assert.Equal(3, cards.Length);
+		Assert.All(cards, card => Assert.True(card.quantity > 0 && !string.IsNullOrEmpty(card.name)));
+		Game.Leave();
+		Game.Start(data);
 	}
 
 	[Fact]

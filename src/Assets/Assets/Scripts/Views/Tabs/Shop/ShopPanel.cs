@@ -24,7 +24,7 @@ public class ShopPanel : TimedDealPanel {
     }
 
     void RefreshPackages(CircuitsManager.CircuitConfig circuit) {
-        cardPacks.SetContent("Panels/Shop/Subcategories/card_pack", InventoryManager.instance.PackagesByCategory("card_pack", true));
+        cardPacks.SetContent("Panels/Shop/Subcategories/card_pack", InventoryManager.instance.PackagesByCategory("card_pack", true).FindAll(pack => string.IsNullOrEmpty(pack.Subcategory)));
         goldPackages.SetContent("Panels/Shop/Subcategories/gold", InventoryManager.instance.PackagesByCategory("gold"));
         perkPointPackages.SetContent("Panels/Shop/Subcategories/perk_point", InventoryManager.instance.PackagesByCategory("perk_point"));
     }
