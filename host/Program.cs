@@ -159,7 +159,7 @@ public static class Host
 	}
 
 	// What MainGUI shows over the ring, as the scene holds it: the circuit-complete screen (hidden, each amount's text in its own box, the
-	// texts taking parameters, the clip that the missing animation would play) and the circuit rewards listing; what the currency bursts
+	// texts taking parameters, the clip that the missing animation would play), the circuit rewards listing and the card reveal; what the currency bursts
 	// take (the root canvas's scaler, the cash container, blank currency prefabs, the scene's sprite manager); the blank FTUE prefabs of
 	// the encounters' dialogs.
 	static void Overlays(GameController controller)
@@ -176,6 +176,7 @@ public static class Host
 		circuitScreen.gameObject.AddComponent<CircuitCompleteClip>();
 		controller.CircuitsRewardsListingDialog = ScenePart<GenericDialog>(controller.transform);
 		((GameObject)typeof(GenericDialog).GetField("dialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller.CircuitsRewardsListingDialog)).AddComponent<CanvasGroup>();
+		controller.CircuitsRewardsListingDialog.gameObject.AddComponent<CanvasGroup>();
 		controller.GetComponent<DialogManager>().TrackDialog(controller.CircuitsRewardsListingDialog);
 		controller.rootCanvas.gameObject.AddComponent<CanvasScaler>();
 		typeof(GameController).GetField("mainCashContainer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, ScenePart<CashContainer>(controller.hudCanvas.transform));
@@ -192,6 +193,119 @@ public static class Host
 		{
 			Speaker(Placeholder<CharacterDialog>("Prefabs/FTUE/" + side + "CharacterDialog"));
 		}
+		Reveal(controller);
+	}
+
+	// The card reveal as the scene holds it: a hidden dialog of MainGUI with its frame, its tap area, its Collect button (wired as the
+	// scene wires it), the skip button in its own area, the pack's animation, fragment bar and star bonus in the pack's area, the card's
+	// info panel, the currency boxes and the summary's scroller; then the card prefabs that CardManager takes, their texts localized.
+	static void Reveal(GameController controller)
+	{
+		RevealCardDialog reveal = Part<RevealCardDialog>(null);
+		reveal.transform.SetParent(controller.transform, false);
+		controller.revealCardDialog = reveal;
+		GenericDialog frame = reveal.gameObject.AddComponent<GenericDialog>();
+		FillBlanks(frame, reveal.transform);
+		Field<GameObject>(frame, "dialog").AddComponent<CanvasGroup>();
+		Field<Button>(reveal, "adForCardButton").gameObject.AddComponent<RequestAdViewButton>();
+		Field<Button>(reveal, "collectButton").onClick.AddListener(reveal.CollectButtonPressed);
+		Resources.Register("Animations/Cards/premium_pack/pack_opening_SkeletonData", new SkeletonDataAsset());
+		foreach (Type type in new[] { typeof(CardInfoPanel), typeof(CashContainer), typeof(HardCurrencyText), typeof(EventTokenText), typeof(PerkPointText) })
+		{
+			GameObject box = new GameObject(type.Name + "Box", typeof(RectTransform));
+			GameObject text = new GameObject(type.Name, typeof(RectTransform), typeof(Text));
+			box.transform.SetParent(reveal.transform, false);
+			text.transform.SetParent(box.transform, false);
+			FillBlanks((MonoBehaviour)text.AddComponent(type), text.transform);
+			GameObject holder = type == typeof(CashContainer) ? text : box;
+			for (int i = 0; i < 2; i++)
+			{
+				new GameObject("Image" + i, typeof(RectTransform), typeof(Image)).transform.SetParent(holder.transform, false);
+			}
+			if (holder == box)
+			{
+				box.AddComponent<CurrencyContainer>();
+			}
+		}
+		foreach (Type type in new[] { typeof(CardName), typeof(CardSubtitle), typeof(StarContainer) })
+		{
+			new GameObject(type.Name, typeof(RectTransform), typeof(Text), typeof(I2.Loc.Localize), type).transform.SetParent(reveal.GetComponentInChildren<CardInfoPanel>(true).transform, false);
+		}
+		foreach (FieldInfo field in typeof(RevealCardDialog).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(field => field.FieldType == typeof(Text)))
+		{
+			GameObject text = ((Text)field.GetValue(reveal)).gameObject;
+			text.AddComponent<I2.Loc.Localize>();
+			text.AddComponent<I2.Loc.LocalizationParamsManager>();
+			FillBlanks(text.AddComponent<EpicElement>(), text.transform);
+		}
+		RectTransform summary = Field<RectTransform>(reveal, "summaryArea");
+		summary.gameObject.AddComponent<CanvasGroup>();
+		Part<ScrollRect>(summary, null, true, scroller => scroller.content = Part<RectTransform>(scroller.transform));
+		Part<Image>(Field<RectTransform>(reveal, "gainedFragmentsContainer"));
+		CardArt(Field<TeammatePanel>(reveal, "wrestlerLootPrefabOverride").transform);
+		Field<GameObject>(reveal, "revealCardFlashPrefab").AddComponent<CanvasGroup>();
+		CardBack back = Field<CardBack>(reveal, "cardBackPrefab");
+		FillBlanks(back, back.transform);
+		Field<Button>(reveal, "skipButton").transform.SetParent(Part<RectTransform>(reveal.transform, "SkipArea"), false);
+		Transform pack = Part<RectTransform>(reveal.transform, "PackArea");
+		foreach (string name in new[] { "cardRevealAnim", "fragmentBar", "starBonusText" })
+		{
+			FieldInfo field = typeof(RevealCardDialog).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+			field.SetValue(reveal, typeof(Host).GetMethod("Part").MakeGenericMethod(field.FieldType).Invoke(null, new object[] { pack, name, true, null }));
+		}
+		Field<Component>(reveal, "starBonusText").gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+		foreach (FieldInfo field in typeof(CardManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(field => typeof(CardPanel).IsAssignableFrom(field.FieldType)))
+		{
+			if (field.GetValue(CardManager.instance) == null)
+			{
+				Component card = (Component)typeof(Host).GetMethod("Part").MakeGenericMethod(field.FieldType).Invoke(null, new object[] { null, null, true, null });
+				foreach (Text text in card.GetComponentsInChildren<Text>(true))
+				{
+					text.gameObject.AddComponent<I2.Loc.Localize>();
+				}
+				field.SetValue(CardManager.instance, card);
+				Resources.Register("placeholders/CardManager/" + field.Name, card.gameObject);
+				card.gameObject.SetActive(true);
+			}
+		}
+		TeammatePanel wrestler = Field<TeammatePanel>(CardManager.instance, "wrestlerPanelPrefab");
+		if (wrestler.GetComponentInChildren<AlliedCombatantImage>(true) == null)
+		{
+			CardArt(wrestler.transform);
+		}
+	}
+
+	// A card's art: the fighter's image with its background.
+	public static void CardArt(Transform card)
+	{
+		new GameObject("Background", typeof(RectTransform), typeof(Image), typeof(AlliedCombatantBackground)).transform.SetParent(Part<AlliedCombatantImage>(card).transform, false);
+	}
+
+	// A part of a scene or prefab: its object (with a CanvasGroup) under the parent, its blanks filled, set up, then active if it has a parent.
+	public static T Part<T>(Transform parent, string name = null, bool blanks = true, Action<T> setup = null) where T : Component
+	{
+		GameObject part = new GameObject(name ?? typeof(T).Name, typeof(RectTransform), typeof(CanvasGroup));
+		part.SetActive(false);
+		if (parent != null)
+		{
+			part.transform.SetParent(parent, false);
+		}
+		T component = part.GetComponent<T>() ?? part.AddComponent<T>();
+		if (blanks && component is MonoBehaviour)
+		{
+			FillBlanks((MonoBehaviour)(object)component, part.transform);
+		}
+		setup?.Invoke(component);
+		if (parent != null)
+		{
+			part.SetActive(true);
+		}
+		return component;
+	}
+
+	public static T Field<T>(object owner, string name)
+	{
+		return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
 	}
 
 	// A character dialog as its prefab holds it: its speaker's sprites, its localized header, its fading continue text.
@@ -303,7 +417,7 @@ public static class Host
 	}
 
 	// A touch at the screen's centre lands on what is shown over the ring: an encounter's blocker (once it takes touches, a second after it
-	// shows), the circuit-complete screen, the circuit rewards listing (which it closes); else on the ring.
+	// shows), the card reveal (its tap area, or its Collect button once that shows), the circuit-complete screen, the circuit rewards listing (which it closes); else on the ring.
 	static void Touch()
 	{
 		GameController controller = GameController.instance;
@@ -316,6 +430,12 @@ public static class Host
 				System.Threading.Thread.Sleep(left);
 			}
 			blocker.OnClick();
+		}
+		else if (controller.revealCardDialog != null && controller.revealCardDialog.isActiveAndEnabled)
+		{
+			Button collect = Field<Button>(controller.revealCardDialog, "collectButton");
+			Button tapArea = Field<Button>(controller.revealCardDialog, "invisibutton");
+			ExecuteEvents.Execute((collect.gameObject.activeInHierarchy ? collect : tapArea).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 		}
 		else if (controller.CircuitCompletedAnimationShowing)
 		{
@@ -334,7 +454,8 @@ public static class Host
 	public static string Texts()
 	{
 		List<string> shown = new List<string>();
-		foreach (Text text in scene.GetComponentsInChildren<Text>(true).Concat(circuitScreen.GetComponentsInChildren<Text>(true)).Concat(GameController.instance.dialogCanvas.GetComponentsInChildren<Text>(true)))
+		foreach (Text text in scene.GetComponentsInChildren<Text>(true).Concat(circuitScreen.GetComponentsInChildren<Text>(true)).Concat(GameController.instance.dialogCanvas.GetComponentsInChildren<Text>(true))
+			.Concat(GameController.instance.revealCardDialog != null ? GameController.instance.revealCardDialog.GetComponentsInChildren<Text>(true) : new Text[0]))
 		{
 			if (text.gameObject.activeInHierarchy && !string.IsNullOrEmpty(text.text))
 			{

@@ -260,6 +260,33 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void TapsTurnABeatenChallengersCardAndCollectItsShards_ThenTheFightGoesOn()
+	{
+		Game.Start();
+		Opponents.WarpToStage(8);
+		Game.Wait(2);
+		Encounter goldberg = Opponents.GetActiveEncounters().Single();
+		Singleton<GuideManager>.instance.Blocker.HasBeenClicked = true;
+		Opponents.WarpToStage(goldberg.EncounterStage);
+		Game.Wait(1);
+		Combat.CombatPaused = false; // as the circuit-complete animation's end would
+		Weaken(() => Opponents.Match == 5);
+		Host.Play("tap");
+		Weaken(() => Opponents.CurrentOpponent.Identifier != goldberg.OpponentId);
+		string shown = "";
+		Game.Wait(1);
+		for (int i = 0; i < 20 && (Singleton<GuideManager>.instance.GetActiveCharacterDialog() != null || GameController.instance.revealCardDialog.isActiveAndEnabled); i++)
+		{
+			Host.Play("tap");
+			Game.Wait(1);
+			shown += Host.Texts();
+		}
+		Assert.Contains("CardName: Goldberg", shown);
+		Assert.True(Singleton<TeammateManager>.instance.TeammateForIdentifier(goldberg.OpponentId).Fragments > 0);
+		Assert.False(Combat.OpponentPaused || Combat.TeammatesPaused);
+	}
+
+	[Fact]
 	public void TheRingsDisplaysShowTheMatchAndTheBossTimeAndTapOutGivesUpTheBoss()
 	{
 		Game.Start();

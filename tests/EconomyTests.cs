@@ -105,7 +105,6 @@ public class EconomyTests
 	public void ASoftCurrencyPackageIsBoughtAndAnInAppOneFailsUnpaid()
 	{
 		Game.Start();
-		Singleton<GameController>.instance.revealCardDialog = null;
 		Inventory.ChangeCoins(500);
 		Assert.True(Inventory.PurchasePackage(Inventory.packages["standard_pack"]));
 		Assert.Equal(0, Inventory.CurrentCoins());
@@ -160,7 +159,6 @@ public class EconomyTests
 	{
 		string data = Game.NewDataPath();
 		Game.Start(data);
-		Singleton<GameController>.instance.revealCardDialog = null;
 		Loot[] cards = null;
 		Singleton<LootTableManager>.instance.OnLootRolled += (loot, table) => cards = loot;
 		LiveEvent tournament = Singleton<LiveEventsManager>.instance.MostRelevantEvent();

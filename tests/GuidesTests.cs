@@ -9,17 +9,7 @@ using Xunit;
 
 public class GuidesTests
 {
-	internal static T Part<T>(Transform parent, string name = null, bool blanks = true, Action<T> setup = null) where T : Component
-	{
-		GameObject go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform), typeof(CanvasGroup));
-		go.SetActive(false);
-		if (parent != null) go.transform.SetParent(parent, false);
-		T part = go.GetComponent<T>() ?? go.AddComponent<T>();
-		if (blanks && part is MonoBehaviour) Host.FillBlanks((MonoBehaviour)(object)part, go.transform);
-		setup?.Invoke(part);
-		if (parent != null) go.SetActive(true);
-		return part;
-	}
+	internal static T Part<T>(Transform parent, string name = null, bool blanks = true, Action<T> setup = null) where T : Component => Host.Part(parent, name, blanks, setup);
 
 	static void Hud<T>(T panel, params Type[] children) where T : Component
 	{
@@ -56,7 +46,7 @@ public class GuidesTests
 		foreach (Text text in part.GetComponentsInChildren<Text>(true)) { text.gameObject.AddComponent<I2.Loc.Localize>(); text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>(); }
 	}
 
-	internal static void CardArt(Transform card) => new GameObject("Background", typeof(RectTransform), typeof(Image), typeof(AlliedCombatantBackground)).transform.SetParent(Part<AlliedCombatantImage>(card).transform, false);
+	internal static void CardArt(Transform card) => Host.CardArt(card);
 
 	// What the MainGUI scene and the FTUE prefabs give the guides, as blank placeholders, then the scene's GameController starts.
 	internal static GameController MainGui(Action scene = null)
@@ -76,52 +66,6 @@ public class GuidesTests
 		GameController gc = GameController.instance;
 		Transform gui = gc.transform;
 		gc.hideableTutorialUIElements = Enumerable.Range(0, 15).Select(i => Part<CanvasGroup>(gui, "Hideable" + i)).ToList();
-		gc.CircuitsRewardsListingDialog = Part<GenericDialog>(gui, null, true, Dialog);
-		gc.revealCardDialog = Part<RevealCardDialog>(gui, null, true, r => {
-			Dialog(r.gameObject.AddComponent<GenericDialog>());
-			r.GetComponentsInChildren<Button>(true).First(b => b.name == "adForCardButton").gameObject.AddComponent<RequestAdViewButton>();
-			Resources.Register("Animations/Cards/premium_pack/pack_opening_SkeletonData", new Spine.Unity.SkeletonDataAsset());
-			foreach (Type t in new[] { typeof(CardInfoPanel), typeof(CashContainer), typeof(HardCurrencyText), typeof(EventTokenText), typeof(PerkPointText) })
-			{
-				GameObject box = new GameObject(t.Name + "Box", typeof(RectTransform)), text = new GameObject(t.Name, typeof(RectTransform), typeof(Text));
-				box.transform.SetParent(r.transform, false);
-				text.transform.SetParent(box.transform, false);
-				Host.FillBlanks((MonoBehaviour)text.AddComponent(t), text.transform);
-				GameObject holder = t == typeof(CashContainer) ? text : box;
-				for (int i = 0; i < 2; i++) new GameObject("Image" + i, typeof(RectTransform), typeof(Image)).transform.SetParent(holder.transform, false);
-				if (holder == box) box.AddComponent<CurrencyContainer>();
-			}
-			foreach (Type t in new[] { typeof(CardName), typeof(CardSubtitle), typeof(StarContainer) })
-				new GameObject(t.Name, typeof(RectTransform), typeof(Text), typeof(I2.Loc.Localize), t).transform.SetParent(r.GetComponentInChildren<CardInfoPanel>(true).transform, false);
-			Func<string, GameObject> field = n => ((Component)typeof(RevealCardDialog).GetField(n, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r)).gameObject;
-			foreach (FieldInfo f in typeof(RevealCardDialog).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(Text)))
-			{
-				field(f.Name).AddComponent<I2.Loc.Localize>();
-				field(f.Name).AddComponent<I2.Loc.LocalizationParamsManager>();
-				Host.FillBlanks(field(f.Name).AddComponent<EpicElement>(), field(f.Name).transform);
-			}
-			field("summaryArea").AddComponent<CanvasGroup>();
-			Part<Image>(field("gainedFragmentsContainer").transform);
-			Part<ScrollRect>(field("summaryArea").transform, null, true, s => s.content = Part<RectTransform>(s.transform));
-			CardArt(field("wrestlerLootPrefabOverride").transform);
-			((GameObject)typeof(RevealCardDialog).GetField("revealCardFlashPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r)).AddComponent<CanvasGroup>();
-			Host.FillBlanks(field("cardBackPrefab").GetComponent<CardBack>(), field("cardBackPrefab").transform);
-			Transform pack = Part<RectTransform>(r.transform, "PackArea");
-			field("skipButton").transform.SetParent(Part<RectTransform>(r.transform, "SkipArea"), false);
-			foreach (FieldInfo f in new[] { "cardRevealAnim", "fragmentBar", "starBonusText" }.Select(n => typeof(RevealCardDialog).GetField(n, BindingFlags.Instance | BindingFlags.NonPublic)))
-				f.SetValue(r, typeof(GuidesTests).GetMethod("Part", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(f.FieldType).Invoke(null, new object[] { pack, f.Name, true, null }));
-			field("starBonusText").AddComponent<I2.Loc.LocalizationParamsManager>();
-		});
-		foreach (FieldInfo f in typeof(CardManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => typeof(CardPanel).IsAssignableFrom(f.FieldType)))
-			if (f.GetValue(CardManager.instance) == null)
-			{
-				Component card = (Component)typeof(GuidesTests).GetMethod("Part", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(f.FieldType).Invoke(null, new object[] { null, null, true, null });
-				foreach (Text text in card.GetComponentsInChildren<Text>(true)) text.gameObject.AddComponent<I2.Loc.Localize>();
-				f.SetValue(CardManager.instance, card);
-				card.gameObject.SetActive(true);
-			}
-		TeammatePanel wrestler = (TeammatePanel)typeof(CardManager).GetField("wrestlerPanelPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CardManager.instance);
-		if (wrestler.GetComponentInChildren<AlliedCombatantImage>(true) == null) CardArt(wrestler.transform);
 		Dialog(SceneSingleton<DialogManager>.instance.genericDialog);
 		gc.notifPromptDialog = new AsyncDialog();
 		MainGuiTests.Set(gc.notifPromptDialog, "_resourcePath", "Prefabs/NotifPrompt");

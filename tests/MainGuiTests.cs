@@ -11,7 +11,7 @@ public class MainGuiTests
 {
 	internal static void Fill(MonoBehaviour part) { Host.FillBlanks(part, part.transform); }
 	internal static void Set(object owner, string field, object value) { owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(owner, value); }
-	internal static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+	internal static T Field<T>(object owner, string name) => Host.Field<T>(owner, name);
 
 	// A dialog of the MainGUI scene: hidden, its panel with a CanvasGroup, its title.
 	internal static GenericDialog Dialog(string name)
@@ -77,7 +77,6 @@ public class MainGuiTests
 		GameController gc = GameController.instance;
 		gc.screenBlocker.gameObject.SetActive(false);
 		Set(DialogManager.instance, "_emptyGenericDialog", Dialog("GenericDialog"));
-		gc.CircuitsRewardsListingDialog = Dialog("CircuitsRewards");
 		AsyncDialogs(gc);
 		Child("Cash", gc.hudCanvas.transform, typeof(CashContainer));
 		Fill(gc.hudCanvas.gameObject.AddComponent<BigTextManager>());
@@ -85,7 +84,8 @@ public class MainGuiTests
 			Resources.Register("Prefabs/Currency/" + kind + "3D", new GameObject(kind, typeof(FloatingCurrency)));
 		gc.enabled = true;
 		Game.Wait(1);
-		for (int i = 0; i < 3 && DialogManager.instance.IsAnyDialogShowing(); i++) Back();
+		for (int i = 0; i < 20 && DialogManager.instance.IsAnyDialogShowing(); i++)
+			if (gc.revealCardDialog.isActiveAndEnabled) { Host.Play("tap"); Game.Wait(1); } else Back();
 		return gc;
 	}
 
@@ -104,6 +104,14 @@ public class MainGuiTests
 		TextWriter old = Console.Out, log = new StringWriter();
 		Console.SetOut(log);
 		try { run(); return log.ToString(); } finally { Console.SetOut(old); }
+	}
+
+	[Fact]
+	public void EnteringTheGamePresentsTheFirstDaysCashAndCountsItOnceCollected()
+	{
+		InGame();
+		Assert.Equal(1, DailyRewardManager.instance.DaysCheckedIn());
+		Assert.True(InventoryManager.instance.CurrentCoins(false) >= 500);
 	}
 
 	[Fact]

@@ -19,24 +19,13 @@ public class ObjectivesTests
 		Assert.True(done());
 	}
 
-	// The host's blank RevealCardDialog placeholder cannot present loot; without it a claim's loot stays pending until the next load, as the game does.
-	static void Start(string data = null)
-	{
-		Game.Start(data);
-		GameController controller = UnityEngine.Object.FindObjectOfType<GameController>();
-		if (controller != null)
-		{
-			controller.revealCardDialog = null;
-		}
-	}
-
 	static double Item(string id) => InventoryManager.instance.InventoryOfItem(id);
 
 	[Fact]
 	public void AttacksCompleteAnObjectiveAndAnAchievementAndClaimingPays()
 	{
 		string data = Game.NewDataPath();
-		Start(data);
+		Game.Start(data);
 		Game.Wait(1);
 		Objective objective = ObjectiveManager.instance.activeObjectives[0];
 		Achievement achievement = AchievementManager.instance.AchievementsForIdentifier("damage")[0];
@@ -137,7 +126,7 @@ public class ObjectivesTests
 	[Fact]
 	public void AFreedObjectiveSlotRefillsOnlyAfterTheWaitAndAPackObjectiveRollsItsCardOnlyWhenClaimed()
 	{
-		Start();
+		Game.Start();
 		Game.Wait(1);
 		Objective objective = ObjectiveManager.instance.activeObjectives[0];
 		AttackUntil(() => objective.completed);
@@ -179,7 +168,7 @@ public class ObjectivesTests
 	[Fact]
 	public void TheIncentivizedObjectiveCompletesFromItsRecordAndIsNotOfferedAgainOnceClaimed()
 	{
-		Start();
+		Game.Start();
 		Objective incentive = ObjectiveManager.instance.GetIncentivizedObjective();
 		int readyToClaim = BadgeManager.instance.GetItemCount(BadgeManager.BadgeLocation.ChallengeButtonReadyToClaim);
 		AchievementManager.instance.UpdateRecord("invites_sent", 1);

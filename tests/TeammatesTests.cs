@@ -14,7 +14,6 @@ public class TeammatesTests
 	static Teammate Start(double coins = 0, string data = null)
 	{
 		Game.Start(data);
-		UnityEngine.Object.FindObjectOfType<GameController>()?.revealCardDialog = null;
 		Inventory.ChangeCoins(coins);
 		return Teammates.TeammateForIdentifier("john_cena");
 	}
