@@ -175,7 +175,7 @@ public static class Host
 		}
 		circuitScreen.gameObject.AddComponent<CircuitCompleteClip>();
 		controller.CircuitsRewardsListingDialog = ScenePart<GenericDialog>(controller.transform);
-		((GameObject)typeof(GenericDialog).GetField("dialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller.CircuitsRewardsListingDialog)).AddComponent<CanvasGroup>();
+		Field<GameObject>(controller.CircuitsRewardsListingDialog, "dialog").AddComponent<CanvasGroup>();
 		controller.CircuitsRewardsListingDialog.gameObject.AddComponent<CanvasGroup>();
 		controller.GetComponent<DialogManager>().TrackDialog(controller.CircuitsRewardsListingDialog);
 		controller.rootCanvas.gameObject.AddComponent<CanvasScaler>();
@@ -400,7 +400,7 @@ public static class Host
 				{
 					Console.WriteLine(words[1] + " is not pressable now");
 				}
-				ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+				Click(button);
 				EngineLoop.Frame(FrameTime);
 				break;
 			case "wait":
@@ -435,7 +435,7 @@ public static class Host
 		{
 			Button collect = Field<Button>(controller.revealCardDialog, "collectButton");
 			Button tapArea = Field<Button>(controller.revealCardDialog, "invisibutton");
-			ExecuteEvents.Execute((collect.gameObject.activeInHierarchy ? collect : tapArea).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+			Click(collect.gameObject.activeInHierarchy ? collect : tapArea);
 		}
 		else if (controller.CircuitCompletedAnimationShowing)
 		{
@@ -468,6 +468,11 @@ public static class Host
 	static void Print()
 	{
 		Console.WriteLine(Texts());
+	}
+
+	static void Click(Button button)
+	{
+		ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 	}
 
 	static void Wire(Button button, string name, UnityEngine.Events.UnityAction action)
