@@ -145,7 +145,8 @@ public class ObjectivesTests
 		{
 			BackendManager.timeCheatDiffMinutes = 0;
 		}
-		Objective pack = ObjectiveManager.instance.activeObjectives.First(o => o.template.rewardKind == "pack");
+		// The refill is the next story objective, whose pack comes with stages won; the other slot's random one may be a pack that attacks can't earn.
+		Objective pack = ObjectiveManager.instance.activeObjectives.Last(o => o.template.rewardKind == "pack");
 		Assert.Empty(rolled);
 		AttackUntil(() => pack.completed);
 		pack.Claim();
