@@ -159,9 +159,9 @@ public static class Host
 	}
 
 	// What MainGUI shows over the ring, as the scene holds it: the circuit-complete screen (hidden, each amount's text in its own box, the
-	// texts taking parameters, the clip that the missing animation would play), the circuit rewards listing and the card reveal; what the currency bursts
-	// take (the root canvas's scaler, the cash container, blank currency prefabs, the scene's sprite manager); the blank FTUE prefabs of
-	// the encounters' dialogs.
+	// texts taking parameters, the clip that the missing animation would play), the circuit rewards listing and the card reveal; the HUD's
+	// and dialogs' raycasters, which an ad turns off and on; what the currency bursts take (the root canvas's scaler, the cash container,
+	// blank currency prefabs, the scene's sprite manager); the blank FTUE prefabs of the encounters' dialogs.
 	static void Overlays(GameController controller)
 	{
 		circuitScreen = ScenePart<CircuitCompleteAnimation>(controller.transform);
@@ -179,6 +179,8 @@ public static class Host
 		controller.CircuitsRewardsListingDialog.gameObject.AddComponent<CanvasGroup>();
 		controller.GetComponent<DialogManager>().TrackDialog(controller.CircuitsRewardsListingDialog);
 		controller.rootCanvas.gameObject.AddComponent<CanvasScaler>();
+		controller.hudCanvas.gameObject.AddComponent<GraphicRaycaster>();
+		controller.dialogCanvas.gameObject.AddComponent<GraphicRaycaster>();
 		typeof(GameController).GetField("mainCashContainer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, ScenePart<CashContainer>(controller.hudCanvas.transform));
 		foreach (string currency in new[] { "Gold3D", "Cash3D", "EventToken3D", "PerkPoint3D", "Shard3D" })
 		{

@@ -65,8 +65,6 @@ public class EconomyTests
 		Singleton<AdManager>.instance.adClosedCallback += controller.AdClosed;
 		GuideManager.instance.GuideFinish(false);
 		Field(controller, "mainCashContainer").SetValue(controller, SceneObject<CashContainer>("CashContainer"));
-		controller.hudCanvas.gameObject.AddComponent<GraphicRaycaster>();
-		controller.dialogCanvas.gameObject.AddComponent<GraphicRaycaster>();
 		GameObject prefab = new GameObject("IntermittentAd", typeof(Animator));
 		prefab.SetActive(false);
 		new GameObject("Case", typeof(SpriteRenderer)).transform.SetParent(prefab.transform, false);

@@ -114,15 +114,42 @@ public class MainGuiTests
 		Assert.True(InventoryManager.instance.CurrentCoins(false) >= 500);
 	}
 
+	// The idle dialog's content as its prefab holds it: its Double ad button (its source named), the amount's text in its reward label, the note and the
+	// Collect button's label localized.
+	static GameObject IdleContent()
+	{
+		GameObject content = new GameObject("IdleCurrencyDialog", typeof(RectTransform));
+		content.SetActive(false);
+		RequestAdViewButton button = Child("Double", content.transform, typeof(Image), typeof(Button), typeof(RequestAdViewButton)).GetComponent<RequestAdViewButton>();
+		Set(button, "source", "Idle");
+		IdleCurrencyDialog idle = content.AddComponent<IdleCurrencyDialog>();
+		Set(idle, "_doubleButton", button);
+		Set(idle, "amountText", Child("Amount", Child("Reward", content.transform, typeof(IconLabel)).transform, typeof(Text)).GetComponent<Text>());
+		Set(idle, "maxIncomeReachedObject", Child("Note", content.transform, typeof(Text), typeof(I2.Loc.Localize), typeof(I2.Loc.LocalizationParamsManager)));
+		Fill(idle);
+		Field<Button>(idle, "collectButton").GetComponentInChildren<Text>(true).gameObject.AddComponent<I2.Loc.Localize>();
+		return content;
+	}
+
 	[Fact]
-	public void ResumingAfterTimeAwayPaysIdleCashThroughTheController()
+	public void ResumingAfterTimeAwayPaysIdleCashThroughTheController_AndItsWatchedDoubleAdPaysItAgain()
 	{
 		GameController gc = InGame();
+		gc.idleCurrencyDialog = Async("Dialogs/idleCurrencyDialog", IdleContent());
 		CombatManager.instance.CombatPaused = true;
-		double coins = InventoryManager.instance.CurrentCoins();
-		Away(10);
-		Assert.True(InventoryManager.instance.CurrentCoins() > coins);
+		InventoryManager inventory = InventoryManager.instance;
+		double coins = inventory.CurrentCoins();
+		Away(35);
+		double cash = inventory.CurrentCoins() - coins;
+		Assert.True(cash > 0);
 		Assert.True(gc.idleCurrencyDialog.isShowing);
+		Game.Wait(3);
+		Text amount = Field<Text>(gc.idleCurrencyDialog.gameObject.GetComponent<IdleCurrencyDialog>(), "amountText");
+		Assert.Equal("+ " + inventory.FormatValueString(cash), amount.text);
+		gc.idleCurrencyDialog.gameObject.GetComponentInChildren<RequestAdViewButton>().GetComponent<Button>().onClick.Invoke();
+		Game.Wait(6);
+		Assert.Equal(coins + 2 * cash, inventory.CurrentCoins());
+		Assert.Equal("+ " + inventory.FormatValueString(2 * cash), amount.text);
 	}
 
 	[Fact]

@@ -302,6 +302,7 @@ namespace UnityEngine
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
 			List<Component> list = new List<Component>();
+			Collect(this, type, list); // the object itself, active or not, as in Unity; then its active (or all) children
 			CollectChildren(this, type, includeInactive, list);
 			return list.Count > 0 ? list[0] : null;
 		}
