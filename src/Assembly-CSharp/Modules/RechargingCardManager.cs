@@ -38,7 +38,7 @@ public class RechargingCardManager : Singleton<RechargingCardManager> {
             {
 				try
                 {
-					var dt = DateTime.ParseExact(_strTimes[i], ISO8601, System.Globalization.CultureInfo.InvariantCulture).ToUniversalTime();
+					var dt = DateTime.ParseExact(_strTimes[i], ISO8601, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal).ToUniversalTime();
 					_unlockTimes.Add(dt);
                 }
 				catch (FormatException)
@@ -59,7 +59,7 @@ public class RechargingCardManager : Singleton<RechargingCardManager> {
 		for(int i = 0; i < _unlockTimes.Count; i++)
 		{
 			DateTime current = _unlockTimes[i];
-			string stringDate = current.ToString(ISO8601);
+			string stringDate = current.ToString(ISO8601, System.Globalization.CultureInfo.InvariantCulture);
 
 			_strTimes.Add(stringDate);
 		}
