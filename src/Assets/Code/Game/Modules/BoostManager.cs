@@ -2,6 +2,7 @@ using IdleEngine.Helpers;
 using IdleEngine.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -54,14 +55,14 @@ namespace IdleEngine.Modules
         {
             CSVLoader.ReadCSVFromFile("constants", delegate (Dictionary<string, string> lineDict)
             {
-                Constant newConstant = new Constant(lineDict["identifier"], lineDict["description"], double.Parse(lineDict["default_value"]), lineDict["display_description"]);
+                Constant newConstant = new Constant(lineDict["identifier"], lineDict["description"], double.Parse(lineDict["default_value"], CultureInfo.InvariantCulture), lineDict["display_description"]);
                 if (!String.IsNullOrEmpty(lineDict["min_value"]))
                 {
-                    newConstant.MinValue = double.Parse(lineDict["min_value"]);
+                    newConstant.MinValue = double.Parse(lineDict["min_value"], CultureInfo.InvariantCulture);
                 }
                 if (!String.IsNullOrEmpty(lineDict["max_value"]))
                 {
-                    newConstant.MaxValue = double.Parse(lineDict["max_value"]);
+                    newConstant.MaxValue = double.Parse(lineDict["max_value"], CultureInfo.InvariantCulture);
                 }
                 if (!String.IsNullOrEmpty(lineDict["sprite"]))
                 {
