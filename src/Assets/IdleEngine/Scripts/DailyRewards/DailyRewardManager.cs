@@ -135,6 +135,7 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
 
         PlayFab.PlayFabClientAPI.SubtractUserVirtualCurrency(passReq, PendingCallComplete,(PlayFabError error) => {
             WelroLor.Log("Playfab error:" + error.ErrorMessage);
+            _callsToWaitFor--;
         });
 
         SubtractUserVirtualCurrencyRequest req = new SubtractUserVirtualCurrencyRequest();
@@ -143,6 +144,7 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
         
         PlayFab.PlayFabClientAPI.SubtractUserVirtualCurrency(req, PendingCallComplete,(PlayFabError error) => {
             WelroLor.Log("Playfab error:" + error.ErrorMessage);
+            _callsToWaitFor--;
         });
 
         StartCoroutine(WaitOnCalls(2,()=>
