@@ -264,7 +264,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable {
 			lineDict["details"], 
 			lineDict["icon_name"], 
 			lineDict["cost_currency"], 
-			double.Parse(lineDict["cost_amount"]), 
+			double.Parse(lineDict["cost_amount"], CultureInfo.InvariantCulture), 
 			float.Parse(packImageOffsetX), 
 			float.Parse(packImageOffsetY), 
 			float.Parse(packImageHeight), 
