@@ -218,6 +218,10 @@ public abstract class CharacterAnimation<T> : MonoBehaviour, ICharacterAnimation
 				sda = BackendManager.instance.LoadAsset<SkeletonDataAsset>(skeletonBundlePath, unloadBundle: unloadBundle);
 			}
 
+			if (sg == null || sg != this.tempSkeleton) {
+				yield break;
+			}
+
 			SkeletonAnimation skeletonAnimation = this.tempSkeleton as SkeletonAnimation;
 			if (skeletonAnimation != null) {
 				skeletonAnimation.initialSkinName = skinName;
@@ -373,6 +377,7 @@ public abstract class CharacterAnimation<T> : MonoBehaviour, ICharacterAnimation
 					if (this.activeHeldGameObject != null) {
 						Destroy(this.activeHeldGameObject.GetComponent<BoneFollower>());
 						ObjectPool.instance.Recycle(this.activeHeldGameObject);
+						this.activeHeldGameObject = null;
 					}
 					if (!this.showWhenDialogShowing && SceneSingleton<DialogManager>.instance.IsAnyDialogShowing()) {
 						break;
