@@ -174,6 +174,8 @@ public class TimedCanvasButton : MonoBehaviour
             collectSheen.SetActive(newCollectable);
         }
         SetButtonStyle(newButtonStyle);
+        currentEvent = null;
+        currentPackage = null;
         SetIconEnabled(false);
     }
 
