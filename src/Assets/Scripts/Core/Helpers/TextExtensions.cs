@@ -10,7 +10,7 @@ public static class TextExtensions
 {
     public static string ToHex(this Color32 color)
     {
-        return String.Format("{0:X}{1:X}{2:X}{3:X}", color.r, color.g, color.b, color.a);
+        return String.Format("{0:X2}{1:X2}{2:X2}{3:X2}", color.r, color.g, color.b, color.a);
     }
 
     public static Coroutine TypewriterTerm(this Text text, string term, float letterFadeInTime = 0f)
