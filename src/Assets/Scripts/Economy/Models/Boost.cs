@@ -106,7 +106,7 @@ namespace IdleEngine.Models
 
         public static Boost FromCSVDict(Dictionary<string, string> dict, string prefix = "")
         {
-            var boost = new Boost(Convert.ToDouble(dict[prefix + "amount"]), dict[prefix + "constant"], Convert.ToDouble(dict[prefix + "duration"]));
+            var boost = new Boost(Convert.ToDouble(dict[prefix + "amount"], System.Globalization.CultureInfo.InvariantCulture), dict[prefix + "constant"], Convert.ToDouble(dict[prefix + "duration"], System.Globalization.CultureInfo.InvariantCulture));
             boost.Identifier = dict[prefix + "identifier"];
             boost.Category = dict[prefix + "category"];
             var key = prefix + "scope_identifier";
