@@ -79,7 +79,10 @@ public class EnvironmentTileReference : MonoBehaviour
 
 	private void CreateCloneAtPosition(Vector3 newPosition)
 	{
+		bool previousTileOnAwake = tileOnAwake;
+		tileOnAwake = false;
 		GameObject clone = (GameObject)Object.Instantiate(gameObject);
+		tileOnAwake = previousTileOnAwake;
 		clone.transform.SetParent(transform.parent, false);
 
 		// In Edit Mode we don't need the script reference, need to avoid error
