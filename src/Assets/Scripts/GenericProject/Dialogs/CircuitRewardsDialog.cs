@@ -67,6 +67,14 @@ public class CircuitRewardsDialog : MonoBehaviour
       {
         Destroy(children[i]);
       }
+      foreach (ContentSizeFitter fitter in ContentPanel.GetComponents<ContentSizeFitter>())
+      {
+        fitter.enabled = true;
+      }
+      foreach (LayoutGroup layoutGroup in ContentPanel.GetComponents<LayoutGroup>())
+      {
+        layoutGroup.enabled = true;
+      }
 
       // Populate out the current list of items
       var configs = CircuitsManager.instance.GetOrderedCircuitConfigs();
@@ -305,6 +313,11 @@ public class CircuitRewardsDialog : MonoBehaviour
       {
         continue;
       }
+      if (contentSizeFitters[i].gameObject == ContentPanel)
+      {
+        contentSizeFitters[i].enabled = false;
+        continue;
+      }
       Destroy(contentSizeFitters[i]);
     }
 
@@ -313,6 +326,11 @@ public class CircuitRewardsDialog : MonoBehaviour
     {
       if (verticalLayoutGroups[i].gameObject == gameObject)
       {
+        continue;
+      }
+      if (verticalLayoutGroups[i].gameObject == ContentPanel)
+      {
+        verticalLayoutGroups[i].enabled = false;
         continue;
       }
       Destroy(verticalLayoutGroups[i]);
@@ -325,6 +343,11 @@ public class CircuitRewardsDialog : MonoBehaviour
       {
         continue;
       }
+      if (horizontalLayoutGroups[i].gameObject == ContentPanel)
+      {
+        horizontalLayoutGroups[i].enabled = false;
+        continue;
+      }
       Destroy(horizontalLayoutGroups[i]);
     }
 
@@ -333,6 +356,11 @@ public class CircuitRewardsDialog : MonoBehaviour
     {
       if (gridLayoutGroups[i].gameObject == gameObject)
       {
+        continue;
+      }
+      if (gridLayoutGroups[i].gameObject == ContentPanel)
+      {
+        gridLayoutGroups[i].enabled = false;
         continue;
       }
       Destroy(gridLayoutGroups[i]);
