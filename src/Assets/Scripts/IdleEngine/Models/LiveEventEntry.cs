@@ -380,6 +380,8 @@ namespace IdleEngine.Models
 					lb.tags = LiveEventsManager.instance.RandomPlayerCreator();
 					lb.score = UnityEngine.Random.Range(0, config.maxBotScore);
 				}
+				if(lb == null)
+					break;
 				newLeaderboard.Add(lb);
 			}
 			
