@@ -15,15 +15,15 @@ namespace IdleEngine.Models
 			{
 				if(delta < 0)
 				{
-					_startValue -= delta;
-					_targetValue -= delta;
+					_startValue += delta;
+					_targetValue += delta;
 				}
 				
 				double curValue = AchievementManager.instance.GetRecord(this.template.specifier);
 				
 				if(curValue < _startValue)
 				{
-					double temp = curValue - _startValue;
+					double temp = _startValue - curValue;
 					_startValue -= temp;
 					_targetValue -= temp;
 				}
