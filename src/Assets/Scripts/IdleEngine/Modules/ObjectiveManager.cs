@@ -161,7 +161,7 @@ namespace IdleEngine.Modules
             string text = saveState.ValueOrDefault<string>(NEXT_AVAILABLE_TIME_SAVE_KEY);
             if (text != null)
             {
-                nextAvailableObjectiveTime = DateTime.Parse(text);
+                nextAvailableObjectiveTime = DateTime.Parse(text, CultureInfo.InvariantCulture);
                 DateTime t = Singleton<BackendManager>.instance.GetTime(true, false, false) + new TimeSpan(0, Singleton<ConfigManager>.instance.ObjectiveWaitMinutes, 0);
                 if (nextAvailableObjectiveTime > t)
                 {
