@@ -149,6 +149,7 @@ public class LootTable
 			if( combinedLoot.TryGetValue( oloot.UniqueIdentifier(), out l ) )
 			{
 				l.unadulteratedWeight += oloot.unadulteratedWeight;
+				l.accumulatedWeight = l.unadulteratedWeight;
 				combinedLoot[ l.UniqueIdentifier() ] = l;
 			}
 			else
