@@ -51,6 +51,10 @@ public class RivalsManager : Singleton<RivalsManager>
             if (!string.IsNullOrEmpty(NextRivalId))
             {
                 CurrentRival = TeammateManager.instance.TeammateForIdentifier(NextRivalId);
+                if (CurrentRival == null)
+                {
+                    CurrentRival = GetNewRandomRival(string.Empty);
+                }
                 BadgeManager.instance.AddToItemCount(BadgeManager.BadgeLocation.ChallengeButton, 1);
                 BadgeManager.instance.BadgeNotifyNewRival = true;
             }
