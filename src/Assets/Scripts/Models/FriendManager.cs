@@ -675,7 +675,7 @@ namespace IdleEngine.Modules
                     // Update the tags for the suggested friends
                     for ( int i = 0; i < suggestedFriends.Count; i++ ) {
                         var suggestedFriend = suggestedFriends[i];
-                        if ( response.TryGetValue(suggestedFriend.friendId, out object friend) ) {
+                        if ( response != null && response.TryGetValue(suggestedFriend.friendId, out object friend) ) {
                             var tags = (friend as JsonObject)["t"] as JsonArray;
                             for ( int j = 0; j < tags.Count; j++ ) {
                                 suggestedFriend.SetTag(tags[j] as string);
