@@ -50,7 +50,6 @@ namespace IdleEngine.Modules {
 					}
 				} );
 
-            UpdateRecord("eternal_launch_count", launchCount); // ITERATE LAUNCH COUNT
             UpdateRecord("eternal_install_date", System.DateTime.Now.ToOADate());
         }
 
