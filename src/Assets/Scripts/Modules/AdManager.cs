@@ -298,7 +298,7 @@ public class AdManager : Singleton<AdManager> {
 	public bool showVideoAd( string placementName = null ) {
 		WelroLor.Log( "Attempting to show a video ad" );
 
-		if( canShowVideoAd() == true ) {
+		if( canShowVideoAd( placementName ) == true ) {
 			if( placementName == null )
 				IronSource.Agent.showRewardedVideo();
 			else
