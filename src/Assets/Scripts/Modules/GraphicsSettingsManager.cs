@@ -61,7 +61,7 @@ public class GraphicsSettingsManager : Singleton<GraphicsSettingsManager>
         string os = SystemInfo.operatingSystem;
         int idx = os.IndexOf("API-") + "API-".Length;
         int apiLevel;
-        if(int.TryParse(os.Substring(idx, 2), out apiLevel) && apiLevel < 21) return true;
+        if(idx >= "API-".Length && idx + 2 <= os.Length && int.TryParse(os.Substring(idx, 2), out apiLevel) && apiLevel < 21) return true;
         if(SystemInfo.processorFrequency < 1100) return true;
         return false;
     }
