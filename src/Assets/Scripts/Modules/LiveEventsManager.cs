@@ -321,6 +321,8 @@ namespace IdleEngine.Modules
                 liveEvent.end = schedule.end;
             }
 
+            sortedEvents = null;
+
             if (processPlayerData)
             {
                 ProcessPlayerData();
