@@ -572,7 +572,7 @@ namespace IdleEngine.Modules
                 time = time.AddSeconds(10);
             }
             else {
-                time = times.end.AddHours(-2);
+                time = times.end.ToLocalTime().AddHours(-2);
             }
 
             string locKey = GetPlatformTranslation("Notifs/StarterPackEnding/");
@@ -666,7 +666,7 @@ namespace IdleEngine.Modules
             }
 
             SchedulerItem pack = null;
-            for (int index = 1; index < schedule.Count; index++) {
+            for (int index = 0; index < schedule.Count; index++) {
                 var tmp = schedule[index];
 
                 if (tmp.end > DateTime.UtcNow) {
