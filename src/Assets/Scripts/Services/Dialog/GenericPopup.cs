@@ -58,6 +58,7 @@ public class GenericPopup : MonoBehaviour
             }
             else
             {
+                Singleton<BackButtonManager>.instance.PopAction(BackButtonPressed);
                 gameObject.GetComponent<GenericDialog>().SetDialogVisible(false);
             }
         }
@@ -80,6 +81,7 @@ public class GenericPopup : MonoBehaviour
             }
             else
             {
+                Singleton<BackButtonManager>.instance.PopAction(BackButtonPressed);
                 gameObject.GetComponent<GenericDialog>().SetDialogVisible(false);
             }
         }
