@@ -44,10 +44,11 @@ public class FriendCell : MonoBehaviour, IComparable
 
         if (_friendData.tags != null)
         {
-            _friendData.tags.TryGetValue("name", out name);
-            _friendData.tags.TryGetValue("combatant_type", out wrestlerTypeString);
-            _friendData.tags.TryGetValue("stage", out currentStageString);
-            _friendData.tags.TryGetValue("signature_move", out specialMoveString);
+            string tagValue;
+            if (_friendData.tags.TryGetValue("name", out tagValue)) name = tagValue;
+            if (_friendData.tags.TryGetValue("combatant_type", out tagValue)) wrestlerTypeString = tagValue;
+            if (_friendData.tags.TryGetValue("stage", out tagValue)) currentStageString = tagValue;
+            if (_friendData.tags.TryGetValue("signature_move", out tagValue)) specialMoveString = tagValue;
 
             int.TryParse(currentStageString, out currentStage);
         }
