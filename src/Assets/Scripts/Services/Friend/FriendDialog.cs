@@ -31,7 +31,7 @@ public class FriendDialog : MonoBehaviour
             var localizeParams = _friendCodeText.GetComponent<LocalizationParamsManager>();
             if (localizeParams != null)
             {
-                string friendCodeString = string.Format("<color={0}>{1}</color>", "#fffffff", FriendManager.instance.friendCode);
+                string friendCodeString = string.Format("<color={0}>{1}</color>", "#ffffff", FriendManager.instance.friendCode);
                 localizeParams.SetParameterValue("CODE", friendCodeString, true);
             }
             else
