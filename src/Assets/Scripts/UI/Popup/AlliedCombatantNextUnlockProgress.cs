@@ -39,6 +39,12 @@ public class AlliedCombatantNextUnlockProgress : MonoBehaviour
 
     private void OnDestroy()
     {
+        Singleton<TeammateManager>.instance.OnTeammateLeveledUp -= LevelUp;
+        Singleton<PlayerManager>.instance.OnPlayerLeveledUp -= LevelUp;
+        Singleton<CombatManager>.instance.OnTeammatesChanged -= TeammatesChanged;
+        Singleton<PassiveSkillManager>.instance.OnPassiveSkillUnlocked -= SkillUnlocked;
+        Singleton<PlayerManager>.instance.OnPrestige -= OnPrestige;
+
         if (_milestoneChain != null)
             _milestoneChain.destroy();
     }
