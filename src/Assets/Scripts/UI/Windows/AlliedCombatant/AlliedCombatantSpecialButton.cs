@@ -45,6 +45,15 @@ public class AlliedCombatantSpecialButton : MonoBehaviour, IPointerDownHandler, 
         OnTeammateChanged(owner.teammate);
     }
 
+    private void OnDestroy()
+    {
+        PlayerManager singleton = Singleton<PlayerManager>.instance;
+        if (singleton != null)
+        {
+            singleton.OnPlayerCombatantTypeChanged = (Action<IAlliedCombatant>)Delegate.Remove(singleton.OnPlayerCombatantTypeChanged, new Action<IAlliedCombatant>(OnTeammateChanged));
+        }
+    }
+
     private void Update()
     {
         if (owner.teammate == null || (owner.teammate.IsKnockedOut() && owner.teammate.SpecialCooldownRemaining() <= 0.0))
