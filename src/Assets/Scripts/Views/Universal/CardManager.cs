@@ -50,6 +50,8 @@ public class CardManager : Singleton<CardManager> {
             Teammate wrestler = TeammateManager.instance.TeammateForIdentifier(wrestlerId);
             if (wrestler == null) {
                 Debug.Log("COULDNT FIND TEAMMATE");
+                Destroy(wrestlerPanel.gameObject);
+                break;
             }
             wrestlerPanel.SetTeammate(wrestler, new AlliedCombatantPanel.AlliedCombatantState(wrestler.MinimumGrade, 0, 0, 0.0, -1));
             wrestlerPanel.location = AlliedCombatantPanel.Location.PackagePreview;
@@ -194,7 +196,9 @@ public class CardManager : Singleton<CardManager> {
                 return wrestlerB.MinimumGrade.CompareTo(wrestlerA.MinimumGrade);
             }
 
-            if (wrestlerPanelB.teammateState.Fragments == 0) {
+            if (wrestlerPanelA.teammateState.Fragments == wrestlerPanelB.teammateState.Fragments) {
+                return 0;
+            } else if (wrestlerPanelB.teammateState.Fragments == 0) {
                 return PickB;
             } else if (wrestlerPanelA.teammateState.Fragments == 0) {
                 return PickA;
