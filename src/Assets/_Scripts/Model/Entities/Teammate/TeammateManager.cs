@@ -53,11 +53,14 @@ namespace IdleEngine.Modules
 		{
 			if (currency.StartsWith(TEAMMATE_SHARD_ITEM_PREFIX) && delta > 0) {
 				string id = currency.Substring(TEAMMATE_SHARD_ITEM_PREFIX.Length);
-				AddFragmentsToTeammate(TeammateForIdentifier(id), (int)delta);
+				var shardTeammate = TeammateForIdentifier(id);
+				if (shardTeammate != null) {
+					AddFragmentsToTeammate(shardTeammate, (int)delta);
+				}
 			} else if (currency.StartsWith(TEAMMATE_ITEM_PREFIX) && delta > 0) {
 				string id = currency.Substring(TEAMMATE_ITEM_PREFIX.Length);
 				var teammate = TeammateForIdentifier(id);
-				if (!teammate.IsUnlocked()) {
+				if (teammate != null && !teammate.IsUnlocked()) {
 					UnlockTeammate(teammate);
 				}
 			}
