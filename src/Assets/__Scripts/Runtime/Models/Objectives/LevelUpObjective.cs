@@ -35,7 +35,8 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, TARGET_KEY, out _targetLevel);
             }
 
-            TeammateManager.instance.OnTeammateLeveledUp += OnTeammateLeveledUp;
+            if (!completed)
+                TeammateManager.instance.OnTeammateLeveledUp += OnTeammateLeveledUp;
         }
 
         protected override void Complete()
