@@ -134,7 +134,7 @@ namespace IdleEngine.Models
                 _difficulty = (DifficultyBucket)difficulty;
 
                 bool completedDEP;
-                if (ObjectiveManager.Deserialize(saved, COMPLETED_KEY_DEPRECATED, out completedDEP))
+                if (ObjectiveManager.Deserialize(saved, COMPLETED_KEY_DEPRECATED, out completedDEP) && completedDEP)
                 {
                     _completedUTCTime = BackendManager.instance.GetTime();
                     _completedGameTime = AchievementManager.instance.GetSecondsPlayed();
