@@ -140,6 +140,7 @@ public class OverlayWithCutout : SceneSingleton<OverlayWithCutout>, IPointerClic
 		_targetTransform = (RectTransform)image.transform;
 		_targetRect = null;
 		_targetTex = image.sprite.texture;
+		gameObject.SetActive(true);
 		Update();
 	}
 
