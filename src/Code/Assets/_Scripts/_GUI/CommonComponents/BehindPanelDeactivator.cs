@@ -7,13 +7,14 @@ using UnityEngine;
 public class BehindPanelDeactivator : MonoBehaviour 
 {
 	CanvasGroup cGroup;
+	TabButton[] buttons;
 	
 	void Start () 
 	{
         cGroup = GetComponent<CanvasGroup>();
         
 		// Listen for tab panels being shown or hidden
-        TabButton[] buttons = BottomMenu.instance.GetComponentsInChildren<TabButton>();
+        buttons = BottomMenu.instance.GetComponentsInChildren<TabButton>();
         foreach (TabButton tab in buttons)
         {
             tab.OnAnimateOut += OnMenuWillAnimateOut;
@@ -27,6 +28,14 @@ public class BehindPanelDeactivator : MonoBehaviour
 		if (DialogManager.instance != null)
         {
 			DialogManager.instance.OnDialogBlackoutChanged -= BlackoutChanged;
+		}
+		if (buttons != null)
+		{
+			foreach (TabButton tab in buttons)
+			{
+				tab.OnAnimateOut -= OnMenuWillAnimateOut;
+				tab.OnAnimatedIn -= OnMenuDidAnimateIn;
+			}
 		}
 	}
 
