@@ -109,6 +109,10 @@ public class IdleCurrencyDialog : MonoBehaviour
 	{
 		base.StopAllCoroutines ();
 		this._maxRoutine = null;
+		if (this._cashFallSound != null) {
+			this._cashFallSound.Stop ();
+		}
+		this._cashFallSound = null;
 		for (int i = this.cashFallContainer.childCount - 1; i >= 0; i--) {
 			Singleton<ObjectPool>.instance.Recycle (this.cashFallContainer.GetChild (i).gameObject);
 		}
