@@ -29,6 +29,7 @@ public class IntermittentAdDialog : MonoBehaviour
 			Singleton<CombatManager>.instance.TeammatesPaused = (Singleton<CombatManager>.instance.OpponentPaused = true);
 		}
 		this._adWatched = false;
+		this._rewardClaimed = false;
 		this._rewardImage.gameObject.SetActive (false);
 		this._caseGlow.gameObject.SetActive (false);
 		this._rewardExplosion.gameObject.SetActive (false);
@@ -117,6 +118,7 @@ public class IntermittentAdDialog : MonoBehaviour
 
 	public void Setup(IntermittentAdReward reward)
 	{
+		this._readyToClaim = false;
 		this._reward = reward;
 		double num = this._reward.GetCurrentBoost ().EffectiveAmount ();
 		string arg = StringFormatter.FormatValueString (num);
