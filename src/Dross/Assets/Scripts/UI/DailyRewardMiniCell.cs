@@ -71,7 +71,7 @@ public class DailyRewardMiniCell : DailyRewardCell
 		
 		if (_text != null)
 		{
-			_text.GetComponent<I2.Loc.LocalizationParamsManager>().SetParameterValue("DAY", daysCheckedIn.ToString());
+			_text.GetComponent<I2.Loc.LocalizationParamsManager>().SetParameterValue("DAY", reward.day.ToString());
 		}
     }
 }
