@@ -49,6 +49,9 @@ public class UpgradedStatWidget : MonoBehaviour
 			statValuesLabel.text = string.Format("{0}  <color=#00ff00ff>+{1}</color>", StringFormatter.FormatValueStringShort(leftValue), StringFormatter.FormatValueStringShort(rightValue));
 		}
 
+		leftValue = startValue + delta;
+		rightValue = 0;
+
 		statValuesLabel.text = string.Format("{0}  <color=#00ff00ff>   {1}</color>", StringFormatter.FormatValueStringShort(leftValue), LocalizationManager.GetTermTranslation("Dialogs/UpgradeCard/UpgradeComplete"));
 
 		if (tick != null)
