@@ -410,7 +410,7 @@ namespace IdleEngine.Helpers
 					SchedulerItem item = currentItems[j];
 					Package pack;
 					Singleton<InventoryManager>.instance.packages.TryGetValue(item.identifier, out pack);
-					if (pack != null && pack.Subcategory == "special_deal")
+					if (pack != null && pack.Subcategory == "special_deal" && adjustedCounter != int.MaxValue)
 					{
 						adjustedCounter++;
 					}
