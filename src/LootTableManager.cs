@@ -226,8 +226,9 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 		} 
 
 		int countPerTable = count / groupSize;
+		bool groupByTable = count % groupSize == 0 && riggedCount == 0;
 		for(int i = riggedCount; i < count; ++i) {
-			int lootIndex = (i % groupSize) * countPerTable + i / groupSize;
+			int lootIndex = groupByTable ? (i % groupSize) * countPerTable + i / groupSize : i;
 			rolledLoot[lootIndex] = RollOneLoot(tableListIdentifier);
 		}
 
