@@ -130,7 +130,7 @@ public class DORTEDEXSaveState : ISaveState
 	
 	public bool IsEmpty()
 	{
-		return GetTimeStamp().HasValue;
+		return !GetTimeStamp().HasValue;
 	}
 	
 	public T ValueOrDefault<T>( string key, T def, string bucket = "general")
