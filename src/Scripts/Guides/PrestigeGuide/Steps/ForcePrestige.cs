@@ -45,7 +45,7 @@ namespace GuideSteps.Prestige
             GameObject prestigeNowButtonGameObject = Singleton<GuideManager>.instance.ComponentForKey("PrestigeDialog_PrestigeNowButton") as GameObject;
             if (prestigeNowButtonGameObject != null)
             {
-                prestigeNowButtonGameObject.GetComponent<ImageSheen>().enabled = false;
+                prestigeNowButtonGameObject.GetComponentInChildren<ImageSheen>(true).enabled = false;
             }
             CombatManager.instance.TeammatesPaused = CombatManager.instance.OpponentPaused = false;
             return true;
