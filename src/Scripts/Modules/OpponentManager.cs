@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using IdleEngine.Models;
 using UnityEngine;
@@ -339,7 +340,7 @@ namespace IdleEngine.Modules
 			int numTeammates = Singleton<CombatManager>.instance.GetTeammates().Count;
 			double rewardMultPerTeammate = Singleton<ConfigManager>.instance.OpponentRewardMultPerTeammate[numTeammates];
 
-			return Singleton<ConfigManager>.instance.CurrentOpponentConfig.OpponentRewardMult * rewardMultPerTeammate * jerkMultiplier * health * (1 + Singleton<BoostManager>.instance.GetConstantValue(BonusKnockoutCashConstant, 0, CurrentOpponent.IsBoss ? "boss" : "jobber", null, true));
+			return Singleton<ConfigManager>.instance.CurrentOpponentConfig.OpponentRewardMult * rewardMultPerTeammate * jerkMultiplier * health * (1 + Singleton<BoostManager>.instance.GetConstantValue(BonusKnockoutCashConstant, 0, opponent != null && opponent.IsBoss ? "boss" : "jobber", null, true));
 		}
 
 		private void IncrementMatch(bool skipToNextBoss)
@@ -849,8 +850,8 @@ namespace IdleEngine.Modules
 					string hpModStr;
 					string damageModStr;
 					string rewardStr;
-					if (lineDict.TryGetValue("hp_mod", out hpModStr)) { hpMod = double.Parse(hpModStr); }
-					if (lineDict.TryGetValue("damage_mod", out damageModStr)) { damageMod = double.Parse(damageModStr); }
+					if (lineDict.TryGetValue("hp_mod", out hpModStr)) { hpMod = double.Parse(hpModStr, CultureInfo.InvariantCulture); }
+					if (lineDict.TryGetValue("damage_mod", out damageModStr)) { damageMod = double.Parse(damageModStr, CultureInfo.InvariantCulture); }
 					if (lineDict.TryGetValue("shard_reward_override", out rewardStr) && !Int32.TryParse(rewardStr, out shardRewardOverride)) { shardRewardOverride = -1; }
 					Encounter e = new Encounter(lineDict["identifier"], lineDict["opponent_id"], int.Parse(lineDict["callout_stage"]), int.Parse(lineDict["encounter_stage"]),
 						lineDict["callout_description"], lineDict["encounter_description"],
@@ -880,8 +881,8 @@ namespace IdleEngine.Modules
 				string hpModStr;
 				string damageModStr;
 				string rewardStr;
-				if (lineDict.TryGetValue("hp_mod", out hpModStr)) { hpMod = double.Parse(hpModStr); }
-				if (lineDict.TryGetValue("damage_mod", out damageModStr)) { damageMod = double.Parse(damageModStr); }
+				if (lineDict.TryGetValue("hp_mod", out hpModStr)) { hpMod = double.Parse(hpModStr, CultureInfo.InvariantCulture); }
+				if (lineDict.TryGetValue("damage_mod", out damageModStr)) { damageMod = double.Parse(damageModStr, CultureInfo.InvariantCulture); }
 				if (lineDict.TryGetValue("shard_reward_override", out rewardStr) && !Int32.TryParse(rewardStr, out shardRewardOverride)) { shardRewardOverride = -1; }
 				Encounter e = new Encounter(lineDict["identifier"], lineDict["opponent_id"], int.Parse(lineDict["callout_stage"]), int.Parse(lineDict["encounter_stage"]),
 					lineDict["callout_description"], lineDict["encounter_description"],
