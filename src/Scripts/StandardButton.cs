@@ -202,6 +202,10 @@ public class StandardButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         for (int i = 0; i < shadows.Length; i++)
         {
             var shadow = shadows[i];
+            if (shadow is Outline)
+            {
+                continue;
+            }
             shadow.effectColor = shadowColor;
             shadow.enabled = shadowEnabled;
         }
