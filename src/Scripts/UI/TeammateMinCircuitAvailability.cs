@@ -23,7 +23,7 @@ public class TeammateMinCircuitAvailability : MonoBehaviour
     void UpdateState(IAlliedCombatant combatant)
     {
         Teammate teammate = (Teammate)owner.teammate;
-        if (teammate.IsUnlocked())
+        if (teammate == null || teammate.IsUnlocked())
         {
             if (gameObject.activeSelf)
             {
