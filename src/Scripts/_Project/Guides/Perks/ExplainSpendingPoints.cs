@@ -79,7 +79,7 @@ namespace GuideSteps.Perks
 			{
 				var teammate = teammatePanels[i].teammate as IdleEngine.Models.Teammate;
 				var perk = PerkManager.instance.GetPerksByCategory( IdleEngine.Models.Perk.PerkCategory.Teammate, teammate.Identifier )[0];
-				if( perk.LevelUpgradeCost() < perkPointsCurrentlyHeld )
+				if( perk.LevelUpgradeCost() <= perkPointsCurrentlyHeld )
 				{
 					panelToSpotlight = teammatePanels[i];
 					if( teammate.IsKnockedOut() )
