@@ -94,7 +94,7 @@ public class CharacterDialog : MonoBehaviour
     {
         if (this.typewriterInProgress)
         {
-            this.MessageText.StopCoroutine(this.typewriterEffect);
+            this.StopCoroutine(this.typewriterEffect);
             this.MessageText.text = this.messageText;
             this.typewriterInProgress = false;
             this.typewriterEffect = null;
