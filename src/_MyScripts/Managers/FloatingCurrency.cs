@@ -265,7 +265,10 @@ public class FloatingCurrency : MonoBehaviour
                 }
                 //  we will suss out which number was used by looking at how Y coordinate should be tweened
                 //   using x will be easier in case of an early transition, and will keep animation the same
-                t = Mathf.InverseLerp(sourcePos.y, destination.y, transform.position.y);
+                if (Mathf.Approximately(sourcePos.y, destination.y))
+                    t = Mathf.Approximately(sourcePos.x, destination.x) ? 1f : Mathf.InverseLerp(sourcePos.x, destination.x, transform.position.x);
+                else
+                    t = Mathf.InverseLerp(sourcePos.y, destination.y, transform.position.y);
 
             }
             else
