@@ -569,6 +569,7 @@ namespace IdleEngine.Modules {
 			loading = true;
 			
 			loadingTimeElapsed = 0;
+			loadingTimedOut = false;
 			
 			bool useLocal = false;
 			
@@ -1154,11 +1155,10 @@ namespace IdleEngine.Modules {
 			string newestFile = files[files.Length - 1];
 			
 			if (deletePreviousVersions && files.Length > 1) {
-				string[] allFiles = Directory.GetFiles(Application.persistentDataPath + Path.DirectorySeparatorChar, filename + "*");
 				for (int i = 0; i < files.Length; i++) {
-					if (allFiles[i] != newestFile && Path.GetExtension(allFiles[i]) == Path.GetExtension(newestFile)) {
-						WelroLor.Log("Deleting old version: " + allFiles[i]);
-						File.Delete(allFiles[i]);
+					if (files[i] != newestFile && Path.GetExtension(files[i]) == Path.GetExtension(newestFile)) {
+						WelroLor.Log("Deleting old version: " + files[i]);
+						File.Delete(files[i]);
 					}
 				}
 			}
@@ -1176,11 +1176,10 @@ namespace IdleEngine.Modules {
 				string newestFile = files[files.Length - 1];
 				
 				if (deletePreviousVersions && files.Length > 0) {
-					string[] allFiles = Directory.GetFiles(Application.persistentDataPath + Path.DirectorySeparatorChar, bundle + "*");
 					for (int i = 0; i < files.Length; i++) {
-						if (allFiles[i] != newestFile && Path.GetFileName(allFiles[i]) != keepFile) {
-							WelroLor.Log("Deleting old version: " + allFiles[i]);
-							File.Delete(allFiles[i]);
+						if (files[i] != newestFile && Path.GetFileName(files[i]) != keepFile) {
+							WelroLor.Log("Deleting old version: " + files[i]);
+							File.Delete(files[i]);
 						}
 					}
 				}
@@ -1577,6 +1576,9 @@ namespace IdleEngine.Modules {
 		AndroidJavaClass androidClass = null;
 		
 		private double GetDeviceUptime() {
+			if (Application.platform == RuntimePlatform.IPhonePlayer) {
+				return deviceUptime();
+			}
 			if (androidClass == null) {
 				AndroidJNI.AttachCurrentThread();
 				androidClass = new AndroidJavaClass("android.os.SystemClock");
