@@ -124,7 +124,7 @@ public class CameraShaker : SceneSingleton<CameraShaker> {
 
 			if (_lastShakePositiveX)
 			{
-				_shakeEndPos.x *= -1;
+				_shakeEndPos.x = 2f * _startPos.x - _shakeEndPos.x;
 			}
 
 			_lastShakePositiveX = !_lastShakePositiveX;
