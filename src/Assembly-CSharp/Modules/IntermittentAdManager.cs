@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using IdleEngine.Models;
 using System.Collections;
+using System.Globalization;
 using IdleEngine.Guides;
 using IdleEngine.Modules;
 
@@ -28,7 +29,7 @@ public class IntermittentAdManager : SceneSingleton<IntermittentAdManager>
 		{
 			if (bool.Parse(lineDict["enabled"]))
 			{
-				float weight = float.Parse(lineDict["weight"]);
+				float weight = float.Parse(lineDict["weight"], CultureInfo.InvariantCulture);
 				if (_rewards.Count != 0)
 				{
 					weight += _rewards.Last().accumulatedWeight;

@@ -68,7 +68,7 @@ public class LootTable
 			throw new System.ArgumentException("loot.csv does not have header "+ _weightHeader);
 		
 		float weight = 0;
-		float.TryParse(weightStr, out weight);
+		float.TryParse(weightStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out weight);
 		
 		if(weight == 0)
 			return;

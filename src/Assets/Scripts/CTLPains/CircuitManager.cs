@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 using IdleEngine.Models;
 using IdleEngine.Modules;
 using IdleEngine.Manager;
@@ -604,7 +605,7 @@ public class CircuitsManager : Singleton<CircuitsManager>
 			{
 				// It exists
 				string amount = dict[string.Format("rewards{0}.amount", i)];
-				Rewards[currencyKey] = (int)Convert.ToDouble(amount);
+				Rewards[currencyKey] = (int)Convert.ToDouble(amount, CultureInfo.InvariantCulture);
 			}
 		}
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using IdleEngine.Models;
 
 // As long as the lifetime of this instance increases monotonically, even if multiple batches
@@ -39,14 +40,14 @@ namespace IdleEngine.Modules {
 					List<double> thresholds = new List<double>();
 					List<double> multipliers = new List<double>();
 					for( int i = 0; i < thresholdStrings.Length; i++ ) {
-						thresholds.Add( double.Parse( thresholdStrings[ i ] ) );
-						multipliers.Add( double.Parse( multiplierStrings[ i ] ) );	
+						thresholds.Add( double.Parse( thresholdStrings[ i ], CultureInfo.InvariantCulture ) );
+						multipliers.Add( double.Parse( multiplierStrings[ i ], CultureInfo.InvariantCulture ) );	
 					}
 					if( className == "CurrencyAmountAchievement" ) {
-						achievements.Add( new CurrencyAmountAchievement( lineDict[ "identifier" ] , double.Parse( lineDict[ "reward" ] ), thresholds, multipliers, lineDict[ "icon" ], lineDict[ "achievement_type" ], lineDict[ "google_id" ], lineDict[ "apple_id" ] ) );
+						achievements.Add( new CurrencyAmountAchievement( lineDict[ "identifier" ] , double.Parse( lineDict[ "reward" ], CultureInfo.InvariantCulture ), thresholds, multipliers, lineDict[ "icon" ], lineDict[ "achievement_type" ], lineDict[ "google_id" ], lineDict[ "apple_id" ] ) );
 					}
 					else if( className == "RecordAmountAchievement" ) {
-						achievements.Add( new RecordAmountAchievement( lineDict[ "identifier" ] , double.Parse( lineDict[ "reward" ] ), thresholds, multipliers, lineDict[ "icon" ], lineDict[ "achievement_type" ], lineDict[ "google_id" ], lineDict[ "apple_id" ] ) );
+						achievements.Add( new RecordAmountAchievement( lineDict[ "identifier" ] , double.Parse( lineDict[ "reward" ], CultureInfo.InvariantCulture ), thresholds, multipliers, lineDict[ "icon" ], lineDict[ "achievement_type" ], lineDict[ "google_id" ], lineDict[ "apple_id" ] ) );
 					}
 				} );
 

@@ -452,7 +452,7 @@ namespace IdleEngine.Modules
         private void ScheduleSpinnerNotification(bool debug)
         {
             var lastNotifDate = PlayerPrefs.GetString("last_spinner_notif_date");
-            bool lastNotifDateExists = DateTime.TryParse(lastNotifDate, out var parsedLastNotifDate);
+            bool lastNotifDateExists = DateTime.TryParse(lastNotifDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedLastNotifDate);
             bool lastNotifDateWasToday = lastNotifDateExists && parsedLastNotifDate.Date.Equals(DateTime.Now.Date);
             bool lastNotifDateWasBeforeLaunch = lastNotifDateExists && parsedLastNotifDate < startupTime;
 

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using UnityEngine;
 
 namespace IdleEngine.Modules
@@ -162,7 +163,7 @@ namespace IdleEngine.Modules
 						lineDict["localization_id"],
 						int.Parse(lineDict["grade_required"]),
 						int.Parse(lineDict["level_required"]),
-						double.Parse(lineDict["cost"]),
+						double.Parse(lineDict["cost"], CultureInfo.InvariantCulture),
 						boosts
 					);
 

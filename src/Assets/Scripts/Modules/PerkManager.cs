@@ -2,6 +2,7 @@ using PlayFab.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using IdleEngine.Models;
 using I2.Loc;
@@ -65,8 +66,8 @@ namespace IdleEngine.Modules
 						string.IsNullOrEmpty(lineDict["unlock_threshold"]) ? 0 : Convert.ToInt32(lineDict["unlock_threshold"]),
 						Convert.ToInt32(lineDict["slot"]),
 						string.IsNullOrEmpty(lineDict["max_level"]) ? 0 : Convert.ToInt32(lineDict["max_level"]),
-						Convert.ToDouble(lineDict["cost_base"]),
-						Convert.ToDouble(lineDict["cost_exp"]),
+						Convert.ToDouble(lineDict["cost_base"], CultureInfo.InvariantCulture),
+						Convert.ToDouble(lineDict["cost_exp"], CultureInfo.InvariantCulture),
 						lineDict["sprite"],
 						Boost.FromCSVDict(lineDict, "boost.")
 					);

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using IdleEngine.Modules;
 using System.Text;
+using System.Globalization;
 using IdleEngine.Models;
 
 public class AudioManager : Singleton<AudioManager> {
@@ -485,8 +486,8 @@ public class AudioManager : Singleton<AudioManager> {
                                         lineDict["situation_identifier"], 
                                         scopes,
                                         lineDict["priority"],
-                                        double.Parse(lineDict["chance_to_trigger"]),
-                                        double.Parse(lineDict["rate_limit"]),
+                                        double.Parse(lineDict["chance_to_trigger"], CultureInfo.InvariantCulture),
+                                        double.Parse(lineDict["rate_limit"], CultureInfo.InvariantCulture),
                                         bool.Parse(lineDict["only_on_main_canvas"]));
             
             List<VoiceOverClip> list;

@@ -701,11 +701,11 @@ namespace IdleEngine.Modules {
 						versionNumber = 13;
 					}
 					else if (version.StartsWith("R")) {
-						versionNumber = float.Parse(version.Substring(1,version.Length-1));
+						versionNumber = float.Parse(version.Substring(1,version.Length-1), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else {
 						try {
-							versionNumber = float.Parse(version);
+							versionNumber = float.Parse(version, System.Globalization.CultureInfo.InvariantCulture);
 						}
 						catch {
 							versionNumber = gameVersionNumber;
@@ -727,11 +727,11 @@ namespace IdleEngine.Modules {
 						versionNumber = 13;
 					}
 					else if (version.StartsWith("R")) {
-						versionNumber = float.Parse(version.Substring(1,version.Length-1));
+						versionNumber = float.Parse(version.Substring(1,version.Length-1), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else {
 						try {
-							versionNumber = float.Parse(version);
+							versionNumber = float.Parse(version, System.Globalization.CultureInfo.InvariantCulture);
 						}
 						catch {
 							versionNumber = gameVersionNumber;

@@ -126,7 +126,7 @@ namespace IdleEngine.Modules
             }
             
             string lastTimeCheckedSerialized = saveState.ValueOrDefault<string>(LAST_TIME_CHECKED_KEY, null);
-            if (lastTimeCheckedSerialized == null || !DateTime.TryParse(lastTimeCheckedSerialized, out _lastTimeChecked))
+            if (lastTimeCheckedSerialized == null || !DateTime.TryParse(lastTimeCheckedSerialized, CultureInfo.InvariantCulture, DateTimeStyles.None, out _lastTimeChecked))
             {
                 _lastTimeChecked = DateTime.UtcNow;
             }

@@ -74,8 +74,8 @@ namespace IdleEngine.Modules
 					return;
 				}
 				string type = lineDict["type"];
-				double num = double.Parse(lineDict["min"]);
-				double num2 = double.Parse(lineDict["max"]);
+				double num = double.Parse(lineDict["min"], CultureInfo.InvariantCulture);
+				double num2 = double.Parse(lineDict["max"], CultureInfo.InvariantCulture);
 				string text = lineDict["identifier"];
 				string rewardKind = lineDict["reward_kind"];
 				string rewardIdentifier = lineDict["reward_identifier"];
@@ -117,8 +117,8 @@ namespace IdleEngine.Modules
 				}
 
 				string type = lineDict["type"];
-				double min = double.Parse(lineDict["min"]);
-				double max = double.Parse(lineDict["max"]);
+				double min = double.Parse(lineDict["min"], CultureInfo.InvariantCulture);
+				double max = double.Parse(lineDict["max"], CultureInfo.InvariantCulture);
 				string specifier = lineDict["specifier"];
 				string identifier = lineDict["identifier"];
 				string rewardKind = lineDict["reward_kind"];

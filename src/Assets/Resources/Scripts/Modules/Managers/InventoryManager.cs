@@ -265,12 +265,12 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable {
 			lineDict["icon_name"], 
 			lineDict["cost_currency"], 
 			double.Parse(lineDict["cost_amount"], CultureInfo.InvariantCulture), 
-			float.Parse(packImageOffsetX), 
-			float.Parse(packImageOffsetY), 
-			float.Parse(packImageHeight), 
-			float.Parse(packImageRotation), 
+			float.Parse(packImageOffsetX, CultureInfo.InvariantCulture), 
+			float.Parse(packImageOffsetY, CultureInfo.InvariantCulture), 
+			float.Parse(packImageHeight, CultureInfo.InvariantCulture), 
+			float.Parse(packImageRotation, CultureInfo.InvariantCulture), 
 			packMultiplierDisplay, 
-			float.Parse(packImageStackCount),
+			float.Parse(packImageStackCount, CultureInfo.InvariantCulture),
 			packNameTerm,
 			sectionHeaderTerm,
 			lineDict["bundleCardRangeDisplay"], 
@@ -302,7 +302,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable {
 		while (lineDict.ContainsKey(yieldCurrencyKey) && lineDict[yieldCurrencyKey].Length > 0) { // Get our yield information from the next available yield line item
 			string imageString;
 			string description;
-			newPackage.Yield[lineDict[yieldCurrencyKey]] = double.Parse(lineDict["yield" + yieldCount + ".amount"]);
+			newPackage.Yield[lineDict[yieldCurrencyKey]] = double.Parse(lineDict["yield" + yieldCount + ".amount"], CultureInfo.InvariantCulture);
 			if (lineDict.TryGetValue("yield" + yieldCount + ".image", out imageString) && !String.IsNullOrEmpty(imageString)) {
 				newPackage.YieldImages[lineDict[yieldCurrencyKey]] = imageString;
 			}
@@ -315,7 +315,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable {
 		string expires;
 		if (lineDict.TryGetValue("expires", out expires) && !String.IsNullOrEmpty(expires)) {
 			if (expires.StartsWith("~")) {
-				newPackage.SetExpiration(Convert.ToDouble(expires.Replace("~", string.Empty)));
+				newPackage.SetExpiration(Convert.ToDouble(expires.Replace("~", string.Empty), CultureInfo.InvariantCulture));
 			} else {
 				DateTime result;
 				if (DateTime.TryParse(expires, out result)) {

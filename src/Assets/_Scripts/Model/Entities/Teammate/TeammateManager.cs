@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using IdleEngine.Models;
 using PlayFab.Json;
 
@@ -150,25 +151,25 @@ namespace IdleEngine.Modules
 																				   lineDict["skeleton_name"],    //string skeletonName,
 																				   lineDict["skeleton_skin"],    //string skeletonSkin,
 																			 new UnityEngine.Vector3(           //Vector3 scale,
-																															float.Parse(lineDict["x_scale"]),   //x
-																															float.Parse(lineDict["y_scale"]),    //y
+																															float.Parse(lineDict["x_scale"], CultureInfo.InvariantCulture),   //x
+																															float.Parse(lineDict["y_scale"], CultureInfo.InvariantCulture),    //y
 																															1),    //z
 																				   lineDict["signature_move_animation"],    //string specialMoveAnimation,
 																				   lineDict["combatant_type"],    //string combatantTypeIdentifier,
 																				   int.Parse(lineDict["minimum_grade"]),   //int minimumStars,
-																				   double.Parse(lineDict["level_cost_base"]),    //double levelCostBase,
-																				   double.Parse(lineDict["level_cost_exp"]),    //double levelCostExponent,
-																				   double.Parse(lineDict["damage_base"]),    //double damageBase,
-																				   double.Parse(lineDict["damage_exp"]),    //double damageExponent,
-																				   double.Parse(lineDict["health_base"]),    //double healthBase,
-																				   double.Parse(lineDict["health_exp"]),    //double healthExponent,
-																				   double.Parse(lineDict["cooldown"]),    //double cooldown,
-																				   double.Parse(lineDict["crit_chance"]),    //double critChance,
-																				   double.Parse(lineDict["crit_damage"]),    //double critMultiplier,
-																				   double.Parse(lineDict["special_damage"]),    //double specialMultiplier,
-																				   double.Parse(lineDict["special_strength"]),    //double specialStrength,
-																				   double.Parse(lineDict["special_duration"]),    //double specialDuration,
-																				   double.Parse(lineDict["special_cooldown"]),    //double specialCooldown,
+																				   double.Parse(lineDict["level_cost_base"], CultureInfo.InvariantCulture),    //double levelCostBase,
+																				   double.Parse(lineDict["level_cost_exp"], CultureInfo.InvariantCulture),    //double levelCostExponent,
+																				   double.Parse(lineDict["damage_base"], CultureInfo.InvariantCulture),    //double damageBase,
+																				   double.Parse(lineDict["damage_exp"], CultureInfo.InvariantCulture),    //double damageExponent,
+																				   double.Parse(lineDict["health_base"], CultureInfo.InvariantCulture),    //double healthBase,
+																				   double.Parse(lineDict["health_exp"], CultureInfo.InvariantCulture),    //double healthExponent,
+																				   double.Parse(lineDict["cooldown"], CultureInfo.InvariantCulture),    //double cooldown,
+																				   double.Parse(lineDict["crit_chance"], CultureInfo.InvariantCulture),    //double critChance,
+																				   double.Parse(lineDict["crit_damage"], CultureInfo.InvariantCulture),    //double critMultiplier,
+																				   double.Parse(lineDict["special_damage"], CultureInfo.InvariantCulture),    //double specialMultiplier,
+																				   double.Parse(lineDict["special_strength"], CultureInfo.InvariantCulture),    //double specialStrength,
+																				   double.Parse(lineDict["special_duration"], CultureInfo.InvariantCulture),    //double specialDuration,
+																				   double.Parse(lineDict["special_cooldown"], CultureInfo.InvariantCulture),    //double specialCooldown,
 																				   bool.Parse(lineDict["flippable"]),    //bool flippable,
 																				   lineDict.ContainsKey("can_be_rival") ? bool.Parse(lineDict["can_be_rival"]) : true, // bool canBeRival
 																					 minCircuit,
