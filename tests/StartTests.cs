@@ -15,6 +15,23 @@ public class StartTests
 	}
 
 	[Fact]
+	public void ADeviceWithACommaDecimalSeparatorReadsTheDataFilesDecimalsAsWritten()
+	{
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			Game.Start();
+			IdleEngine.Models.Teammate cena = Singleton<TeammateManager>.instance.TeammateForIdentifier("john_cena");
+			Assert.Equal(0.05, cena.CritChance(false));
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	[Fact]
 	public void ASecondStartLoadsTheSave()
 	{
 		string data = Game.NewDataPath();
