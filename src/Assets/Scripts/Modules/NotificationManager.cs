@@ -805,7 +805,7 @@ namespace IdleEngine.Modules
             }
 
             string locKey = GetPlatformTranslation("Notifs/ObjectivesAvailable/");
-            CreateNotificationWithConfig(NotificationId.ObjectivesAvailable, fireTime, locKey, LocalizationManager.GetTermTranslation("Notifs/Action/Play"), !debug);
+            CreateNotificationWithConfig(NotificationId.ObjectivesAvailable, fireTime.ToLocalTime(), locKey, LocalizationManager.GetTermTranslation("Notifs/Action/Play"), !debug);
         }
 
         private void ScheduleNewRivalNotification(bool debug) {
@@ -818,7 +818,7 @@ namespace IdleEngine.Modules
 
             DateTime fireTime = Singleton<RivalsManager>.instance.NextRivalAt();
             
-            CreateNotificationWithConfig(NotificationId.NewRival, fireTime, locKey, LocalizationManager.GetTermTranslation("Notifs/Action/Play"), !debug);
+            CreateNotificationWithConfig(NotificationId.NewRival, fireTime.ToLocalTime(), locKey, LocalizationManager.GetTermTranslation("Notifs/Action/Play"), !debug);
 
         }
         
