@@ -176,7 +176,9 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 			Singleton<BoostManager>.instance.RunBoost( new Boost((double)loot.quantity, "boss_only_time", 0), currencyIsPending);
 		} else if(loot.type == LootType.Wrestler) {
 			Teammate teammate = Singleton<TeammateManager>.instance.TeammateForIdentifier(loot.name);
-			if(teammate.IsUnlocked()) {
+			if(teammate == null) {
+				WelroLor.LogFormat("Couldn't find teammate {0}", loot.name);
+			} else if(teammate.IsUnlocked()) {
 				int fragmentsToAdd = FragmentsForDuplicate(teammate);
 				Singleton<TeammateManager>.instance.AddFragmentsToTeammate(teammate, fragmentsToAdd);
 				WelroLor.LogFormat("Teammate {0} already unlocked, granting {1} fragments", teammate.Name, fragmentsToAdd);
@@ -187,7 +189,9 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 			
 		} else if(loot.type == LootType.Shard) {
 			Teammate teammate = Singleton<TeammateManager>.instance.TeammateForIdentifier(loot.name);
-			Singleton<TeammateManager>.instance.AddFragmentsToTeammate(teammate, loot.quantity);
+			if(teammate != null) {
+				Singleton<TeammateManager>.instance.AddFragmentsToTeammate(teammate, loot.quantity);
+			}
 		} else if(loot.type == LootType.Attire) {
 			Attire attire = Singleton<AttireManager>.instance.GetAttireByIdentifier(loot.name);
 			Singleton<AchievementManager>.instance.SetRecord(attire.recordId, attire.recordAmount);
