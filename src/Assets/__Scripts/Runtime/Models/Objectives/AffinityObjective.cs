@@ -22,9 +22,11 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, COUNT_KEY, out _count);
             }
 
-            CombatManager.instance.OnTeammatesChanged += OnTeammatesChanged;
+            if (!completed)
+                CombatManager.instance.OnTeammatesChanged += OnTeammatesChanged;
 
-            CheckCompletion();
+            if (!completed)
+                CheckCompletion();
         }
 
         protected override void Complete()

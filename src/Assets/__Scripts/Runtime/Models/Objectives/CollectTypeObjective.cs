@@ -23,9 +23,11 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, COUNT_KEY, out _count);
             }
 
-            TeammateManager.instance.OnTeammateUnlocked += OnTeammateUnlocked;
+            if (!completed)
+                TeammateManager.instance.OnTeammateUnlocked += OnTeammateUnlocked;
 
-            CheckCompletion();
+            if (!completed)
+                CheckCompletion();
         }
 
         protected override void Complete()

@@ -24,7 +24,8 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, TARGET_KEY, out _targetValue);
             }
 
-            InventoryManager.instance.OnInventoryChanged += OnInventoryChanged;
+            if (!completed)
+                InventoryManager.instance.OnInventoryChanged += OnInventoryChanged;
         }
 
         protected override void Complete()
