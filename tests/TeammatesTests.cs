@@ -115,6 +115,19 @@ public class TeammatesTests
 	}
 
 	[Fact]
+	public void TwoLootDropsGainedAtOnceRollTwoWholeCards()
+	{
+		Start();
+		Loot[] rolled = null;
+		LootTableManager.LootRolledDelegate onRolled = (loot, table) => rolled = loot;
+		Loot.OnLootRolled += onRolled;
+		Inventory.ChangeInventory("loot_drop-standard_pack", 2);
+		Loot.OnLootRolled -= onRolled;
+		Assert.Equal(2, rolled.Length);
+		Assert.All(rolled, loot => Assert.True(loot.IsValid(), loot.ToString()));
+	}
+
+	[Fact]
 	public void AFreePackRechargesAfterItsTime()
 	{
 		Start();
