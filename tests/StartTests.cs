@@ -39,9 +39,11 @@ public class StartTests
 		Host.Play("press attack");
 		Singleton<InventoryManager>.instance.ChangeCoins(250, false);
 		string name = Singleton<PlayerManager>.instance.Player.Name;
+		Assert.Equal(1, Singleton<AchievementManager>.instance.launchCount);
 		Game.Leave();
 		Game.Start(data);
 		Assert.Equal(name, Singleton<PlayerManager>.instance.Player.Name);
+		Assert.Equal(2, Singleton<AchievementManager>.instance.launchCount);
 		Assert.True(Singleton<InventoryManager>.instance.CurrentCoins() >= 250);
 	}
 }
