@@ -183,10 +183,16 @@ public class SettingsTests
 			File.Copy(file, Path.Combine(served, Path.GetFileName(file)));
 		string localization = Path.Combine(served, "localization.csv");
 		File.WriteAllText(localization, File.ReadAllText(localization).Replace("Could not sync your progress. Try again later.,", "Served sync error,"));
-		StartServed(served);
+		string data = Game.NewDataPath();
+		Directory.CreateDirectory(data);
+		foreach (string earlier in new[] { "loot", "loot_tables" })
+			File.Copy(Path.Combine(served, earlier + ".csv"), Path.Combine(data, earlier + "-prodstaging-5-2000-01-01T00-00-00.csv"));
+		StartServed(served, data);
 		Assert.True(Singleton<BackendManager>.instance.latestManifestsDownloaded);
 		Assert.Equal("Served sync error", LocalizationManager.GetTermTranslation("Dialogs/Settings/Sync/Error", "English"));
 		Assert.Single(Directory.GetFiles(Application.persistentDataPath, "opponents-prodstaging-5-*.csv"));
+		foreach (string config in new[] { "loot", "loot_tables" })
+			Assert.DoesNotContain("2000-01-01", Assert.Single(Directory.GetFiles(Application.persistentDataPath, config + "-prodstaging-5-*.csv")));
 	}
 
 	[Fact]
