@@ -78,7 +78,7 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 		List<string> savedPendingLoot = saveState.ValueOrDefault<List<string>>(key: "pending_loot", defaultValue: null);
 		if(savedPendingLoot != null) {
 			foreach(string lootString in savedPendingLoot) {
-				WelroLor.Log("PENDING LOOT found: " + lootString);
+				EditorLog.Log("PENDING LOOT found: " + lootString);
 				string[] lootArray = lootString.Split(':');
 				_pendingLoot.Add(new Loot( (LootType)Enum.Parse(typeof(LootType), lootArray[0]), lootArray[1], int.Parse(lootArray[2]), 0f, 0f ));
 			}
@@ -103,7 +103,7 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 
 	public void LoadSaveFinished(IdleEngine.Models.ISaveState save) {
 		if(_pendingLoot.Count > 0) {
-			WelroLor.Log("LOOT Table Manager found " + _pendingLoot.Count + " pending loot items. Granting...");
+			EditorLog.Log("LOOT Table Manager found " + _pendingLoot.Count + " pending loot items. Granting...");
 			GrantLoot(_pendingLoot.ToArray(), false);
 		}
 	}
@@ -177,14 +177,14 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 		} else if(loot.type == LootType.Wrestler) {
 			Teammate teammate = Singleton<TeammateManager>.instance.TeammateForIdentifier(loot.name);
 			if(teammate == null) {
-				WelroLor.LogFormat("Couldn't find teammate {0}", loot.name);
+				EditorLog.LogFormat("Couldn't find teammate {0}", loot.name);
 			} else if(teammate.IsUnlocked()) {
 				int fragmentsToAdd = FragmentsForDuplicate(teammate);
 				Singleton<TeammateManager>.instance.AddFragmentsToTeammate(teammate, fragmentsToAdd);
-				WelroLor.LogFormat("Teammate {0} already unlocked, granting {1} fragments", teammate.Name, fragmentsToAdd);
+				EditorLog.LogFormat("Teammate {0} already unlocked, granting {1} fragments", teammate.Name, fragmentsToAdd);
 			} else {
 				Singleton<TeammateManager>.instance.UnlockTeammate(teammate, false);
-				WelroLor.LogFormat("Unlocking teammate {0}", teammate.Name);
+				EditorLog.LogFormat("Unlocking teammate {0}", teammate.Name);
 			}
 			
 		} else if(loot.type == LootType.Shard) {
@@ -207,7 +207,7 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 	}
 
 	public Loot[] RollLoot(string tableListIdentifier, int count, bool addToPending = true) {
-		WelroLor.Log(string.Format("Rolling {0} loot items from table {1}", count, tableListIdentifier));
+		EditorLog.Log(string.Format("Rolling {0} loot items from table {1}", count, tableListIdentifier));
 		// Returns equal amounts from each table
 		Loot[] rolledLoot = new Loot[count];
 

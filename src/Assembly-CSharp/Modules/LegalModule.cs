@@ -39,13 +39,13 @@ public class LegalModule : Singleton<LegalModule> {
 				}
 			}, result => {
 				regionCode = GetRegionCode(result.PlayerProfile);
-				WelroLor.Log("PlayerProfile not found in intial login, loaded in second call. Country code: " + regionCode);
+				EditorLog.Log("PlayerProfile not found in intial login, loaded in second call. Country code: " + regionCode);
 
 				requestComplete = true;
 			},
 			error => {
-				WelroLor.Log("ERROR getting player profile:");
-				WelroLor.Log(error.ErrorMessage);
+				EditorLog.Log("ERROR getting player profile:");
+				EditorLog.Log(error.ErrorMessage);
 
 				requestComplete = true;
 			}, null, null);

@@ -43,7 +43,7 @@ public class RechargingCardManager : Singleton<RechargingCardManager> {
                 }
 				catch (FormatException)
                 {
-					WelroLor.Log("BAD FORMAT on Recharge Card Load");
+					EditorLog.Log("BAD FORMAT on Recharge Card Load");
                 }
             }
         }

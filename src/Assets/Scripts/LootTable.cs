@@ -103,7 +103,7 @@ public class LootTable
 	{
 		if(_invalidLootMessage != null)
 		{
-			WelroLor.LogWarning( _invalidLootMessage.ToString() );
+			EditorLog.LogWarning( _invalidLootMessage.ToString() );
 			_invalidLootMessage = null;
 		}
 	}
@@ -120,7 +120,7 @@ public class LootTable
 			}
 		}
 		
-		WelroLor.LogError("Something went wrong with loot table "+ _weightHeader);
+		EditorLog.LogError("Something went wrong with loot table "+ _weightHeader);
 		return _loot[0];
 	}
 	

@@ -864,7 +864,7 @@ public class RevealCardDialog : MonoBehaviour {
 				yield return AnimateStarBonus(tmt.MinimumGrade);
 			}
 		} else if (fragments > 0) {
-			WelroLor.LogFormat("GRANTING {0} fragments: bar should go from {1} to {2} (true frags: {3})",
+			EditorLog.LogFormat("GRANTING {0} fragments: bar should go from {1} to {2} (true frags: {3})",
 			                  fragments, currentFragments, currentFragments + fragments, trueFragments);
 
 			int gainedFragments = fragments;
@@ -981,7 +981,7 @@ public class RevealCardDialog : MonoBehaviour {
 		while (!epicnessDone) {
 			yield return null;
 		}
-		WelroLor.Log("Done with rival");
+		EditorLog.Log("Done with rival");
 	}
 
 	IEnumerator ChallengerDefeatedRoutine() {
@@ -998,7 +998,7 @@ public class RevealCardDialog : MonoBehaviour {
 		while (!epicnessDone) {
 			yield return null;
 		}
-		WelroLor.Log("Done with challenger");
+		EditorLog.Log("Done with challenger");
 	}
 
 	void ActivateCurrencyContainer(GameObject currencyContainer) {	

@@ -82,20 +82,20 @@ namespace IdleEngine.Modules {
                 bool useSeconds = ConfigManager.instance.UseSecondsPlayedToPickSave;
 
                 if (hasRemote && !sameUser) {
-                    WelroLor.Log("Found remote save, loading...");
+                    EditorLog.Log("Found remote save, loading...");
 
                     if (PlayerPrefs.GetInt("localOverride") == 1) {
                         // Force local savegame data
-                        WelroLor.Log("Savegame local override -- choosing local");
+                        EditorLog.Log("Savegame local override -- choosing local");
                         SaveState.SetTimeStamp(BackendManager.instance.GetTime(true, false, false));
                         SaveLocalSave(true);
                         PlayerPrefs.DeleteKey("localOverride");
                     } else if (PlayerPrefs.GetInt("remoteOverride") == 1) {
                         if (useSeconds && secondsPlayed > secondsPlayedRemote) {
-                            WelroLor.LogWarning("Savegame conflict -- remoteOverride true BUT secondPlayedLocal: " + secondsPlayed.ToString() + " > secondPlayedRemote: " + secondsPlayedRemote.ToString() + "! -- choosing local");
+                            EditorLog.LogWarning("Savegame conflict -- remoteOverride true BUT secondPlayedLocal: " + secondsPlayed.ToString() + " > secondPlayedRemote: " + secondsPlayedRemote.ToString() + "! -- choosing local");
                             AnalyticsManager.instance.TagEvent("Load Save Issue", new Dictionary<string, object>() { { "Type", "Picking More SecondsPlayed A" } }, 0L);
                         } else {
-                            WelroLor.Log("Savegame local override -- choosing remote");
+                            EditorLog.Log("Savegame local override -- choosing remote");
                             SaveState = remoteSave;
                             SaveLocalSave(true);
                         }
@@ -103,30 +103,30 @@ namespace IdleEngine.Modules {
                     } else {
                         if (saveStateTimestamp != null && (saveStateTimestamp.Value.Subtract(remoteSaveTime.Value)).TotalSeconds >= 1) {
                             if (useSeconds && secondsPlayed < secondsPlayedRemote) {
-                                WelroLor.LogWarning("Savegame conflict -- Local: " + saveStateTimestamp.Value.ToString("O") + " Remote: " + remoteSaveTime.Value.ToString("O") + " BUT secondPlayedLocal: " + secondsPlayed.ToString() + " < secondPlayedRemote: " + secondsPlayedRemote.ToString() + "! -- choosing remote");
+                                EditorLog.LogWarning("Savegame conflict -- Local: " + saveStateTimestamp.Value.ToString("O") + " Remote: " + remoteSaveTime.Value.ToString("O") + " BUT secondPlayedLocal: " + secondsPlayed.ToString() + " < secondPlayedRemote: " + secondsPlayedRemote.ToString() + "! -- choosing remote");
                                 SaveState = remoteSave;
                                 AnalyticsManager.instance.TagEvent("Load Save Issue", new Dictionary<string, object>() { { "Type", "Picking More SecondsPlayed B" } }, 0L);
                             } else {
-                                WelroLor.Log("Savegame conflict -- Local: " + saveStateTimestamp.Value.ToString("O") + " Remote: " + remoteSaveTime.Value.ToString("O") + " -- choosing local");
+                                EditorLog.Log("Savegame conflict -- Local: " + saveStateTimestamp.Value.ToString("O") + " Remote: " + remoteSaveTime.Value.ToString("O") + " -- choosing local");
                             }
                         } else if (saveStateTimestamp != null && (remoteSaveTime.Value.Subtract(saveStateTimestamp.Value)).TotalSeconds >= 1) {
                             if (useSeconds && secondsPlayed > secondsPlayedRemote) {
-                                WelroLor.LogWarning("Savegame conflict -- Local: " + saveStateTimestamp.Value.ToString("O") + " Remote: " + remoteSaveTime.Value.ToString("O") + " BUT secondPlayedLocal: " + secondsPlayed.ToString() + " > secondPlayedRemote: " + secondsPlayedRemote.ToString() + "! -- choosing local");
+                                EditorLog.LogWarning("Savegame conflict -- Local: " + saveStateTimestamp.Value.ToString("O") + " Remote: " + remoteSaveTime.Value.ToString("O") + " BUT secondPlayedLocal: " + secondsPlayed.ToString() + " > secondPlayedRemote: " + secondsPlayedRemote.ToString() + "! -- choosing local");
                                 AnalyticsManager.instance.TagEvent("Load Save Issue", new Dictionary<string, object>() { { "Type", "Picking More SecondsPlayed C" } }, 0L);
                             } else {
-                                WelroLor.Log("Savegame conflict -- Local: " + saveStateTimestamp.Value.ToString("O") + " Remote: " + remoteSaveTime.Value.ToString("O") + "  -- choosing remote");
+                                EditorLog.Log("Savegame conflict -- Local: " + saveStateTimestamp.Value.ToString("O") + " Remote: " + remoteSaveTime.Value.ToString("O") + "  -- choosing remote");
                                 SaveState = remoteSave;
                             }
 
                         } else if (saveStateTimestamp != null) {
-                            WelroLor.Log("No savegame conflict. Loading from disk...");
+                            EditorLog.Log("No savegame conflict. Loading from disk...");
                         } else {
-                            WelroLor.Log("No savegame conflict. Loading from remote...");
+                            EditorLog.Log("No savegame conflict. Loading from remote...");
                             SaveState = remoteSave;
                         }
                     }
                 } else {
-                    WelroLor.Log("No remote save, loading...");
+                    EditorLog.Log("No remote save, loading...");
                 }
 
                 FinishLoading();
@@ -161,7 +161,7 @@ namespace IdleEngine.Modules {
         }
 
         void LoadAdminEdits(Dictionary<string, PlayFab.ClientModels.UserDataRecord> result) {
-            WelroLor.Log("Found admin edits...");
+            EditorLog.Log("Found admin edits...");
             string adminEdits = result["admin_edits"].Value;
             object deserializedAdminEdit;
             if (PlayFab.Json.PlayFabSimpleJson.TryDeserializeObject(adminEdits, out deserializedAdminEdit)) {
@@ -190,12 +190,12 @@ namespace IdleEngine.Modules {
                     if (edits.TryGetValue("reset", out deserializedAdminEdit) &&
                         Convert.ToBoolean(deserializedAdminEdit)) {
 
-                        WelroLor.Log("Admin delete game...");
+                        EditorLog.Log("Admin delete game...");
 
                         ClearSave(true);
                     } else if (edits.TryGetValue("restore", out deserializedAdminEdit)) {
 
-                        WelroLor.Log("Admin restore game...");
+                        EditorLog.Log("Admin restore game...");
 
                         RestoreSave(deserializedAdminEdit as string);
                     }
@@ -218,7 +218,7 @@ namespace IdleEngine.Modules {
         }
 
         void GrantAdminEdits() {
-            WelroLor.Log("Granting admin items...");
+            EditorLog.Log("Granting admin items...");
             List<string> keys = new List<string>(AdminGrants.Keys);
             for (int i = 0; i < keys.Count; ++i) {
                 string key = keys[i];
@@ -290,7 +290,7 @@ namespace IdleEngine.Modules {
                 if (UseCloudBackend()) {
                     Dictionary<string, string> exportedData = SaveState.ExportToDict();
 
-                    WelroLor.Log("Saving remote....");
+                    EditorLog.Log("Saving remote....");
                     BackendManager.instance.SaveRemote(exportedData, (bool result) => {
                         if (OnSaveStateSaveFinished != null) {
                             OnSaveStateSaveFinished(SaveState);

@@ -29,7 +29,7 @@ public class ScaleToParent : MonoBehaviour
         Vector2 parentSize = _parentTransform.rect.size;
         Vector2 mysize = _myTransform.rect.size;
 
-        WelroLor.LogFormat("Parent Size: ({0},{1}), My Size: ({2},{3})", parentSize.x, parentSize.y, mysize.x, mysize.y);
+        EditorLog.LogFormat("Parent Size: ({0},{1}), My Size: ({2},{3})", parentSize.x, parentSize.y, mysize.x, mysize.y);
 
         float scale = 1;
         if (scaleTo == ScaleTo.Width)
@@ -43,6 +43,6 @@ public class ScaleToParent : MonoBehaviour
 
         transform.localScale = Vector3.one*scale;
 
-        WelroLor.LogFormat("Resizing to {0}", scale);
+        EditorLog.LogFormat("Resizing to {0}", scale);
     }
 }

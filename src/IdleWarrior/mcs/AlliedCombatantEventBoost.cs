@@ -137,7 +137,7 @@ public class AlliedCombatantEventBoost : MonoBehaviour, DateTimeCheatUsedListene
 
     private void SetImageGrayscaleAsNecessary(Image image) {
         if (m_AlliedCombatantImage == null) {
-            WelroLor.LogWarning("m_AlliedCombatantImage is null in AlliedCombatantEventBoost.");
+            EditorLog.LogWarning("m_AlliedCombatantImage is null in AlliedCombatantEventBoost.");
             return;
         }
 

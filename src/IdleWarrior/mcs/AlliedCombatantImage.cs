@@ -129,7 +129,7 @@ public class AlliedCombatantImage : MonoBehaviour {
         Sprite sprite = BackendManager.instance.LoadAsset<Sprite>(spritePath, false, false);
 
         if (sprite == null) {
-            WelroLor.LogWarning("Can't load sprite: " + spritePath);
+            EditorLog.LogWarning("Can't load sprite: " + spritePath);
         }
 
 		Teammate tmate = owner.teammate as Teammate;
@@ -161,7 +161,7 @@ public class AlliedCombatantImage : MonoBehaviour {
 
     public bool IsGreyScale() {
         if (owner == null) {
-            WelroLor.LogWarning("owner is null in AlliedCombatantImage.IsGreyScale()");
+            EditorLog.LogWarning("owner is null in AlliedCombatantImage.IsGreyScale()");
             return false;
         }
 

@@ -71,7 +71,7 @@ namespace IdleEngine.Modules
 			{
 				Singleton<AchievementManager>.instance.SetRecord(HIGHEST_STAGE_EVENT, 0);
 				
-				WelroLor.Log("Clearing Record for " + HIGHEST_STAGE_EVENT);
+				EditorLog.Log("Clearing Record for " + HIGHEST_STAGE_EVENT);
 
 				cachedUncompletedMainEncountersMergedOverEventEncounters = null;
 			};
@@ -510,7 +510,7 @@ namespace IdleEngine.Modules
 					}
 				}
 
-				WelroLor.LogError("Couldn't find jobber of type " + CurrentBoss.CombatantTypeId + " with skeleton " + skeletonName);
+				EditorLog.LogError("Couldn't find jobber of type " + CurrentBoss.CombatantTypeId + " with skeleton " + skeletonName);
 			}
 
 			int lastValue = jobberRandom.lastValue;
@@ -520,7 +520,7 @@ namespace IdleEngine.Modules
 
 			while (!Singleton<BackendManager>.instance.IsAssetDownloaded(NextOpponent.SkeletonName, true))
 			{
-				WelroLor.Log("*****OPP " + NextOpponent.SkeletonName + " not found");
+				EditorLog.Log("*****OPP " + NextOpponent.SkeletonName + " not found");
 				jobberRandom.SetLastValue(lastValue);
 				NextOpponent = Jobbers[CurrentBoss.CombatantTypeId][jobberRandom.GetNextValue()];
 
@@ -584,7 +584,7 @@ namespace IdleEngine.Modules
 
 				while (!Singleton<BackendManager>.instance.IsAssetDownloaded(CurrentBoss.SkeletonName, true))
 				{
-					WelroLor.Log("*****BOSS " + CurrentBoss.SkeletonName + " not found");
+					EditorLog.Log("*****BOSS " + CurrentBoss.SkeletonName + " not found");
 					CurrentBoss = GetRandomEligibleBoss();
 
 					if (++safety > 1000)
@@ -606,7 +606,7 @@ namespace IdleEngine.Modules
 
 					while (!Singleton<BackendManager>.instance.IsAssetDownloaded(CurrentBoss.SkeletonName, true))
 					{
-						WelroLor.Log("*****MINIBOSS " + CurrentBoss.SkeletonName + " not found");
+						EditorLog.Log("*****MINIBOSS " + CurrentBoss.SkeletonName + " not found");
 						CurrentBoss = MiniBosses[minibossRandom.GetNextValue()];
 
 						if (++safety > 1000)
@@ -679,7 +679,7 @@ namespace IdleEngine.Modules
 
 			while (!Singleton<BackendManager>.instance.IsAssetDownloaded(CurrentBoss.SkeletonName, true))
 			{
-				WelroLor.Log("*****TYPED BOSS " + CurrentBoss.SkeletonName + " not found");
+				EditorLog.Log("*****TYPED BOSS " + CurrentBoss.SkeletonName + " not found");
 				CurrentBoss = chosenList[bossRandom.GetNextValue()];
 
 				if (++safety > 1000)
@@ -822,7 +822,7 @@ namespace IdleEngine.Modules
 				}
 			}
 
-			WelroLor.Log(string.Format("TIME WARP: {0} DPS * {1} s / {2} HP = {3} matches and {4} cash", dps, seconds, hp, challengesWon, reward));
+			EditorLog.Log(string.Format("TIME WARP: {0} DPS * {1} s / {2} HP = {3} matches and {4} cash", dps, seconds, hp, challengesWon, reward));
 
 			return reward;
 		}

@@ -149,7 +149,7 @@ public class CardCollectionContainer : MonoBehaviour
 
 			if (kofiKingston == null)
 			{
-				WelroLor.LogError ("Need to locate Kofi Kingston in Superstar listing, but cannot find them");
+				EditorLog.LogError ("Need to locate Kofi Kingston in Superstar listing, but cannot find them");
 			}
 			else
 			{

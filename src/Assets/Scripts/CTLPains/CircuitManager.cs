@@ -182,8 +182,8 @@ public class CircuitsManager : Singleton<CircuitsManager>
 			SetCircuit(circuitForPlayerHighestStage);
 			CircuitsManager.instance.SetAllOwedCircuitRewardsAsPending();
 
-			WelroLor.Log("Updating Player Circuit:");
-			PlayersCurrentCircuit.WelroLorInfo();
+			EditorLog.Log("Updating Player Circuit:");
+			PlayersCurrentCircuit.LogInfo();
 
 			if (allowCircuitTransition)
 			{
@@ -222,7 +222,7 @@ public class CircuitsManager : Singleton<CircuitsManager>
 			}
 		}
 
-		WelroLor.LogError("Failed to find previous circuit");
+		EditorLog.LogError("Failed to find previous circuit");
 		return null;
 	}
 
@@ -257,7 +257,7 @@ public class CircuitsManager : Singleton<CircuitsManager>
 			CircuitConfig config = new CircuitConfig(lineDict);
 			if (CircuitsById.ContainsKey(config.Identifier))
 			{
-				WelroLor.LogError("Found more than one circuit with the same identifier: " + config.Identifier);
+				EditorLog.LogError("Found more than one circuit with the same identifier: " + config.Identifier);
 			}
 			CircuitsById[config.Identifier] = config;
 			CircuitsOrderedByStage.Add(config);
@@ -298,7 +298,7 @@ public class CircuitsManager : Singleton<CircuitsManager>
 			CircuitConfig currConfig = CircuitsOrderedByStage[i];
 			if (currConfig.StartsAtStage == prevConfig.StartsAtStage)
 			{
-				WelroLor.LogError("Two Circuits Configured which start at the same stage: " + prevConfig.Identifier + " and " + currConfig.Identifier);
+				EditorLog.LogError("Two Circuits Configured which start at the same stage: " + prevConfig.Identifier + " and " + currConfig.Identifier);
 			}
 		}
 	}
@@ -497,7 +497,7 @@ public class CircuitsManager : Singleton<CircuitsManager>
 		}
 		else
 		{
-			WelroLor.LogError("Tried to remove pending rewards in CircuitsManager that did not exist: " + rewardId + " => " + amount);
+			EditorLog.LogError("Tried to remove pending rewards in CircuitsManager that did not exist: " + rewardId + " => " + amount);
 		}
 	}
 
@@ -609,9 +609,9 @@ public class CircuitsManager : Singleton<CircuitsManager>
 			}
 		}
 
-		public void WelroLorInfo()
+		public void LogInfo()
 		{
-			WelroLor.Log("Circuit Info. Identifier: " + Identifier + "; StartsAfterStage: " + StartsAtStage);
+			EditorLog.Log("Circuit Info. Identifier: " + Identifier + "; StartsAfterStage: " + StartsAtStage);
 		}
 
 		public string LocalizedName()

@@ -38,7 +38,7 @@ public class RivalsManager : Singleton<RivalsManager>
     {
         if (!_loaded)
         {
-            WelroLor.LogError("Tried to get next rival before save game loaded");
+            EditorLog.LogError("Tried to get next rival before save game loaded");
             return;
         }
 
@@ -128,12 +128,12 @@ public class RivalsManager : Singleton<RivalsManager>
 
         if(possibleRivalsTwoStar.Count == 0)
         {
-            WelroLor.LogError("No Two Star Teammates when drawing new Rival during circuit " + CircuitsManager.instance.PlayersCurrentCircuit.Identifier);
+            EditorLog.LogError("No Two Star Teammates when drawing new Rival during circuit " + CircuitsManager.instance.PlayersCurrentCircuit.Identifier);
         }
 
         if (possibleRivalsThreeStar.Count == 0)
         {
-            WelroLor.LogError("No Three Star Teammates when drawing new Rival during circuit " + CircuitsManager.instance.PlayersCurrentCircuit.Identifier);
+            EditorLog.LogError("No Three Star Teammates when drawing new Rival during circuit " + CircuitsManager.instance.PlayersCurrentCircuit.Identifier);
         }
 
         if ((UnityEngine.Random.value <= TWO_STAR_ODDS && possibleRivalsTwoStar.Count > 0) || possibleRivalsThreeStar.Count == 0)
@@ -186,7 +186,7 @@ public class RivalsManager : Singleton<RivalsManager>
         }
         else
         {
-            WelroLor.LogError("Tried to save Current Rival ID, but Rival is null.");
+            EditorLog.LogError("Tried to save Current Rival ID, but Rival is null.");
         }
     }
 

@@ -82,7 +82,7 @@ namespace IdleEngine.Models {
 				int slot = currentTeammates.IndexOf(teammate);
 				if(slot < 0)
 				{
-					WelroLor.LogError("Attempting to spec swap out a teammate not in the roster");
+					EditorLog.LogError("Attempting to spec swap out a teammate not in the roster");
 				}
 				if(prevTeammates.Count == 1)
 				{

@@ -39,7 +39,7 @@ namespace IdleEngine.Modules
             {
                 if (!FB.IsLoggedIn || result.Cancelled || !string.IsNullOrEmpty(result.Error))
                 {
-                    WelroLor.Log("Facebook login failed: " + (result.Cancelled ? "cancelled" : result.Error));
+                    EditorLog.Log("Facebook login failed: " + (result.Cancelled ? "cancelled" : result.Error));
                     if (callback != null)
                     {
                         callback(false, null, null);

@@ -94,7 +94,7 @@ namespace IdleEngine.Modules
                         if ( FB.IsInitialized ) {
                             FB.ActivateApp();
                         } else {
-                            WelroLor.Log("Failed to Initialize the Facebook SDK");
+                            EditorLog.Log("Failed to Initialize the Facebook SDK");
                         }
                     }, 
                     delegate(bool isUnityShown) {
@@ -233,7 +233,7 @@ namespace IdleEngine.Modules
                     FriendData friend = acceptFriendQueue.Pop(0);
                     AcceptFriend(friend.friendId, delegate(bool success) {
                         if ( !success ) {
-                            WelroLor.Log("Unable to accept friend request from recommended friend");
+                            EditorLog.Log("Unable to accept friend request from recommended friend");
                         }
                     });
                     lastAutoAcceptRequest = DateTime.UtcNow;
@@ -274,7 +274,7 @@ namespace IdleEngine.Modules
         {
             if ( DateTime.UtcNow.Subtract(lastRefresh).TotalSeconds > refreshInterval ) {
                 if ( debugLog ) {
-                    WelroLor.Log("Refreshing friend data");
+                    EditorLog.Log("Refreshing friend data");
                 }
                 GetFriendData(null);
                 return true;
@@ -301,7 +301,7 @@ namespace IdleEngine.Modules
                 }
             }
             if ( debugLog ) {
-                WelroLor.Log("Total of " + n + " active boosts");
+                EditorLog.Log("Total of " + n + " active boosts");
             }
             return n;
         }
@@ -411,7 +411,7 @@ namespace IdleEngine.Modules
                     }
                     return;
                 }
-                WelroLor.Log("Successfully loaded inbox/data");
+                EditorLog.Log("Successfully loaded inbox/data");
                 allFriends = new Dictionary<string, FriendData>();
 
                 var response = csResult.FunctionResult as JsonObject;
@@ -455,7 +455,7 @@ namespace IdleEngine.Modules
                     allFriends[key] = friend;
 
                     if ( friend.status == vTheyAddedYouAutomatically ) {
-                        WelroLor.Log("Adding to accept queue");
+                        EditorLog.Log("Adding to accept queue");
                         acceptFriendQueue.Add(friend);
                     }
                 }
@@ -501,7 +501,7 @@ namespace IdleEngine.Modules
                 }
             }, 
             delegate (PlayFabError error) {
-                WelroLor.Log("ERROR in getFriendData: " + error.ErrorMessage);
+                EditorLog.Log("ERROR in getFriendData: " + error.ErrorMessage);
                 if ( callback != null ) {
                     callback(false);
                 }
@@ -513,7 +513,7 @@ namespace IdleEngine.Modules
             PlayFabClientAPI.GetFriendsList(
                 new GetFriendsListRequest { IncludeFacebookFriends = FB.IsLoggedIn }, 
                 delegate(GetFriendsListResult result) {
-                    WelroLor.Log("Loaded friends list. Player has " + result.Friends.Count + " friends");
+                    EditorLog.Log("Loaded friends list. Player has " + result.Friends.Count + " friends");
                     List<FriendInfo> friends = result.Friends;
                     var suggestedFriends = new List<FriendData>();
                     for ( int i = 0; i < friends.Count; i++ ) {
@@ -541,10 +541,10 @@ namespace IdleEngine.Modules
                             PlayFabClientAPI.RemoveFriend(
                                 remove, 
                                 delegate(RemoveFriendResult result2) {
-                                    WelroLor.Log("Successfully removed unfriended friend");
+                                    EditorLog.Log("Successfully removed unfriended friend");
                                 }, 
                                 delegate(PlayFabError error) {
-                                    WelroLor.Log("ERROR removing friend: " + error.ErrorMessage);
+                                    EditorLog.Log("ERROR removing friend: " + error.ErrorMessage);
                                 });
                         }
                     }
@@ -571,7 +571,7 @@ namespace IdleEngine.Modules
                     UpdateFriendCount();
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR loading friends list: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR loading friends list: " + error.ErrorMessage);
                     if ( (int) error.Error == FRIENDS_LIST_RETRY_ERROR_CODE && FB.IsLoggedIn ) {
                         FB.LogOut();
                         GetFriendsList(callback); // Try again loading the friend list, this time with Facebook logged out
@@ -597,7 +597,7 @@ namespace IdleEngine.Modules
                     var account = result.AccountInfo;
                     friendCode = account.TitleInfo.DisplayName;
                     if ( friendCode != null ) {
-                        WelroLor.Log("Successfully got friend code");
+                        EditorLog.Log("Successfully got friend code");
                         PlayerPrefs.SetString("friendCode", this.friendCode);
                         PlayerPrefs.Save();
                         if ( callback != null ) {
@@ -608,7 +608,7 @@ namespace IdleEngine.Modules
                     }
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR getting account info: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR getting account info: " + error.ErrorMessage);
                     if ( callback != null ) {
                         callback(false);
                     }
@@ -625,7 +625,7 @@ namespace IdleEngine.Modules
             PlayFabClientAPI.UpdateUserTitleDisplayName(
                 request, 
                 delegate(UpdateUserTitleDisplayNameResult result) {
-                    WelroLor.Log("Successfully set friend code");
+                    EditorLog.Log("Successfully set friend code");
 
                     friendCode = newFriendCode;
                     PlayerPrefs.SetString("friendCode", friendCode);
@@ -635,9 +635,9 @@ namespace IdleEngine.Modules
                     }
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR setting friend code: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR setting friend code: " + error.ErrorMessage);
                     if ( (int) error.Error == NAME_TAKEN_ERROR_CODE && tries > 0 ) {
-                        WelroLor.Log("Retrying with a new friend code");
+                        EditorLog.Log("Retrying with a new friend code");
                         SetFriendCode(callback, tries - 1);
                     } else {
                         if ( callback != null ) {
@@ -666,10 +666,10 @@ namespace IdleEngine.Modules
                         for ( int i = 0; i < csResult.Logs.Count; i++ ) {
                             logBuilder.Append(csResult.Logs[i].Message + ": " + JsonWrapper.SerializeObject(csResult.Logs[i].Data));
                         }
-                        WelroLor.Log("findFacebookFriends: no function result. Logs: " + logBuilder);
+                        EditorLog.Log("findFacebookFriends: no function result. Logs: " + logBuilder);
                     }
                     if ( debugLog ) {
-                        WelroLor.Log("findFacebookFriends returned from server: " + JsonWrapper.SerializeObject(csResult.FunctionResult));
+                        EditorLog.Log("findFacebookFriends returned from server: " + JsonWrapper.SerializeObject(csResult.FunctionResult));
                     }
                     var response = csResult.FunctionResult as JsonObject;
                     // Update the tags for the suggested friends
@@ -692,8 +692,8 @@ namespace IdleEngine.Modules
                     }
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR calling cloudscript to find suggested friends:");
-                    WelroLor.Log(error.ErrorMessage);
+                    EditorLog.Log("ERROR calling cloudscript to find suggested friends:");
+                    EditorLog.Log(error.ErrorMessage);
                     if ( callback != null ) {
                         callback(false);
                     }
@@ -725,8 +725,8 @@ namespace IdleEngine.Modules
                     AddFriend(new FriendData(id), callback);
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR looking up id by friend code:");
-                    WelroLor.Log(error.ErrorMessage);
+                    EditorLog.Log("ERROR looking up id by friend code:");
+                    EditorLog.Log(error.ErrorMessage);
                     if ( callback != null ) {
                         callback("Error: Could not find player with this friend code");
                     }
@@ -738,11 +738,11 @@ namespace IdleEngine.Modules
         public void AddFriend(FriendData friend, BackendCallback<string> callback, bool autoFriend = false)
         {
             if ( debugLog ) {
-                WelroLor.Log("Adding friend: " + friend.Description());
+                EditorLog.Log("Adding friend: " + friend.Description());
             }
 
             if ( allFriends.Count >= FRIENDS_MAX ) {
-                WelroLor.Log("Error: Too many friends");
+                EditorLog.Log("Error: Too many friends");
                 if ( callback != null ) {
                     callback("Error: You have reached the max number of friends");
                 }
@@ -773,13 +773,13 @@ namespace IdleEngine.Modules
                 request, 
                 delegate(ExecuteCloudScriptResult csResult) {
                     if ( debugLog ) {
-                        WelroLor.Log("SendFriendRequest returned from server: " + JsonWrapper.SerializeObject(csResult.FunctionResult));
+                        EditorLog.Log("SendFriendRequest returned from server: " + JsonWrapper.SerializeObject(csResult.FunctionResult));
                     }
 
                     var response = csResult.FunctionResult as JsonObject;
                     if ( !(bool) response["success"] ) {
                         // A success of false means that the user is currently at the maximum friend size
-                        WelroLor.Log("Successfully called sendFriendRequest cloudscript, but player has too many friends");
+                        EditorLog.Log("Successfully called sendFriendRequest cloudscript, but player has too many friends");
                         if ( callback != null ) {
                             callback("Error: This player has the max number of friends");
                         }
@@ -790,13 +790,13 @@ namespace IdleEngine.Modules
                             friend.SetTag(returnedTags[i] as string);
                         }
                         if ( debugLog ) {
-                            WelroLor.Log("After adding and setting tags: " + friend.Description());
+                            EditorLog.Log("After adding and setting tags: " + friend.Description());
                         }
                         // AddFriend - We need this to show up in Facebook friends
                         PlayFabClientAPI.AddFriend(
                             new AddFriendRequest { FriendPlayFabId = friend.friendId }, 
                             delegate(AddFriendResult result) {
-                                WelroLor.Log(result.Created ? "Successfully added friend" : "Failed to add friend");
+                                EditorLog.Log(result.Created ? "Successfully added friend" : "Failed to add friend");
 
                                 if ( result.Created && lastAddedFriendID != friend.friendId ) {
                                     lastAddedFriendID = friend.friendId;
@@ -809,7 +809,7 @@ namespace IdleEngine.Modules
                                         Tags = friend.GetTagList() 
                                     }, 
                                     delegate(SetFriendTagsResult tagResult) {
-                                        WelroLor.Log("Set friend tags successfully");
+                                        EditorLog.Log("Set friend tags successfully");
                                         if ( callback != null ) {
                                             callback(null);
                                         }
@@ -818,7 +818,7 @@ namespace IdleEngine.Modules
                                         }
                                     }, 
                                     delegate(PlayFabError error) {
-                                        WelroLor.Log("ERROR setting friend tags: " + error.ErrorMessage);
+                                        EditorLog.Log("ERROR setting friend tags: " + error.ErrorMessage);
                                         if ( callback != null ) {
                                             callback("Unknown error occurred");
                                         }
@@ -829,7 +829,7 @@ namespace IdleEngine.Modules
                                 );
                             }, 
                             delegate(PlayFabError error) {
-                                WelroLor.Log("ERROR adding friend: " + error.ErrorMessage);
+                                EditorLog.Log("ERROR adding friend: " + error.ErrorMessage);
                                 if ( callback != null ) {
                                     callback("Unknown error occurred");
                                 }
@@ -841,7 +841,7 @@ namespace IdleEngine.Modules
                     }
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR calling cloudscript to add friend: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR calling cloudscript to add friend: " + error.ErrorMessage);
                     if ( callback != null ) {
                         callback("Unknown error occurred");
                     }
@@ -882,20 +882,20 @@ namespace IdleEngine.Modules
                     PlayFabClientAPI.AddFriend(
                         new AddFriendRequest { FriendPlayFabId = friendId }, 
                         delegate(AddFriendResult result) {
-                            WelroLor.Log(result.Created ? "Successfully added friend" : "Failed to add friend");
+                            EditorLog.Log(result.Created ? "Successfully added friend" : "Failed to add friend");
                             PlayFabClientAPI.SetFriendTags(
                                 new SetFriendTagsRequest { 
                                     FriendPlayFabId = friendId, 
                                     Tags = friend.GetTagList() 
                                 }, 
                                 delegate(SetFriendTagsResult tagResult) {
-                                    WelroLor.Log("Set friend tags successfully");
+                                    EditorLog.Log("Set friend tags successfully");
                                     if ( callback != null ) {
                                         callback(true);
                                     }
                                 }, 
                                 delegate(PlayFabError error) {
-                                    WelroLor.Log("ERROR setting friend tags: " + error.ErrorMessage);
+                                    EditorLog.Log("ERROR setting friend tags: " + error.ErrorMessage);
                                     if ( callback != null ) {
                                         callback(false);
                                     }
@@ -903,7 +903,7 @@ namespace IdleEngine.Modules
                             );
                         }, 
                         delegate(PlayFabError error) {
-                            WelroLor.Log("ERROR adding friend: " + error.ErrorMessage);
+                            EditorLog.Log("ERROR adding friend: " + error.ErrorMessage);
                             if ( callback != null ) {
                                 callback(false);
                             }
@@ -911,7 +911,7 @@ namespace IdleEngine.Modules
                     );
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR calling cloudscript to accept friend request: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR calling cloudscript to accept friend request: " + error.ErrorMessage);
                     if ( callback != null ) {
                         callback(false);
                     }
@@ -978,13 +978,13 @@ namespace IdleEngine.Modules
                         PlayFabClientAPI.RemoveFriend(
                             new RemoveFriendRequest { FriendPlayFabId = friendId }, 
                             delegate(RemoveFriendResult result2) {
-                                WelroLor.Log("Successfully removed friend");
+                                EditorLog.Log("Successfully removed friend");
                                 if ( callback != null ) {
                                     callback(true);
                                 }
                             }, 
                             delegate(PlayFabError error) {
-                                WelroLor.Log("ERROR removing friend:" + error.ErrorMessage);
+                                EditorLog.Log("ERROR removing friend:" + error.ErrorMessage);
                                 if ( callback != null ) {
                                     callback(false);
                                 }
@@ -993,7 +993,7 @@ namespace IdleEngine.Modules
                     }
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR calling cloudscript to remove friend request: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR calling cloudscript to remove friend request: " + error.ErrorMessage);
                     if ( callback != null ) {
                         callback(false);
                     }
@@ -1032,7 +1032,7 @@ namespace IdleEngine.Modules
                     }
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR calling cloudscript to send chat: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR calling cloudscript to send chat: " + error.ErrorMessage);
                     if ( callback != null ) {
                         callback(false);
                     }
@@ -1042,7 +1042,7 @@ namespace IdleEngine.Modules
 
         private void SendBoosts(Dictionary<string, string> queueFriends, Dictionary<string, string> friendIds, BackendCallback<bool> callback)
         {
-            WelroLor.Log("Sending boosts; queueing " + queueFriends.Count + " friends and sending to " + friendIds.Count + " friends");
+            EditorLog.Log("Sending boosts; queueing " + queueFriends.Count + " friends and sending to " + friendIds.Count + " friends");
             UpdateUserDataRequest request = new UpdateUserDataRequest {
                 Data = new Dictionary<string, string>() {{
                     "boostQueue",
@@ -1064,7 +1064,7 @@ namespace IdleEngine.Modules
                             }
                         }, 
                         delegate(PlayFabError error) {
-                            WelroLor.Log("ERROR calling cloudscript to send boosts: " + error.ErrorMessage);
+                            EditorLog.Log("ERROR calling cloudscript to send boosts: " + error.ErrorMessage);
                             if ( callback != null ) {
                                 callback(false);
                             }
@@ -1072,7 +1072,7 @@ namespace IdleEngine.Modules
                     );
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR saving boost queue: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR saving boost queue: " + error.ErrorMessage);
                     if ( callback != null ) {
                         callback(false);
                     }
@@ -1105,7 +1105,7 @@ namespace IdleEngine.Modules
                     }
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR saving accept queue: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR saving accept queue: " + error.ErrorMessage);
                     if ( callback != null ) {
                         callback(false);
                     }
@@ -1149,7 +1149,7 @@ namespace IdleEngine.Modules
                     }
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR updateFriendTags: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR updateFriendTags: " + error.ErrorMessage);
                     if ( callback != null ) {
                         callback(false);
                     }
@@ -1171,14 +1171,14 @@ namespace IdleEngine.Modules
                 tagRequest, 
                 delegate {
                     if ( debugLog ) {
-                        WelroLor.Log("Set friend tags successfully: " + tagRequest.FriendPlayFabId);
+                        EditorLog.Log("Set friend tags successfully: " + tagRequest.FriendPlayFabId);
                     }
                     if ( OnFriendInfoUpdated != null ) {
                         OnFriendInfoUpdated(tagRequest.FriendPlayFabId);
                     }
                 }, 
                 delegate(PlayFabError error) {
-                    WelroLor.Log("ERROR getting friend info: " + error.ErrorMessage);
+                    EditorLog.Log("ERROR getting friend info: " + error.ErrorMessage);
                     if ( OnFriendInfoUpdated != null ) {
                         OnFriendInfoUpdated(tagRequest.FriendPlayFabId);
                     }

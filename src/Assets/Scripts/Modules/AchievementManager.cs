@@ -289,7 +289,7 @@ namespace IdleEngine.Modules {
 		// Report all achievements to platform achievements when 
 		// app is minimized or closed
 		public void ReportAllPlatformAchievements() {
-			WelroLor.Log( "REPORTING all platform achievements" );
+			EditorLog.Log( "REPORTING all platform achievements" );
 			
 			for( int i = 0; i < achievements.Count; i++ ) {
 				Achievement achievement = achievements[ i ];

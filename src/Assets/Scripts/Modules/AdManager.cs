@@ -296,7 +296,7 @@ public class AdManager : Singleton<AdManager> {
 	
 	// CAPTURE AVAILABLILTY CHANGED CALLBACK TO TO DISABLE VIDEO AD BUTTONS
 	public bool showVideoAd( string placementName = null ) {
-		WelroLor.Log( "Attempting to show a video ad" );
+		EditorLog.Log( "Attempting to show a video ad" );
 
 		if( canShowVideoAd( placementName ) == true ) {
 			if( placementName == null )
@@ -308,9 +308,9 @@ public class AdManager : Singleton<AdManager> {
 		}
 		else {
 			if( isVideoAdReady() == true ) 
-				WelroLor.Log( "Video placement is capped" );
+				EditorLog.Log( "Video placement is capped" );
 			else
-				WelroLor.Log( "Video ad isn't ready" );
+				EditorLog.Log( "Video ad isn't ready" );
 		}
 		
 		return false;
@@ -330,14 +330,14 @@ public class AdManager : Singleton<AdManager> {
 	}
 	
 	public bool showOfferwall() {
-		WelroLor.Log( "Attempting to show offer wall" );
+		EditorLog.Log( "Attempting to show offer wall" );
 
 		if( canShowOfferwall() == true ) {
 			IronSource.Agent.showOfferwall();
 			return true;
 		}
 		else {
-			WelroLor.Log( "Offer wall isn't ready" );
+			EditorLog.Log( "Offer wall isn't ready" );
 		}
 		
 		return false;

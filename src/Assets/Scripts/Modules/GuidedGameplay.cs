@@ -67,7 +67,7 @@ namespace IdleEngine.Guides
 
         public virtual void GuideFinish(bool skipTeardown = false)
         {
-            WelroLor.Log("Guide Finished: " + this.name);
+            EditorLog.Log("Guide Finished: " + this.name);
 
             // Guide Already Finished
             if (HasGuideFinished())
@@ -139,7 +139,7 @@ namespace IdleEngine.Guides
 
             // Guide Finished
             if(_currentStepIndex >= _steps.Count) {
-                WelroLor.Log(this.GetType().Name + " Guide Finished: " + _steps.Count +" Total Steps");
+                EditorLog.Log(this.GetType().Name + " Guide Finished: " + _steps.Count +" Total Steps");
                 LogCurrentStep();
                 return true;
             }
@@ -198,7 +198,7 @@ namespace IdleEngine.Guides
                 if (lastStep.Teardown() == true)
                 {
                     _lastPerform = PerformStepMode.Teardown;
-                    WelroLor.Log(this.GetType().Name + " Step Ended: " + _lastStepIndex + " - " + lastStep.GetType().Name);
+                    EditorLog.Log(this.GetType().Name + " Step Ended: " + _lastStepIndex + " - " + lastStep.GetType().Name);
                 }
             }
 
@@ -214,12 +214,12 @@ namespace IdleEngine.Guides
             {
                 _lastPerform = PerformStepMode.Construct;
                 LogCurrentStep();
-                WelroLor.Log(this.GetType().Name + " Step Started: " + _currentStepIndex + " - " + currentStep.GetType().Name);
+                EditorLog.Log(this.GetType().Name + " Step Started: " + _currentStepIndex + " - " + currentStep.GetType().Name);
             }
             else
             {
                 StartCoroutine(RetryShowCurrentStep());
-                WelroLor.Log(this.GetType().Name + " Step Start Failed: " + _currentStepIndex + " - " + currentStep.GetType().Name);
+                EditorLog.Log(this.GetType().Name + " Step Start Failed: " + _currentStepIndex + " - " + currentStep.GetType().Name);
             }
         }
         IEnumerator RetryShowCurrentStep()

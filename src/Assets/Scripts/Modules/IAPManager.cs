@@ -774,7 +774,7 @@ namespace IdleEngine.Modules
 				object data;	
 				if (!PlayFab.Json.PlayFabSimpleJson.TryDeserializeObject(receiptStr, out data))
 				{
-					WelroLor.Log("Cannot parse receipt");
+					EditorLog.Log("Cannot parse receipt");
 					// Remove the pending purchase
 					if (itemsToRemove == null)
 					{
@@ -788,7 +788,7 @@ namespace IdleEngine.Modules
 				List<Package> packagesToGrant = purchInfo.GetPendingPackages();
 				if (packagesToGrant == null || packagesToGrant.Count == 0)
 				{
-					WelroLor.Log("Cannot find package");
+					EditorLog.Log("Cannot find package");
 					// Remove the pending purchase
 					if (itemsToRemove == null)
 					{

@@ -224,7 +224,7 @@ namespace IdleEngine.Modules
             // A temporary metric is used to track the current run's value
             double currentRecord = Singleton<AchievementManager>.instance.UpdateRecord("_le_temp_" + liveEvent.config.metric, delta);
             double highScore = Singleton<AchievementManager>.instance.GetRecord("_live_event_" + liveEvent.config.metric);
-            WelroLor.Log("RecordUpdated: CV: " + currentRecord + " HS: " + highScore + " + " + delta);
+            EditorLog.Log("RecordUpdated: CV: " + currentRecord + " HS: " + highScore + " + " + delta);
             if (currentRecord > highScore)
             {
                 return Singleton<AchievementManager>.instance.SetRecord("_live_event_" + liveEvent.config.metric, currentRecord);
@@ -433,7 +433,7 @@ namespace IdleEngine.Modules
                 LiveEvent liveEvent;
                 if (liveEvents.TryGetValue(key, out liveEvent))
                 {
-                    WelroLor.Log("Updating " + key + " with saved info " + PlayFab.Json.PlayFabSimpleJson.SerializeObject(eventData));
+                    EditorLog.Log("Updating " + key + " with saved info " + PlayFab.Json.PlayFabSimpleJson.SerializeObject(eventData));
                     liveEvent.UpdateFromSaveDict(eventData);
                 }
             }
@@ -484,7 +484,7 @@ namespace IdleEngine.Modules
                 {
                     callback(true);
                 }
-                WelroLor.Log("WARN: Trying to join event " + liveEvent.eventIdentifier + " already has group " + liveEvent.groupId);
+                EditorLog.Log("WARN: Trying to join event " + liveEvent.eventIdentifier + " already has group " + liveEvent.groupId);
                 return;
             }
             string shardName = "production1";
@@ -524,7 +524,7 @@ namespace IdleEngine.Modules
                 object errorMsg;
                 if (jo.TryGetValue("error", out errorMsg))
                 {
-                    WelroLor.Log("Issue joint live event: " + (string)errorMsg);
+                    EditorLog.Log("Issue joint live event: " + (string)errorMsg);
                     Singleton<AnalyticsManager>.instance.TagEvent("Live Event Join Failed", new Dictionary<string, object> {
                         {
                             "Event ID",
@@ -549,7 +549,7 @@ namespace IdleEngine.Modules
                     liveEvent.groupId = (jo["groupId"] as string);
                     liveEvent.joinDate = Singleton<BackendManager>.instance.GetTime(true, false, false);
                     liveEvent.UpdateLeaderboard(jo["groupData"] as PlayFab.Json.JsonObject);
-                    WelroLor.Log("Successfully joined live event: " + liveEvent.Description());
+                    EditorLog.Log("Successfully joined live event: " + liveEvent.Description());
                     if (this.refreshRoutine == null)
                     {
                         this.lastRefresh = System.DateTime.UtcNow;
@@ -588,8 +588,8 @@ namespace IdleEngine.Modules
                         "Playfab error callback: " + error.ErrorMessage
                     }
                 });
-                WelroLor.Log("ERROR in joinLiveEvent:");
-                WelroLor.Log(error.ErrorMessage);
+                EditorLog.Log("ERROR in joinLiveEvent:");
+                EditorLog.Log(error.ErrorMessage);
                 if (callback != null)
                 {
                     callback(false);
@@ -637,7 +637,7 @@ namespace IdleEngine.Modules
             }
             if (groupsToRefresh.Count == 0)
             {
-                WelroLor.Log("Aborting ReportScores, nothing to refresh");
+                EditorLog.Log("Aborting ReportScores, nothing to refresh");
                 if (callback != null)
                 {
                     callback(true);
@@ -652,7 +652,7 @@ namespace IdleEngine.Modules
             {
                 stringPi.Add(piKeys[i] + "=" + __pi__Dictionary[piKeys[i]]);
             }
-            WelroLor.Log("Reporting scores: " + PlayFab.Json.PlayFabSimpleJson.SerializeObject(groupsToRefresh));
+            EditorLog.Log("Reporting scores: " + PlayFab.Json.PlayFabSimpleJson.SerializeObject(groupsToRefresh));
             PlayFab.ClientModels.ExecuteCloudScriptRequest request = new PlayFab.ClientModels.ExecuteCloudScriptRequest {
                 FunctionName = "reportLiveEvent",
                 FunctionParameter = new
@@ -670,14 +670,14 @@ namespace IdleEngine.Modules
                     }
                     return;
                 }
-                WelroLor.Log("Success response from reportLiveEvent");
+                EditorLog.Log("Success response from reportLiveEvent");
                 PlayFab.Json.JsonObject jo = ((PlayFab.Json.JsonObject)csResult.FunctionResult)["groupData"] as PlayFab.Json.JsonObject;
                 List<string> joKeys = new List<string>(jo.Keys);
                 for (int i = 0; i < joKeys.Count; i++)
                 {
                     string key = joKeys[i];
                     liveEvents[key].UpdateLeaderboard(jo[key] as PlayFab.Json.JsonObject);
-                    WelroLor.Log("Updated live event: " + liveEvents[key].Description());
+                    EditorLog.Log("Updated live event: " + liveEvents[key].Description());
                 }
                 if (callback != null)
                 {
@@ -688,8 +688,8 @@ namespace IdleEngine.Modules
                     OnLiveEventsUpdated(true);
                 }
             }, delegate(PlayFab.PlayFabError error) {
-                WelroLor.Log("ERROR in reportLiveEvent:");
-                WelroLor.Log(error.ErrorMessage);
+                EditorLog.Log("ERROR in reportLiveEvent:");
+                EditorLog.Log(error.ErrorMessage);
                 if (callback != null)
                 {
                     callback(false);

@@ -222,7 +222,7 @@ namespace IdleEngine.Modules
                                                                             notification.text, notification.id, 
                                                                             notification.userData, null, notification.badgeNumber);
                     string id = ((NotificationId)i).ToString();
-                    WelroLor.Log("Scheduling notification with identifier \"" + id + "\" and fire date \"" + notification.triggerTime.ToString() + "\":\n" + notification.text);
+                    EditorLog.Log("Scheduling notification with identifier \"" + id + "\" and fire date \"" + notification.triggerTime.ToString() + "\":\n" + notification.text);
                     pendingNotifications[i] = null;
                 }
             }
@@ -329,11 +329,11 @@ namespace IdleEngine.Modules
           regParams.DeviceToken = AndroidToken;
           PlayFab.PlayFabClientAPI.AndroidDevicePushNotificationRegistration(regParams,
             result => {
-            WelroLor.Log("Success!");
+            EditorLog.Log("Success!");
             },
             error => {
-            WelroLor.Log("ERROR registering android device token:");
-            WelroLor.Log(error.ErrorMessage);
+            EditorLog.Log("ERROR registering android device token:");
+            EditorLog.Log(error.ErrorMessage);
             },
             null,
             null

@@ -49,7 +49,7 @@ namespace IdleEngine.Modules
 				}
 				if(addSpacer != null)
 				{
-					WelroLor.LogWarning(addSpacer.ToString());
+					EditorLog.LogWarning(addSpacer.ToString());
 				}
 
 			}

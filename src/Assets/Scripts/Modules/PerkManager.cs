@@ -100,7 +100,7 @@ namespace IdleEngine.Modules
 					var perk = PerkForIdentifier(key);
 					if(perk == null)
 					{
-						WelroLor.Log("WARN: Perk " + key + " not found");
+						EditorLog.Log("WARN: Perk " + key + " not found");
 					}
 					else
 					{

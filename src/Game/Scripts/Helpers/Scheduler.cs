@@ -66,7 +66,7 @@ namespace IdleEngine.Helpers
 			}
 			if (retryOnFail && !noWrap)
 			{
-				WelroLor.Log("WARNING: retryOnFail=true without noWrap will cause issues with indices being repeated");
+				EditorLog.Log("WARNING: retryOnFail=true without noWrap will cause issues with indices being repeated");
 			}
 
 			double deltaMultiplier = 60.0 * 60 * 24;
@@ -247,7 +247,7 @@ namespace IdleEngine.Helpers
 			if (scheduable != null && cycle.customBaseDate != null)
 			{
 				cycle.baseDate = scheduable.CustomBaseDate(cycle.customBaseDate, cycle.baseDate);
-				if (debugOutput) { WelroLor.Log("*****Setting custom BASE DATE to "+ cycle.baseDate); }
+				if (debugOutput) { EditorLog.Log("*****Setting custom BASE DATE to "+ cycle.baseDate); }
 			}
 
 			DateTime firstCycle = cycle.baseDate;
@@ -261,7 +261,7 @@ namespace IdleEngine.Helpers
 
 			if (debugOutput)
 			{
-				WelroLor.Log(string.Format("***Processing CYCLE: Curr Date: {0}, min/max window: {1} / {2}, firstCycle: {3}, cycles since base: {4}",
+				EditorLog.Log(string.Format("***Processing CYCLE: Curr Date: {0}, min/max window: {1} / {2}, firstCycle: {3}, cycles since base: {4}",
 				                        DateTime.UtcNow, minWindowDate, maxWindowDate, firstCycle, cyclesSinceBaseDate));
 			}
 			while ((currentCycleStartDate <= maxWindowDate) && 
@@ -269,7 +269,7 @@ namespace IdleEngine.Helpers
 			{
 				if (debugOutput)
 				{
-					WelroLor.Log(string.Format("**Processing INSTANCE starting on {0}", currentCycleStartDate));
+					EditorLog.Log(string.Format("**Processing INSTANCE starting on {0}", currentCycleStartDate));
 				}
 
 				for (int i = 0; i < cycle.cycleItems.Count; i++)
@@ -293,7 +293,7 @@ namespace IdleEngine.Helpers
 
 			if (debugOutput)
 			{
-				WelroLor.Log(string.Format("*Processing ITEM with index {0}", currentIndex));
+				EditorLog.Log(string.Format("*Processing ITEM with index {0}", currentIndex));
 			}
 			for (int i = 0; i < cycleItem.startDeltas.Count; i++)
 			{
@@ -307,7 +307,7 @@ namespace IdleEngine.Helpers
 				SchedulerItem item = GetNextSchedulableItem(startTime, endTime);
 				if (item != null)
 				{
-					if (debugOutput) { WelroLor.Log("...didn't bail, adding item"); }
+					if (debugOutput) { EditorLog.Log("...didn't bail, adding item"); }
 					scheduledItems.Add(item);
 				}				
 			}
@@ -345,7 +345,7 @@ namespace IdleEngine.Helpers
 			
 			if (debugOutput)
 			{
-				WelroLor.Log(string.Format("Processing DELTA with start/end {0} / {1} and id {2}", startTime, endTime, identifier));
+				EditorLog.Log(string.Format("Processing DELTA with start/end {0} / {1} and id {2}", startTime, endTime, identifier));
 			}
 			if ((cycle.validStart.HasValue && startTime < cycle.validStart.Value) || 
 			    (cycle.validEnd.HasValue && startTime >= cycle.validEnd.Value))		
@@ -388,7 +388,7 @@ namespace IdleEngine.Helpers
 					var item = currentItems[j];
 					if (seen.Contains (item.identifier))
 					{
-						if (debugOutput) { WelroLor.Log(string.Format("****CONSTRAINTS: Removing item {0} ({1}) due to dups", item.identifier, item.start)); }
+						if (debugOutput) { EditorLog.Log(string.Format("****CONSTRAINTS: Removing item {0} ({1}) due to dups", item.identifier, item.start)); }
 					    scheduledItems.Remove(item);
 					    currentItems.RemoveAt(j);
 					}
@@ -425,7 +425,7 @@ namespace IdleEngine.Helpers
 					var item = currentItems[j];
 					if (j >= counter)
 					{
-						if (debugOutput) { WelroLor.Log(string.Format("****CONSTRAINTS: Removing item {0} ({1}) due to max N={2}", item.identifier, item.start, counter)); }
+						if (debugOutput) { EditorLog.Log(string.Format("****CONSTRAINTS: Removing item {0} ({1}) due to max N={2}", item.identifier, item.start, counter)); }
 						scheduledItems.Remove(item);
 						currentItems.RemoveAt(j);
 					}
@@ -474,9 +474,9 @@ namespace IdleEngine.Helpers
 				}
 				outputBuilder.AppendLine();
 			}
-			WelroLor.Log("******Schedule*******");
-			WelroLor.Log(outputBuilder.ToString());
-			WelroLor.Log("*************");
+			EditorLog.Log("******Schedule*******");
+			EditorLog.Log(outputBuilder.ToString());
+			EditorLog.Log("*************");
 		}	
 	}
 }

@@ -504,7 +504,7 @@ public class AudioManager : Singleton<AudioManager> {
             return false;
         }
 
-        if(debugVO) WelroLor.Log("**ATTEMPTING to play VO for event " + eventId);
+        if(debugVO) EditorLog.Log("**ATTEMPTING to play VO for event " + eventId);
 
         // Check audio sources first
         AudioSource selectedSource = null;
@@ -518,14 +518,14 @@ public class AudioManager : Singleton<AudioManager> {
 		}
         
         if(selectedSource == null) {
-            if (debugVO) WelroLor.Log("**ABORT: No audio sources avaialble");
+            if (debugVO) EditorLog.Log("**ABORT: No audio sources avaialble");
             return false;
         }
 
         // Check that any clips exist
         List<VoiceOverClip> poss;
         if (!voiceOverClips.TryGetValue(eventId, out poss)) {
-            if(debugVO) WelroLor.Log("**ABORT: No clips for this action");
+            if(debugVO) EditorLog.Log("**ABORT: No clips for this action");
             return false;
         }
 
@@ -582,26 +582,26 @@ public class AudioManager : Singleton<AudioManager> {
             oldestSpeaker = potentialClip.speakerId;
         }
 
-        if(debugVO) WelroLor.Log(sb.ToString());
+        if(debugVO) EditorLog.Log(sb.ToString());
 
         // quickly purge invalid clips
         validClips.RemoveAll((c) => (c.cachedScore < highestScore || c.speakerId != oldestSpeaker));
 
         // if the list is empty, we didn't find a worthwhile clip
         if(validClips.Count == 0) {
-            if(debugVO) WelroLor.Log("**ABORT: No valid clips");
+            if(debugVO) EditorLog.Log("**ABORT: No valid clips");
             return false;
         }
 
         // Select a clip and run it through the probability check
         var selectedClip = validClips.GetRandom();
         if(selectedClip.probability > 0 && UnityEngine.Random.value > selectedClip.probability) {
-            if(debugVO) WelroLor.Log("**ABORT: Probability of " + selectedClip.probability);
+            if(debugVO) EditorLog.Log("**ABORT: Probability of " + selectedClip.probability);
             return false;
         }
         var clip = BackendManager.instance.LoadAsset<AudioClip>(selectedClip.file, false, true);
         if(clip == null) {
-            if(debugVO) WelroLor.Log("**ABORT: Could not load asset");
+            if(debugVO) EditorLog.Log("**ABORT: Could not load asset");
             return false;
         }
 
@@ -615,7 +615,7 @@ public class AudioManager : Singleton<AudioManager> {
         selectedSource.Play();
 
         StartCoroutine(UnloadVOAsset(clip, selectedSource));
-        if(debugVO) WelroLor.Log("**PLAYING " + selectedClip.file + ": Next VO at " + nextVO);
+        if(debugVO) EditorLog.Log("**PLAYING " + selectedClip.file + ": Next VO at " + nextVO);
         return true;
     }
     public bool PlayVoiceOver(string eventId, string scope) {
@@ -634,7 +634,7 @@ public class AudioManager : Singleton<AudioManager> {
             source.clip = null;
         }
 
-        if(debugVO) WelroLor.Log("**UNLOADING " + clip.name);
+        if(debugVO) EditorLog.Log("**UNLOADING " + clip.name);
         Resources.UnloadAsset(clip);
     }
 }

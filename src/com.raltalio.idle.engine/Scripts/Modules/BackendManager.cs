@@ -148,10 +148,10 @@ namespace IdleEngine.Modules {
 					}
 				}
 				else {
-					WelroLor.Log("AUTH: Main login with custom Id");
+					EditorLog.Log("AUTH: Main login with custom Id");
 					LoginWithCustomId((bool custResult) => {
 						if (!custResult) {
-							WelroLor.Log("AUTH: User is offline");
+							EditorLog.Log("AUTH: User is offline");
 							loggingIn = false;
 							if (callback != null) {
 								callback(false);
@@ -159,9 +159,9 @@ namespace IdleEngine.Modules {
 						}
 						else {
 							loggedIn = true;
-							WelroLor.Log("AUTH: Login successful. User is linked to " + LinkedNativePlatformId());
+							EditorLog.Log("AUTH: Login successful. User is linked to " + LinkedNativePlatformId());
 							if (!Application.isEditor && LinkedNativePlatformId() != null) {
-								WelroLor.Log("AUTH: User has linked account, logging into GC/GP");
+								EditorLog.Log("AUTH: User has linked account, logging into GC/GP");
 								AuthWithNativePlatform((bool nativeResult) => {
 									//Don't need to call login on PlayFab, driven by UDID of device.
 								});
@@ -179,7 +179,7 @@ namespace IdleEngine.Modules {
 								});
 							}
 							else {
-								WelroLor.Log("AUTH: No native login, moving on...");
+								EditorLog.Log("AUTH: No native login, moving on...");
 								loggingIn = false;
 								if (callback != null) {
 									callback(true);
@@ -197,17 +197,17 @@ namespace IdleEngine.Modules {
 				PlayerPrefs.Save();
 				holdTimeOut = true;
 				
-				WelroLor.Log("AUTH: Forcing native login to GC/GP");
+				EditorLog.Log("AUTH: Forcing native login to GC/GP");
 				AuthWithNativePlatform((bool nativeResult) => {
 					holdTimeOut = false;
 					if (nativeResult) {
-						WelroLor.Log("AUTH: Logging into Playfab with the local native ID");
+						EditorLog.Log("AUTH: Logging into Playfab with the local native ID");
 						LoginWithPlatform((bool nativePlayfabResult) => {
 							//We are able to login with our linked account
 							if (nativePlayfabResult) {
 								LinkCustomId((bool linkResult) => {
 									if (linkResult) {
-										WelroLor.Log("AUTH: Successfully switched to local native account");
+										EditorLog.Log("AUTH: Successfully switched to local native account");
 										PlayerPrefs.SetInt("remoteOverride",1);
 										PlayerPrefs.DeleteKey("friendCode");
 										PlayerPrefs.Save();
@@ -264,11 +264,11 @@ namespace IdleEngine.Modules {
 					}
 				}
 				
-				WelroLor.Log("AUTH: Naggin user to log into native platform to link");
+				EditorLog.Log("AUTH: Naggin user to log into native platform to link");
                 AuthWithNativePlatform((bool nativeResult) => {
 					holdTimeOut = false;
 					if (nativeResult) {
-						WelroLor.Log("AUTH: Logged into native platform, force-linking");
+						EditorLog.Log("AUTH: Logged into native platform, force-linking");
 						LinkGamePlatform(null, true);
 					}
 					
@@ -299,17 +299,17 @@ namespace IdleEngine.Modules {
 		public void AuthWithNativePlatform(BackendCallback<bool> callback) {
 			if (Social.localUser != null && Social.localUser.authenticated && !string.IsNullOrEmpty(Social.localUser.id)) {
 				//Already authenticated
-				WelroLor.Log("AUTH: User already logged into native platform");
+				EditorLog.Log("AUTH: User already logged into native platform");
 				callback(true);
 			}
 			else if (BackendManager.attemptedNativePlatformAuth) {
-				WelroLor.Log("AUTH: Already tried logging into native platform and failed, don't want to try again");
+				EditorLog.Log("AUTH: Already tried logging into native platform and failed, don't want to try again");
 				callback(false);
 			}
 			else {
 				BackendManager.attemptedNativePlatformAuth = true;
 				Social.localUser.Authenticate((bool authResult) => {
-					WelroLor.Log("AUTH: Logged user into native platform, result: " + authResult + " with id " + Social.localUser.id);
+					EditorLog.Log("AUTH: Logged user into native platform, result: " + authResult + " with id " + Social.localUser.id);
 					callback(authResult);
 				});
 			}
@@ -322,7 +322,7 @@ namespace IdleEngine.Modules {
 			};
 			
 			PlayFabClientAPI.LinkCustomID(linkCustomRequest, (LinkCustomIDResult result) => {
-				WelroLor.Log("Successfully linked custom ID to playfab account");
+				EditorLog.Log("Successfully linked custom ID to playfab account");
 				if (callback != null) {
 					callback(true);
 				}
@@ -336,7 +336,7 @@ namespace IdleEngine.Modules {
 		public void LinkGamePlatform(BackendCallback<PlayFabError> callback, bool force = false) {
 			PlayGamesPlatform.Instance.GetServerAuthCode((code, authToken) => {
 				if (authToken == null) {
-					WelroLor.Log("Google Access token is null. Aborting....");
+					EditorLog.Log("Google Access token is null. Aborting....");
 					PlayFabError error = new PlayFabError();
 					error.Error = PlayFabErrorCode.InvalidGoogleToken;
 					if (callback != null) {
@@ -344,7 +344,7 @@ namespace IdleEngine.Modules {
 					}
 				}
 				else {
-					WelroLor.Log("Attempting to link with Google play access token");
+					EditorLog.Log("Attempting to link with Google play access token");
 					
 					LinkGoogleAccountRequest linkGoogleRequest = new LinkGoogleAccountRequest();
 					linkGoogleRequest.ServerAuthCode = authToken;
@@ -354,7 +354,7 @@ namespace IdleEngine.Modules {
 					}
 					
 					PlayFabClientAPI.LinkGoogleAccount(linkGoogleRequest, (LinkGoogleAccountResult result) => {
-						WelroLor.Log("Successfully linked google account to playfab account");
+						EditorLog.Log("Successfully linked google account to playfab account");
 
 						if (userAccountInfo == null) {
 							userAccountInfo = new UserAccountInfo();
@@ -401,14 +401,14 @@ namespace IdleEngine.Modules {
 				ShowLocations = true
 			};
 			
-			WelroLor.Log("Logging in with ID " + UniqueId());
+			EditorLog.Log("Logging in with ID " + UniqueId());
 			PlayFabClientAPI.LoginWithCustomID(request, (LoginResult result) => {
 
 				playfabID = result.PlayFabId;
 				
 				SaveAccountInfo(UniqueId());
 				
-				WelroLor.Log("Successfully logged in. PlayFab ID: " + playfabID);
+				EditorLog.Log("Successfully logged in. PlayFab ID: " + playfabID);
 
 				userAccountInfo = result.InfoResultPayload.AccountInfo;
 				titleData = result.InfoResultPayload.TitleData;
@@ -420,8 +420,8 @@ namespace IdleEngine.Modules {
 					callback(true);
 				}
 			}, (PlayFabError error) => {
-				WelroLor.Log("ERROR logging in player:");
-				WelroLor.Log(error.ErrorMessage);
+				EditorLog.Log("ERROR logging in player:");
+				EditorLog.Log(error.ErrorMessage);
 				if (callback != null) {
 					callback(false);
 				}
@@ -429,17 +429,17 @@ namespace IdleEngine.Modules {
 		}
 		
 		private void LoginWithPlatform(BackendCallback<bool> callback) {
-			WelroLor.Log("Logging in with GooglePlay ID " + Social.localUser.id);
+			EditorLog.Log("Logging in with GooglePlay ID " + Social.localUser.id);
 			PlayGamesPlatform.Instance.GetServerAuthCode((code, authToken) => {
 				if (authToken == null) {
-					WelroLor.Log("Failed to acquired Google access token.");
+					EditorLog.Log("Failed to acquired Google access token.");
 					if (callback != null) {
 						callback(false);
 					}
 					return;
 				}
 				
-				WelroLor.Log("Google access token acquired");
+				EditorLog.Log("Google access token acquired");
 				
 				LoginWithGoogleAccountRequest request = new LoginWithGoogleAccountRequest();
 				request.TitleId = TITLE_ID;
@@ -468,13 +468,13 @@ namespace IdleEngine.Modules {
 					
 					SaveAccountInfo(authToken);
 					
-					WelroLor.Log("Successfully logged in through Google Play. PlayFab ID: " + playfabID);
+					EditorLog.Log("Successfully logged in through Google Play. PlayFab ID: " + playfabID);
 					if (callback != null) {
 						callback(true);
 					}
 				}, (PlayFabError error) => {
-					WelroLor.Log("ERROR logging in player:");
-					WelroLor.Log(error.ErrorMessage);
+					EditorLog.Log("ERROR logging in player:");
+					EditorLog.Log(error.ErrorMessage);
 					if (callback != null) {
 						callback(false);
 					}
@@ -503,7 +503,7 @@ namespace IdleEngine.Modules {
 		
 		private IEnumerator PerformWithTimeout(string taskName, System.Action action, IsTaskCompleteDelegate completionCheck) {
 			if (loadingTimedOut) {
-				WelroLor.Log("SKIPPING " + taskName + " due to previous timeout");
+				EditorLog.Log("SKIPPING " + taskName + " due to previous timeout");
 				yield break;
 			}
 			
@@ -515,7 +515,7 @@ namespace IdleEngine.Modules {
 				}
 				loadingTimeElapsed += Time.deltaTime;
 				if (loadingTimeElapsed > maxLoadingTime) {
-					WelroLor.Log("TIMEOUT during " + taskName);
+					EditorLog.Log("TIMEOUT during " + taskName);
 					loadingTimedOut = true;
                     yield break;
 				}
@@ -534,7 +534,7 @@ namespace IdleEngine.Modules {
 				return changeList;
 			}
 			else {
-				WelroLor.LogError("Couldn't get CL from PlayFab server!!!");
+				EditorLog.LogError("Couldn't get CL from PlayFab server!!!");
 			}
 			return changeList;
 		}
@@ -558,7 +558,7 @@ namespace IdleEngine.Modules {
 
 		private static string GetManifestFileNameInternal(string scope, string changeList) {
 			if (string.IsNullOrEmpty(changeList)) {
-				WelroLor.LogError("Need a change list to get manifest file!");
+				EditorLog.LogError("Need a change list to get manifest file!");
 				return string.Empty;
 			}
 			string manifestFileName = "manifest-" + scope + "-"+ SCHEMA_VERSION + "-R" + GAME_VERSION + "-CL" + changeList + ".csv";
@@ -595,7 +595,7 @@ namespace IdleEngine.Modules {
 				loadingListener.FriendsLoaded();
 			}
 			
-			WelroLor.Log("Finished logging in and loading manifest...");
+			EditorLog.Log("Finished logging in and loading manifest...");
 			
 			if (!useLocal && !IsMainScene() && loadConfigAndAssets && !loadingTimedOut) {
 				string manifestFileName = GetManifestFileName();
@@ -607,7 +607,7 @@ namespace IdleEngine.Modules {
 				});
 				
 				if (loadingTimedOut || manifestWWW.error != null) {
-					WelroLor.LogError("Error downloading manifest:" + manifestFileName + " Error:" + manifestWWW.error);
+					EditorLog.LogError("Error downloading manifest:" + manifestFileName + " Error:" + manifestWWW.error);
 					manifestDownloadFailed = true;
 				}
 				else {
@@ -622,7 +622,7 @@ namespace IdleEngine.Modules {
 					});
 					
 					if (loadingTimedOut) {
-						WelroLor.LogError("Error downloading CSVs!");
+						EditorLog.LogError("Error downloading CSVs!");
 						csvDownloadFailed = true;
 					}
 				}
@@ -657,11 +657,11 @@ namespace IdleEngine.Modules {
 				yield return ProcessAssets();
 				
 				if (!IsMainScene()) {
-					WelroLor.Log("Downloading required asset bundles...");
+					EditorLog.Log("Downloading required asset bundles...");
 					yield return DownloadFiles(_requiredUrls);
 					//Because currently we wait for all assets to download for this to be called. 
 					//There should never be background ones to download until this is changed
-					WelroLor.Log("Downloading non-required asset bundles...");
+					EditorLog.Log("Downloading non-required asset bundles...");
 					StartCoroutine(DownloadFiles(_backgroundUrls));
 				}
 			}
@@ -691,7 +691,7 @@ namespace IdleEngine.Modules {
 				
 				bool gotVersion = false;
 				
-				WelroLor.Log("Game version is: " + gameVersion);
+				EditorLog.Log("Game version is: " + gameVersion);
 
 				string version;
 				
@@ -805,7 +805,7 @@ namespace IdleEngine.Modules {
 			
 			LocalizationManager.LocalizeAll(false);
 			
-			WelroLor.Log("LANGUAGE (Unity) set to " + Application.systemLanguage + " I2.Loc: " + LocalizationManager.CurrentLanguage);
+			EditorLog.Log("LANGUAGE (Unity) set to " + Application.systemLanguage + " I2.Loc: " + LocalizationManager.CurrentLanguage);
 		}
 		#endregion
 		
@@ -859,7 +859,7 @@ namespace IdleEngine.Modules {
 				string bundle = filename.Split('-')[0];
 				
 				if (!File.Exists(Application.persistentDataPath + Path.DirectorySeparatorChar + filename)) {
-					WelroLor.Log("File does not exist: " + Application.persistentDataPath + Path.DirectorySeparatorChar + filename);
+					EditorLog.Log("File does not exist: " + Application.persistentDataPath + Path.DirectorySeparatorChar + filename);
 					if (urlDict[url]) {
 						_requiredUrls.Add(url);
 					}
@@ -960,7 +960,7 @@ namespace IdleEngine.Modules {
 				
 				if (group == null || group.Length == 0) {
 					if (newUsersOnly && !launchedFromScratchOnDevice) {
-						WelroLor.Log("Experiment " + exp + " - not adding user because they aren't a new user.");
+						EditorLog.Log("Experiment " + exp + " - not adding user because they aren't a new user.");
 					}
 					else {
 						//We've never assigned a group for this experiment, randomize it!
@@ -971,11 +971,11 @@ namespace IdleEngine.Modules {
 						PlayerPrefs.SetString("experiment-" + exp + "-group", group);
 						PlayerPrefs.SetString("csv-" + csv + "-experiment", exp);
 						PlayerPrefs.Save();
-						WelroLor.Log("Experiment " + exp + " not found in Prefs, randomly assigning to " + group);
+						EditorLog.Log("Experiment " + exp + " not found in Prefs, randomly assigning to " + group);
 					}
 				}
 				else {
-					WelroLor.Log("Experiment " + exp + " found in Prefs, assigned to " + group);
+					EditorLog.Log("Experiment " + exp + " found in Prefs, assigned to " + group);
 				}
 				
 				if (group != null && group.Length > 0) {
@@ -992,7 +992,7 @@ namespace IdleEngine.Modules {
 				}
 			}
 			
-			WelroLor.Log("Saving list of csvs to PlayerPrefs: " + csvStringList.ToString());
+			EditorLog.Log("Saving list of csvs to PlayerPrefs: " + csvStringList.ToString());
 			
 			PlayerPrefs.SetString(EXPERIMENT_CSVS, csvStringList.ToString());
 			PlayerPrefs.Save();
@@ -1003,7 +1003,7 @@ namespace IdleEngine.Modules {
 				string filename = Path.GetFileName(new Uri(url).AbsolutePath);
 
 				if (!File.Exists(Application.persistentDataPath + Path.DirectorySeparatorChar + filename)) {
-					WelroLor.Log("File does not exist: " + Application.persistentDataPath + Path.DirectorySeparatorChar + filename);
+					EditorLog.Log("File does not exist: " + Application.persistentDataPath + Path.DirectorySeparatorChar + filename);
 					filesToDownload.Add(url);
 				}
 			}
@@ -1013,7 +1013,7 @@ namespace IdleEngine.Modules {
 		public void RedoExperimentGrouping() {
 			string csvString = PlayerPrefs.GetString(EXPERIMENT_CSVS);
 			if (csvString != null && csvString.Length > 0) {
-				WelroLor.Log("Found the following CSVs: " + csvString);
+				EditorLog.Log("Found the following CSVs: " + csvString);
 				string[] experimentCsvs = csvString.Split(',');
 				for (int i = 0; i < experimentCsvs.Length; i++) {
 					string csv = experimentCsvs[i];
@@ -1034,13 +1034,13 @@ namespace IdleEngine.Modules {
 		}
 		
 		private void LoadExpDataFromPrefs() {
-			WelroLor.Log ("Loading exp data from Prefs...");
+			EditorLog.Log ("Loading exp data from Prefs...");
 			csvToExpMap = new Dictionary<string, string>();
 			experimentToGroupMap = new Dictionary<string, string>();
 			
 			string csvString = PlayerPrefs.GetString(EXPERIMENT_CSVS);
 			if (csvString != null && csvString.Length > 0) {
-				WelroLor.Log("Found the following CSVs: " + csvString);
+				EditorLog.Log("Found the following CSVs: " + csvString);
 				string[] experimentCsvs = csvString.Split(',');
 				for (int i = 0; i < experimentCsvs.Length; i++) {
 					string csv = experimentCsvs[i];
@@ -1053,7 +1053,7 @@ namespace IdleEngine.Modules {
 						continue;
 					}
 					
-					WelroLor.Log("For " + csv + " found exp " + exp + " in group " + group);
+					EditorLog.Log("For " + csv + " found exp " + exp + " in group " + group);
 					csvToExpMap[csv] = exp;
 					experimentToGroupMap[exp] = group;
 				}
@@ -1065,7 +1065,7 @@ namespace IdleEngine.Modules {
 		private IEnumerator DownloadFiles(List<string> filesToDownload) {
 			downloadingFiles = true;
 			
-			WelroLor.Log("Total of " + filesToDownload.Count + " files to be downloaded...");
+			EditorLog.Log("Total of " + filesToDownload.Count + " files to be downloaded...");
 			if (filesToDownload.Count > 0) {
 				configFilesRemaining = filesToDownload.Count;
 				
@@ -1082,23 +1082,23 @@ namespace IdleEngine.Modules {
 			}
 			
 			downloadingFiles = false;
-			WelroLor.Log ("File downloading finished");
+			EditorLog.Log ("File downloading finished");
 		}
 
 		private IEnumerator DownloadFile(string fileUrl) {
 			string filename = Path.GetFileName(new Uri(fileUrl).AbsolutePath);
-			WelroLor.Log("Downloading " + filename + "...");
+			EditorLog.Log("Downloading " + filename + "...");
 			WWW www = new WWW(fileUrl);
 			yield return www;
 			if (www.error != null) {
-				WelroLor.Log("Error downloading " + filename + ". " + www.error);
+				EditorLog.Log("Error downloading " + filename + ". " + www.error);
 				manifestDownloadFailed = true;
             }
 			else {
 				try {
 					File.WriteAllBytes(Application.persistentDataPath + Path.DirectorySeparatorChar + filename, www.bytes);
 				} catch {
-					WelroLor.Log("FAILED TO WRITE OUT FILE: " + fileUrl);
+					EditorLog.Log("FAILED TO WRITE OUT FILE: " + fileUrl);
 					manifestDownloadFailed = true;
 				}
 
@@ -1118,7 +1118,7 @@ namespace IdleEngine.Modules {
 				}
 			}
 			configFilesRemaining--;
-			WelroLor.Log("Finished downloading " + filename + ". " + configFilesRemaining + " files left");
+			EditorLog.Log("Finished downloading " + filename + ". " + configFilesRemaining + " files left");
 		}
 		
 		public string GetLatestVersionOfConfigFile(string filename, bool deletePreviousVersions = false) {
@@ -1142,7 +1142,7 @@ namespace IdleEngine.Modules {
 			string[] files = Directory.GetFiles(Application.persistentDataPath + Path.DirectorySeparatorChar, searchPattern + "*"); //glob (*) for extension
 			bool fileNotFound = (files.Length == 0);
 			if (fileNotFound) {
-				WelroLor.Log("Using local version of " + searchPattern);
+				EditorLog.Log("Using local version of " + searchPattern);
 				TextAsset file = Resources.Load<TextAsset>("Data/" + filename);
 				if (file == null) {
 					Debug.LogError("Cannot Locate File: " + filename);
@@ -1150,14 +1150,14 @@ namespace IdleEngine.Modules {
 				return file.text;
 			}
 			
-			WelroLor.Log("Found " + files.Length + " downloaded version(s) of " + filename + ": " + files[files.Length - 1]);
+			EditorLog.Log("Found " + files.Length + " downloaded version(s) of " + filename + ": " + files[files.Length - 1]);
 			Array.Sort(files);
 			string newestFile = files[files.Length - 1];
 			
 			if (deletePreviousVersions && files.Length > 1) {
 				for (int i = 0; i < files.Length; i++) {
 					if (files[i] != newestFile && Path.GetExtension(files[i]) == Path.GetExtension(newestFile)) {
-						WelroLor.Log("Deleting old version: " + files[i]);
+						EditorLog.Log("Deleting old version: " + files[i]);
 						File.Delete(files[i]);
 					}
 				}
@@ -1171,14 +1171,14 @@ namespace IdleEngine.Modules {
 			
 			string[] files = Directory.GetFiles(Application.persistentDataPath + Path.DirectorySeparatorChar, searchPattern + "*"); //glob (*) for extension
 			if (files.Length > 0) {
-				WelroLor.Log("Found " + files.Length + " downloaded version(s) of " + bundle + ": " + files[files.Length - 1]);
+				EditorLog.Log("Found " + files.Length + " downloaded version(s) of " + bundle + ": " + files[files.Length - 1]);
 				Array.Sort(files);
 				string newestFile = files[files.Length - 1];
 				
 				if (deletePreviousVersions && files.Length > 0) {
 					for (int i = 0; i < files.Length; i++) {
 						if (files[i] != newestFile && Path.GetFileName(files[i]) != keepFile) {
-							WelroLor.Log("Deleting old version: " + files[i]);
+							EditorLog.Log("Deleting old version: " + files[i]);
 							File.Delete(files[i]);
 						}
 					}
@@ -1223,7 +1223,7 @@ namespace IdleEngine.Modules {
 						asset = Resources.Load<T>(fallbackAssetPath);
 					}
 					
-					WelroLor.Log("*****ASSET " + filename + " not found, falling back to " + fallbackAssetPath + ". Success: " + (asset != null));
+					EditorLog.Log("*****ASSET " + filename + " not found, falling back to " + fallbackAssetPath + ". Success: " + (asset != null));
 				}
 			}
 			
@@ -1323,14 +1323,14 @@ namespace IdleEngine.Modules {
 				dataRequest.KeysToRemove = new List<string>() { "admin_edits" };
 			}
 			PlayFabClientAPI.UpdateUserData(dataRequest, (UpdateUserDataResult result) => {
-				WelroLor.Log("SAVED remote data.");
+				EditorLog.Log("SAVED remote data.");
 				clearAdminEdits = false;
 				if (callback != null) {
 					callback(true);
 				}
 			}, 	(PlayFabError error) => {
-				WelroLor.Log("ERROR pushing remote savegame:");
-				WelroLor.Log(error.ErrorMessage);
+				EditorLog.Log("ERROR pushing remote savegame:");
+				EditorLog.Log(error.ErrorMessage);
 				if (callback != null) {
 					callback(false);
 				}
@@ -1344,13 +1344,13 @@ namespace IdleEngine.Modules {
 			};
 			
 			PlayFabClientAPI.ExecuteCloudScript(notifyRequest, (ExecuteCloudScriptResult result) => {
-				WelroLor.Log("Sent push notification");
+				EditorLog.Log("Sent push notification");
 				if (callback != null) {
 					callback(true);
 				}
 			}, 	(PlayFabError error) => {
-				WelroLor.Log("ERROR sending push notification:");
-				WelroLor.Log(error.ErrorMessage);
+				EditorLog.Log("ERROR sending push notification:");
+				EditorLog.Log(error.ErrorMessage);
 				if (callback != null) {
 					callback(false);
 				}
@@ -1376,13 +1376,13 @@ namespace IdleEngine.Modules {
 				dataRequest.Permission = UserDataPermission.Public;
 				lastPublicInfoPush = Time.time;
 				PlayFabClientAPI.UpdateUserData(dataRequest, (UpdateUserDataResult result) => {
-					WelroLor.Log("SAVED public data.");
+					EditorLog.Log("SAVED public data.");
 					if (callback != null) {
 						callback(true);
 					}
 				}, (PlayFabError error) => {
-					WelroLor.Log("ERROR pushing public data:");
-					WelroLor.Log(error.ErrorMessage);
+					EditorLog.Log("ERROR pushing public data:");
+					EditorLog.Log(error.ErrorMessage);
 					if (callback != null) {
 						callback(false);
 					}
@@ -1393,16 +1393,16 @@ namespace IdleEngine.Modules {
 		public bool CheckCloudscriptError(string call, ExecuteCloudScriptResult csResult) {
 			//Chicken out if unable to get a result because something went wrong
 			if (csResult.FunctionResult == null) {
-				WelroLor.Log("No result from " + call);
+				EditorLog.Log("No result from " + call);
 				
 				if (csResult.Error != null) {
-					WelroLor.Log(call + ": ScriptExecutionError: " + csResult.Error.Message);
-					WelroLor.Log(csResult.Error.StackTrace);
+					EditorLog.Log(call + ": ScriptExecutionError: " + csResult.Error.Message);
+					EditorLog.Log(csResult.Error.StackTrace);
 				}
 				
 				if (csResult.Logs != null) {
 					for (int i = 0; i < csResult.Logs.Count; i++) {
-						WelroLor.Log(csResult.Logs[i].Level + ": " + csResult.Logs[i].Message);
+						EditorLog.Log(csResult.Logs[i].Level + ": " + csResult.Logs[i].Message);
 					}
 				}
 				
@@ -1421,13 +1421,13 @@ namespace IdleEngine.Modules {
 			GetTitleDataRequest request = new GetTitleDataRequest();
 			PlayFabClientAPI.GetTitleData(request, (GetTitleDataResult result) => {
 				titleData = result.Data;
-				WelroLor.Log("Refreshed title data:");
+				EditorLog.Log("Refreshed title data:");
 				if (callback != null) {
 					callback(true);
 				}
 			}, (PlayFabError error) => {
-				WelroLor.Log("ERROR refreshing title data:");
-				WelroLor.Log(error.ErrorMessage);
+				EditorLog.Log("ERROR refreshing title data:");
+				EditorLog.Log(error.ErrorMessage);
 				if (callback != null) {
 					callback(false);
 				}
@@ -1523,7 +1523,7 @@ namespace IdleEngine.Modules {
 				bootTime = serverTime.AddSeconds(-GetDeviceUptime());
 				cachedDiff = serverTime.Subtract(DateTime.Now);
 				SaveServerTime();
-				WelroLor.Log("******Setting server time: " + bootTime.ToString() + " based on string " + serverTimeStr + " and uptime of " + GetDeviceUptime() + ". Cached diff: " + cachedDiff.Value.ToString());
+				EditorLog.Log("******Setting server time: " + bootTime.ToString() + " based on string " + serverTimeStr + " and uptime of " + GetDeviceUptime() + ". Cached diff: " + cachedDiff.Value.ToString());
 			}
 		}
 		
@@ -1552,15 +1552,15 @@ namespace IdleEngine.Modules {
 			}
 			
 			if (bootTime == null) {
-				WelroLor.Log("******Null boottime. Uptime: " + GetDeviceUptime() + " vs prev: " + PlayerPrefs.GetInt("upTime") + " PlayerPrefs: " + PlayerPrefs.GetString("bootTime"));
+				EditorLog.Log("******Null boottime. Uptime: " + GetDeviceUptime() + " vs prev: " + PlayerPrefs.GetInt("upTime") + " PlayerPrefs: " + PlayerPrefs.GetString("bootTime"));
 				DateTime timeFromPrefs;
 				if (PlayerPrefs.HasKey("bootTime") && PlayerPrefs.HasKey("upTime") && DateTime.TryParse(PlayerPrefs.GetString("bootTime"), out timeFromPrefs) && GetDeviceUptime() >= PlayerPrefs.GetInt("upTime")) {
-					WelroLor.Log("******Null boottime. Setting it based on prefs: " + timeFromPrefs.AddSeconds(GetDeviceUptime()).ToString());
+					EditorLog.Log("******Null boottime. Setting it based on prefs: " + timeFromPrefs.AddSeconds(GetDeviceUptime()).ToString());
 					bootTime = timeFromPrefs;
 				}
 				else {
 					bootTime = DateTime.Now.AddSeconds(-GetDeviceUptime());
-					WelroLor.Log("******Null boottime. Setting it based on device: " + bootTime.Value.AddSeconds(GetDeviceUptime()).ToString());
+					EditorLog.Log("******Null boottime. Setting it based on device: " + bootTime.Value.AddSeconds(GetDeviceUptime()).ToString());
 				}
 			}
 			

@@ -124,17 +124,17 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
             hasServerInventoryLoaded = true;
         }
 
-        WelroLor.LogFormat("CAN CHECK IN: {0} (amt = {3}), CHECKINS THIS WEEK: {1}, DAYS PASSED:{2}",canCheckInToday,_daysCheckedIn,_daysPassedInWindow,_dailyCheckinCurrency);
+        EditorLog.LogFormat("CAN CHECK IN: {0} (amt = {3}), CHECKINS THIS WEEK: {1}, DAYS PASSED:{2}",canCheckInToday,_daysCheckedIn,_daysPassedInWindow,_dailyCheckinCurrency);
     }
 
     public void ResetTheInterval(int newDaysPassed = 0){ 
-        WelroLor.Log("RESET THE DAILY REWARD SCHEDULE");
+        EditorLog.Log("RESET THE DAILY REWARD SCHEDULE");
         PlayFab.ClientModels.SubtractUserVirtualCurrencyRequest passReq = new SubtractUserVirtualCurrencyRequest();
         passReq.Amount = _daysPassedInWindow-newDaysPassed;
         passReq.VirtualCurrency = kDaysPassedCurrency;
 
         PlayFab.PlayFabClientAPI.SubtractUserVirtualCurrency(passReq, PendingCallComplete,(PlayFabError error) => {
-            WelroLor.Log("Playfab error:" + error.ErrorMessage);
+            EditorLog.Log("Playfab error:" + error.ErrorMessage);
             _callsToWaitFor--;
         });
 
@@ -143,7 +143,7 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
         req.VirtualCurrency = kDaysGrantedCurrency;
         
         PlayFab.PlayFabClientAPI.SubtractUserVirtualCurrency(req, PendingCallComplete,(PlayFabError error) => {
-            WelroLor.Log("Playfab error:" + error.ErrorMessage);
+            EditorLog.Log("Playfab error:" + error.ErrorMessage);
             _callsToWaitFor--;
         });
 
@@ -234,7 +234,7 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
             if(OnAcceptBoost != null){
                 OnAcceptBoost(reward, false);
             }
-            WelroLor.Log(error.ToString());
+            EditorLog.Log(error.ToString());
         });
     }
 

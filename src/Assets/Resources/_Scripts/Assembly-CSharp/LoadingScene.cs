@@ -317,7 +317,7 @@ public class LoadingScene : MonoBehaviour, IBackendDelegate, ILoadingListener
 
 	void ILoadingListener.ManagersProcessed()
 		{
-		WelroLor.Log("Managers done");
+		EditorLog.Log("Managers done");
 
         processedManagers = true;
 		}

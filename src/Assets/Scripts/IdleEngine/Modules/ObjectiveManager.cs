@@ -443,7 +443,7 @@ namespace IdleEngine.Modules
             ObjectiveTemplate objectiveTemplate = new ObjectiveTemplate(serialized, out flag);
             if (!flag)
             {
-                WelroLor.LogWarning("Invalid template: " + objectiveTemplate.ToString());
+                EditorLog.LogWarning("Invalid template: " + objectiveTemplate.ToString());
                 return null;
             }
 
@@ -620,7 +620,7 @@ namespace IdleEngine.Modules
             }
             else
             {
-                WelroLor.LogError("Tried to dismiss an Objective, but already dismissed one today.");
+                EditorLog.LogError("Tried to dismiss an Objective, but already dismissed one today.");
             }
             if (OnObjectiveDismissalUpdated != null)
             {

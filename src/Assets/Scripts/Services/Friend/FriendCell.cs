@@ -154,19 +154,19 @@ public class FriendCell : MonoBehaviour, IComparable
                     { 
                         if (!result)
                         {
-                            WelroLor.LogWarning("Accept friend request failed");
+                            EditorLog.LogWarning("Accept friend request failed");
                         }
                     }
                 );
                 break;
 
             case "s":
-                WelroLor.Log("Adding suggested friend " + _friendData.friendId);                
+                EditorLog.Log("Adding suggested friend " + _friendData.friendId);                
                 FriendManager.instance.QueueAddFriend(_friendData);
                 break;
 
             default:
-                WelroLor.LogWarning("Adding this friend shouldn't be possible now");
+                EditorLog.LogWarning("Adding this friend shouldn't be possible now");
                 break;
         }
     }

@@ -380,7 +380,7 @@ public class SettingsDialog : MonoBehaviour, IBackendDelegate
         BackendManager.instance.AuthWithNativePlatform((bool result) => {
             if (result)
             {
-                WelroLor.Log("Attempting to link");
+                EditorLog.Log("Attempting to link");
 
                 BackendManager.instance.LinkGamePlatform((PlayFabError error) => {
                     if (error != null && error.Error == PlayFabErrorCode.LinkedIdentifierAlreadyClaimed)

@@ -59,7 +59,7 @@ public class CollectDailyRewardCell : MonoBehaviour
 			}
 			else
 			{
-				WelroLor.Log("NO Reward Icon for: " + reward.boost.Constant);
+				EditorLog.Log("NO Reward Icon for: " + reward.boost.Constant);
 			}
 		}
 

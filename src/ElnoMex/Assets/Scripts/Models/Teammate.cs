@@ -241,7 +241,7 @@ namespace IdleEngine.Models {
                         return liveEventConfig.GetMinorEventBoost();
                     }
                 } else {
-                    WelroLor.LogWarning("Unable to find specific event with the eventID: " + eventId);
+                    EditorLog.LogWarning("Unable to find specific event with the eventID: " + eventId);
                 }
             }
 

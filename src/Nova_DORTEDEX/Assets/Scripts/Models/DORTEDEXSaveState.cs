@@ -20,7 +20,7 @@ public class DORTEDEXSaveState : ISaveState
 
 	public void ImportFromString( string importString)
 	{
-		WelroLor.Log ( importString);
+		EditorLog.Log ( importString);
 
 		SaveInfo = new Dictionary<string ,JsonObject>();
 		JsonObject dict = PlayFabSimpleJson.DeserializeObject<JsonObject>(importString);
@@ -38,7 +38,7 @@ public class DORTEDEXSaveState : ISaveState
 	public string  ExportToString()
 	{
 		string savestr = PlayFabSimpleJson.SerializeObject( SaveInfo);
-		WelroLor.Log ( savestr);
+		EditorLog.Log ( savestr);
 		return savestr;
 	}
 	
@@ -56,7 +56,7 @@ public class DORTEDEXSaveState : ISaveState
 				savestate = PlayFabSimpleJson.DeserializeObject<JsonObject>(val);
 			}
 			catch (System.Runtime.Serialization.SerializationException e) {
-				WelroLor.Log("ERROR: Save import failed: " + e.Message);
+				EditorLog.Log("ERROR: Save import failed: " + e.Message);
 				SaveInfo.Clear();
 				break;
 			}

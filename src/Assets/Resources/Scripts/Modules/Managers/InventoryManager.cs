@@ -386,7 +386,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable {
 			if (now >= item.start && now < item.end && startedAfter < item.start) {
 				Package nextPackage = null;
 				if (!packages.TryGetValue(item.identifier, out nextPackage)) {
-					WelroLor.Log("Can't find:" + item.identifier + " in packages");
+					EditorLog.Log("Can't find:" + item.identifier + " in packages");
 					nextPackage = packages[item.identifier];
 				}
 
@@ -406,7 +406,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable {
 			if (now >= item.start && now < item.end && startedAfter < item.start) {
 				Package nextPackage = null;
 				if (!packages.TryGetValue(item.identifier, out nextPackage)) {
-					WelroLor.Log("Can't find:" + item.identifier + " in packages");
+					EditorLog.Log("Can't find:" + item.identifier + " in packages");
 					nextPackage = packages[item.identifier];
 				}
 				if (!String.IsNullOrEmpty(nextPackage.CircuitLimitation) && (nextPackage.CircuitLimitation != CircuitsManager.instance.PlayersCurrentCircuit.Identifier)) {
@@ -862,7 +862,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable {
 				if (Application.isEditor) {
 					throw e;
 				} else {
-					WelroLor.Log("ERROR: Setting culture failed: " + e.Message);
+					EditorLog.Log("ERROR: Setting culture failed: " + e.Message);
 					currentCulture = CultureInfo.InvariantCulture;
 				}
 			}

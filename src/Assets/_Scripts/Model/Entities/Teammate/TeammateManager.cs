@@ -231,7 +231,7 @@ namespace IdleEngine.Modules
 		private void PrintAffinityWarnings()
 		{
 			if (invalidAffinityMessage != null) {
-				WelroLor.LogWarning(invalidAffinityMessage.ToString());
+				EditorLog.LogWarning(invalidAffinityMessage.ToString());
 				invalidAffinityMessage = null;
 			}
 		}

@@ -98,7 +98,7 @@ namespace IdleEngine.Models
 
                 if (string.IsNullOrEmpty(rewardType) || string.IsNullOrEmpty(rewardName) || rewardAmount == 0)
                 {
-                    WelroLor.LogWarning("Loot not saved.  This objective will have no reward");
+                    EditorLog.LogWarning("Loot not saved.  This objective will have no reward");
                 }
                 else
                 {
@@ -174,7 +174,7 @@ namespace IdleEngine.Models
         {
             if (!completed)
             {
-                WelroLor.LogError("Tried to claim an objective which has not been completed: " + GetNameTerm() + ", " + GetDescription() + ", " + GetDescriptionTerm() + ", " + GetAmount() + ", " + GetCurrentAmount());
+                EditorLog.LogError("Tried to claim an objective which has not been completed: " + GetNameTerm() + ", " + GetDescription() + ", " + GetDescriptionTerm() + ", " + GetAmount() + ", " + GetCurrentAmount());
                 return;
             }
 

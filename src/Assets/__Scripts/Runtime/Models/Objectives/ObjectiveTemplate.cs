@@ -137,7 +137,7 @@ namespace IdleEngine.Models
                     weights = ConfigManager.instance.RivalShardRewards.SixStarWeights;
                     break;
                 default:
-                    WelroLor.LogError("Cannot grant Rival Objective reward for " + rival.MinimumGrade + " star Teammate.");
+                    EditorLog.LogError("Cannot grant Rival Objective reward for " + rival.MinimumGrade + " star Teammate.");
                     rewards = new List<int>();
                     weights = new List<double>();
                     break;
@@ -160,7 +160,7 @@ namespace IdleEngine.Models
                 }
             }
 
-            WelroLor.LogError("Cannot grant Rival Objective reward for " + rival.MinimumGrade + " star Teammate.");
+            EditorLog.LogError("Cannot grant Rival Objective reward for " + rival.MinimumGrade + " star Teammate.");
             return 1;
 		}
 

@@ -1069,7 +1069,7 @@ public class GameController : Singleton<GameController>
     /// </summary>
     public void OnEmptyStackBackButtonPressed()
     {
-        WelroLor.Log("Back button hit on canvas -- Attempt to exit");
+        EditorLog.Log("Back button hit on canvas -- Attempt to exit");
         if (Application.platform == RuntimePlatform.Android)
         {
             GenericPopup popup = GetGenericPopup();

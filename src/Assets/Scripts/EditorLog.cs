@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;
-public static class WelroLor {
+public static class EditorLog {
 	[Conditional("UNITY_EDITOR")]
 	public static void Log(object obj)
 	{
