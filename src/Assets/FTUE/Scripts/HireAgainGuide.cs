@@ -43,13 +43,13 @@ public class HireAgainGuide : GuidedGameplay<HireAgainGuide>
         // stage, players jumping from higher slot levels)
         if (!HasGuideFinished() && _currentStepIndex > 1)
         {
-            Teammate bestb = Singleton<TeammateManager>.instance.TeammateForIdentifier("bayley");
+            Teammate bayley = Singleton<TeammateManager>.instance.TeammateForIdentifier("bayley");
             // This is kind of bad but using debug version of hire so theoretically works around check for it
-            if (bestb.Grade == 0)
+            if (bayley.Grade == 0)
             {
-                bestb.Unlock(1);
+                bayley.Unlock(1);
             }
-            Singleton<CombatManager>.instance.HireTeammate(bestb, 2, true, false);
+            Singleton<CombatManager>.instance.HireTeammate(bayley, 2, true, false);
             GuideFinish(false);
             return false;
         }

@@ -117,7 +117,7 @@ namespace IdleEngine.Models
                     weights = ConfigManager.instance.RivalShardRewards.OneStarWeights;
                     break;
                 case 2:
-                    rewards = ConfigManager.instance.RivalShardRewards.TwotarRewards;
+                    rewards = ConfigManager.instance.RivalShardRewards.TwoStarRewards;
                     weights = ConfigManager.instance.RivalShardRewards.TwoStarWeights;
                     break;
                 case 3:

@@ -15,7 +15,7 @@ namespace IdleEngine.Modules
 			#region Properties
 			public List<int> OneStarRewards { get; protected set; }
 			public List<double> OneStarWeights { get; protected set; }
-			public List<int> TwotarRewards { get; protected set; }
+			public List<int> TwoStarRewards { get; protected set; }
 			public List<double> TwoStarWeights { get; protected set; }
 			public List<int> ThreeStarRewards { get; protected set; }
 			public List<double> ThreeStarWeights { get; protected set; }
@@ -32,7 +32,7 @@ namespace IdleEngine.Modules
 				OneStarRewards = manager.EntryOrDefault<List<int>>(rewardValues, OneStarRewardsId, new List<int> { 1, 3, 5 });
 				OneStarWeights = manager.EntryOrDefault<List<double>>(rewardValues, OneStarWeightsId, new List<double> { 1.0, 1.0, 1.0 });
 
-				TwotarRewards = manager.EntryOrDefault<List<int>>(rewardValues, TwoStarRewardsId, new List<int> { 3, 6, 9 });
+				TwoStarRewards = manager.EntryOrDefault<List<int>>(rewardValues, TwoStarRewardsId, new List<int> { 3, 6, 9 });
 				TwoStarWeights = manager.EntryOrDefault<List<double>>(rewardValues, TwoStarWeightsId, new List<double> { 1.0, 1.0, 1.0 });
 
 				ThreeStarRewards = manager.EntryOrDefault<List<int>>(rewardValues, ThreeStarRewardsId, new List<int> { 1 });

@@ -16,8 +16,8 @@ namespace GuideSteps.HireFinal
 
 		public override bool Construct ()
 		{
-			var murder = Singleton<InventoryManager>.instance.InventoryOfItem("granted-card_pack.basic", true);
-			var grantedAmount = 1-murder;
+			var grantedPacks = Singleton<InventoryManager>.instance.InventoryOfItem("granted-card_pack.basic", true);
+			var grantedAmount = 1-grantedPacks;
 			if (grantedAmount > 0) {
 				Singleton<InventoryManager>.instance.ChangeInventory("granted-card_pack.basic", grantedAmount, false);
 			}

@@ -91,8 +91,8 @@ public class PerkPanel : MonoBehaviour {
 	// Called from the relevant button
 	public void LevelUpPressed() {
 		double levelUpCost = Perk.LevelUpgradeCost();
-		int capleveler = Perk.CurrentLevelCap();
-		if (capleveler > 0 && Perk.Level >= Perk.CurrentLevelCap()) {
+		int levelCap = Perk.CurrentLevelCap();
+		if (levelCap > 0 && Perk.Level >= Perk.CurrentLevelCap()) {
 			GameController.instance.GetGenericPopup().ShowDialog(I2.Loc.LocalizationManager.GetTermTranslation(Perk.Category == Perk.PerkCategory.Teammate ? "UI/Cells/Perk/PerkCapReachedTeammate" : "UI/Cells/Perk/PerkCapReached"), true);
 		} else {
 			PerkManager.instance.LevelUpPerk(Perk);
