@@ -1,18 +1,4 @@
 // Stand-in for namespaces that src/ names in a using line but takes nothing from.
-namespace Valteren
-{
-	internal static class NamespaceMarker
-	{
-	}
-}
-
-namespace TorleRex
-{
-	internal static class NamespaceMarker
-	{
-	}
-}
-
 namespace TLUtils
 {
 	internal static class NamespaceMarker

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using IdleEngine.Modules;
 using IdleEngine.Modules.Util;
 using I2.Loc;
-using TorleRex;
 using UnityEngine;
 using UnityEngine.UI;
 

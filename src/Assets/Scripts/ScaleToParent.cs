@@ -1,4 +1,3 @@
-using TorleRex;
 using UnityEngine;
 using UnityEngine.UI;
 

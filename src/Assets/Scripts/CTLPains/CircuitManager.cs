@@ -7,7 +7,6 @@ using IdleEngine.Modules;
 using IdleEngine.Manager;
 using IdleEngine.UI;
 using I2.Loc;
-using Valteren;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using I2.Loc;
 using IdleEngine.Models;
 using IdleEngine.Modules;
-using Valteren;
 using System;
 using System.Collections;
 using System.Collections.Generic;
