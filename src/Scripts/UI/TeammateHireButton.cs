@@ -38,7 +38,7 @@ public class TeammateHireButton : MonoBehaviour
                 SceneSingleton<BottomMenu>.instance.ActivateTab(BottomMenu.Tab.Teammates, BottomMenu.OpenContext.HireTeammate);
                 break;
             case AlliedCombatantPanel.Location.TeammatesTabHired:
-                AudioManager.instance.PlaySound(AudioManager.instance.menuTap, 128);
+                AudioManager.instance.PlaySound(AudioManager.instance.menuTap, AudioManager.NormalPriority);
                 owner.SlotSelected();
                 break;
             case AlliedCombatantPanel.Location.HireableGrid:

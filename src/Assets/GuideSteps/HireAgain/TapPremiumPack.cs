@@ -11,9 +11,9 @@ namespace GuideSteps.HireAgain {
 
         public override bool Construct() {
             // Add a free premium pack to their inventory
-            double deficit = 1 - Singleton<InventoryManager>.instance.InventoryOfItem("granted-" + FREE_PACK_ITEM_ID);
+            double deficit = 1 - Singleton<InventoryManager>.instance.InventoryOfItem(InventoryManager.GRANTED_PACK_PREFIX + FREE_PACK_ITEM_ID);
             if (deficit > 0) {
-                Singleton<InventoryManager>.instance.ChangeInventory("granted-" + FREE_PACK_ITEM_ID, deficit, false);
+                Singleton<InventoryManager>.instance.ChangeInventory(InventoryManager.GRANTED_PACK_PREFIX + FREE_PACK_ITEM_ID, deficit, false);
             }
 
             // Rig the pack so that it yields the free wrestler

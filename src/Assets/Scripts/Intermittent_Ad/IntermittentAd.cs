@@ -61,7 +61,7 @@ public class IntermittentAd : MonoBehaviour
     {
         _renderer.sprite = _closedSprite;
 
-        AudioManager.instance.PlaySound(AudioManager.instance.briefcaseSpawn, 128);
+        AudioManager.instance.PlaySound(AudioManager.instance.briefcaseSpawn, AudioManager.NormalPriority);
         adSound = AudioManager.instance.PlaySound(AudioManager.instance.briefcaseLoop, 128, true);
 
         StartCoroutine(WaitThenHide());
@@ -118,7 +118,7 @@ public class IntermittentAd : MonoBehaviour
 	{
 		if (!reward.requiresAd)
 		{
-			AudioManager.instance.PlaySound(AudioManager.instance.briefcaseOpen, 128);
+			AudioManager.instance.PlaySound(AudioManager.instance.briefcaseOpen, AudioManager.NormalPriority);
 		}
 
 		IdleEngine.Modules.AchievementManager.instance.UpdateRecord("drones_collected", 1);

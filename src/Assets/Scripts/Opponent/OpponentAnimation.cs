@@ -120,7 +120,7 @@ public class OpponentAnimation : BaseOpponentAnimation<SkeletonAnimation>
 		Spine.TrackEntry hitEntry = skeleton.AnimationState.GetCurrent(0);
 		if (hitEntry != null && hitEntry.Animation.Name.Equals(ROAR_O1_ANIMATION))
 		{
-			AudioManager.instance.PlaySound(OpponentManager.instance.CurrentOpponent.IsFemale ? AudioManager.instance.bossRoarFemale : AudioManager.instance.bossRoarMale, 128);
+			AudioManager.instance.PlaySound(OpponentManager.instance.CurrentOpponent.IsFemale ? AudioManager.instance.bossRoarFemale : AudioManager.instance.bossRoarMale, AudioManager.NormalPriority);
 		}
 	}
 
@@ -129,7 +129,7 @@ public class OpponentAnimation : BaseOpponentAnimation<SkeletonAnimation>
 		if (RequestTransition(CharacterAnimationState.Attacking)
 			&& !skeleton.AnimationState.GetCurrent(0).Animation.Name.Equals(ROAR_O1_ANIMATION))
 		{
-            AudioManager.instance.PlaySound(AudioManager.instance.bossAttack, 128);
+            AudioManager.instance.PlaySound(AudioManager.instance.bossAttack, AudioManager.NormalPriority);
 		}
 	}
 

@@ -31,7 +31,7 @@ public class PurchasePackOptionButton : MonoBehaviour
         }
 
         bool showCurrencyIcon = false;
-        if (InventoryManager.instance.InventoryOfItem("granted-" + pack.Identifier, true) >= count)
+        if (InventoryManager.instance.InventoryOfItem(InventoryManager.GRANTED_PACK_PREFIX + pack.Identifier, true) >= count)
         {
             priceLabel.text = LocalizationManager.GetTermTranslation("Guide/HireAgain/FreePackButton");
         }

@@ -334,7 +334,7 @@ namespace IdleEngine.Modules
                     {
                         ObjectiveTemplate objectiveTemplate = GetRandomObjectiveTemplate();
                         objectiveTemplate.type = RIVAL_ENCOUNTER_TEMPLATE_ID;
-                        objective = CreateObjective(objectiveTemplate, null, -1);
+                        objective = CreateObjective(objectiveTemplate, null, Objective.RANDOM_OBJECTIVE_STORY_INDEX);
                     }
                     else
                     {
@@ -392,13 +392,13 @@ namespace IdleEngine.Modules
         private Objective GetRandomObjective()
         {
             ObjectiveTemplate template = GetRandomObjectiveTemplate();
-            return CreateObjective(template, null, -1);
+            return CreateObjective(template, null, Objective.RANDOM_OBJECTIVE_STORY_INDEX);
         }
 
 		/// <summary>
 		/// Creates an in-memory version of a specific objective based off of the argued template.
 		/// </summary>
-		private Objective CreateObjective(ObjectiveTemplate template, IDictionary<string, object> saved = null, int storyIndex = -1)
+		private Objective CreateObjective(ObjectiveTemplate template, IDictionary<string, object> saved = null, int storyIndex = Objective.RANDOM_OBJECTIVE_STORY_INDEX)
         {
             string type = template.type;
             switch (type)
@@ -447,7 +447,7 @@ namespace IdleEngine.Modules
                 return null;
             }
 
-            Objective result = CreateObjective(objectiveTemplate, serialized, -1);
+            Objective result = CreateObjective(objectiveTemplate, serialized, Objective.RANDOM_OBJECTIVE_STORY_INDEX);
             return result;
         }
 
@@ -465,7 +465,7 @@ namespace IdleEngine.Modules
 			{
 				return null;
 			}
-			Objective result = CreateObjective(template, serialized, -1);
+			Objective result = CreateObjective(template, serialized, Objective.RANDOM_OBJECTIVE_STORY_INDEX);
 			return result;
 		}
 

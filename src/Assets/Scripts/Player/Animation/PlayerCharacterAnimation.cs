@@ -92,7 +92,7 @@ public class PlayerCharacterAnimation : BasePlayerCharacterAnimation<SkeletonAni
 		_attackPending = false;
 
 
-        AudioManager.instance.PlaySound(wasCrit ? AudioManager.instance.teammateCritSounds : AudioManager.instance.teammateAttackSounds, 255);
+        AudioManager.instance.PlaySound(wasCrit ? AudioManager.instance.teammateCritSounds : AudioManager.instance.teammateAttackSounds, AudioManager.SpamPriority);
 
         if (state == CharacterAnimationState.Special)
         {

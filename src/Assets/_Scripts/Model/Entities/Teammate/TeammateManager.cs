@@ -255,7 +255,7 @@ namespace IdleEngine.Modules
 				for (int teammateIdx = 0; teammateIdx < startingTeammates.Count; teammateIdx++) {
 					var teammate = TeammateForIdentifier(startingTeammates[teammateIdx]);
 					if (teammate != null) {
-						teammate.SetState(1, teammate.MinimumGrade, 0, 0, -1);
+						teammate.SetState(1, teammate.MinimumGrade, 0, 0, Teammate.HASNT_USED_SPECIAL);
 					}
 				}
 			}
@@ -416,7 +416,7 @@ namespace IdleEngine.Modules
 		public Boost ApplyDamageBoostForStars()
 		{
 			var amount = GetBoostForStars();
-			var boost = new Boost(amount, "global_damage", -1) { Category = "star_boost", Identifier = "star_boost" };
+			var boost = new Boost(amount, "global_damage", Boost.InfiniteDuration) { Category = "star_boost", Identifier = "star_boost" };
 			BoostManager.instance.RunBoost(boost);
 			return boost;
 		}

@@ -860,7 +860,7 @@ public class GameController : Singleton<GameController>
 
     IEnumerator PrestigeTeammatePanelAnimation()
     {
-        AudioManager.instance.PlaySound(AudioManager.instance.prestigeCharge, 128);
+        AudioManager.instance.PlaySound(AudioManager.instance.prestigeCharge, AudioManager.NormalPriority);
 
         // Preparation for glowing FX and vibration animations:
         AlliedCombatantPanel[] acPanels = teammatePanel.GetComponentsInChildren<AlliedCombatantPanel>();
@@ -886,7 +886,7 @@ public class GameController : Singleton<GameController>
 
         vibrateObj.play();
 
-        AudioManager.instance.PlaySound(AudioManager.instance.prestigeCharge, 128);
+        AudioManager.instance.PlaySound(AudioManager.instance.prestigeCharge, AudioManager.NormalPriority);
         // G L O W I N G
 
         int count = 0;
@@ -974,7 +974,7 @@ public class GameController : Singleton<GameController>
         }
         else if (currencyConfig.type == FloatingCurrency.FloatingCurrencyType.Gold)
         {
-            AudioManager.instance.PlaySound(AudioManager.instance.goldEarned, 128);
+            AudioManager.instance.PlaySound(AudioManager.instance.goldEarned, AudioManager.NormalPriority);
         }
 
         if (currencyConfig.destination == null)
@@ -1017,15 +1017,15 @@ public class GameController : Singleton<GameController>
             {
                 if (currFab.currencyType == FloatingCurrency.FloatingCurrencyType.EventToken)
                 {
-                    AudioManager.instance.PlaySound(AudioManager.instance.eventPointEarned, 128);
+                    AudioManager.instance.PlaySound(AudioManager.instance.eventPointEarned, AudioManager.NormalPriority);
                 }
                 else if (currFab.currencyType == FloatingCurrency.FloatingCurrencyType.Shard)
                 {
-                    AudioManager.instance.PlaySound(AudioManager.instance.shardTick, 128);
+                    AudioManager.instance.PlaySound(AudioManager.instance.shardTick, AudioManager.NormalPriority);
                 }
                 else if (currFab.currencyType == FloatingCurrency.FloatingCurrencyType.PerkPoint)
                 {
-                    AudioManager.instance.PlaySound(AudioManager.instance.perkPointEarned, 128);
+                    AudioManager.instance.PlaySound(AudioManager.instance.perkPointEarned, AudioManager.NormalPriority);
                 }
             }
             // for each batch size (`batchCount`) pause for a frame which will allow the floating elements to spawn into their starburst formation

@@ -299,7 +299,7 @@ public class CardPackButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 		
 		// Update the price/icon 
 
-		if (Singleton<InventoryManager>.instance.InventoryOfItem("granted-" + pack.Identifier, true) > 0) {
+		if (Singleton<InventoryManager>.instance.InventoryOfItem(InventoryManager.GRANTED_PACK_PREFIX + pack.Identifier, true) > 0) {
 			priceLabel.text = LocalizationManager.GetTermTranslation("Guide/HireAgain/FreePackButton");
 			priceCurrencyIcon.gameObject.SetActive(false);
 		} else if (pack.IsIAP()) {
