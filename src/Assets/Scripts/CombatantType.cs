@@ -12,8 +12,8 @@ namespace IdleEngine.Models
 			Identifier = jsonDict["identifier"] as string;
 			Name = jsonDict["name"] as string;
             SpecialTickerString = jsonDict["special_power_ticker_text"] as string;
-			DamageBase = (double)Convert.ToDouble(jsonDict["damage_base"]);
-			StrengthBase = (double)Convert.ToDouble (jsonDict ["strength_base"]);
+			DamageBase = Convert.ToDouble(jsonDict["damage_base"]);
+			StrengthBase = Convert.ToDouble (jsonDict ["strength_base"]);
 			DurationBase = (double)Convert.ToDouble (jsonDict ["duration_base"]);
 			CooldownBase = (double)Convert.ToDouble (jsonDict ["cooldown_base"]);
 			SpecialPowerFunctionScore = (double)Convert.ToDouble (jsonDict ["special_power_function_score"]);

@@ -603,7 +603,7 @@ public class RevealCardDialog : MonoBehaviour {
 						if (tt != null) {
 							Loot loot = cardToLootMap[card];
 							var img = card.GetComponentInChildren<AlliedCombatantImage>();
-							img.SetGreyScale(loot.type == LootType.Shard && tt.IsUnlocked() == false && ((tt.Fragments + (int)loot.quantity) < tt.FragmentsForNextGrade()));						
+							img.SetGreyScale(loot.type == LootType.Shard && tt.IsUnlocked() == false && ((tt.Fragments + loot.quantity) < tt.FragmentsForNextGrade()));						
 						}
 						cardBacks.Remove(cardsBack);
 						Destroy(cardsBack.gameObject);

@@ -622,7 +622,7 @@ namespace IdleEngine.Modules
                             groupsToRefresh[key] = new
                             {
                                 groupId = le.groupId,
-                                score = (double)le.playerEntry.score
+                                score = le.playerEntry.score
                             };
                         }
                         else

@@ -20,7 +20,7 @@ public class Cash : MonoBehaviour
 
     private void Update()
     {
-        var cash = (double)InventoryManager.instance.InventoryOfItem("coin");
+        var cash = InventoryManager.instance.InventoryOfItem("coin");
         if(Math.Round(cash) != Math.Round(_lastCash))
         {
             UpdateText();

@@ -122,7 +122,7 @@ public class IdleCurrencyDialog : MonoBehaviour
 		this.timeText.gameObject.SetActive (true);
 		this.timeHeaderText.gameObject.SetActive (true);
 		this.timeSubtitleText.gameObject.SetActive (true);
-		this.rewardImage.fillAmount = Mathf.Clamp ((float)(this.timespan.TotalSeconds / (double)Singleton<ConfigManager>.instance.IdleIncomeMaxTime), 0.25f, 1f);
+		this.rewardImage.fillAmount = Mathf.Clamp ((float)(this.timespan.TotalSeconds / Singleton<ConfigManager>.instance.IdleIncomeMaxTime), 0.25f, 1f);
 		this._presentingIdleIncome = false;
 	}
 
@@ -162,7 +162,7 @@ public class IdleCurrencyDialog : MonoBehaviour
 		this.timeHeaderText.gameObject.SetActive (false);
 		reward.gameObject.SetActive (false);
 		this.rewardImage.fillAmount = 0f;
-		double maxTime = (double)Singleton<ConfigManager>.instance.IdleIncomeMaxTime;
+		double maxTime = Singleton<ConfigManager>.instance.IdleIncomeMaxTime;
 		TimeSpan maxTimespan = new TimeSpan (0, 0, (int)maxTime);
 		yield return new WaitForSeconds (0.25f);
 		yield return null;
