@@ -23,10 +23,8 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, START_KEY, out _startValue);
                 ObjectiveManager.Deserialize(saved, TARGET_KEY, out _targetValue);
             }
-            if (!completed)
-                OnRecordUpdated(template.specifier, 0); // Check once on creation in case the record was already updated.
-            if (!completed)
-                AchievementManager.instance.OnRecordUpdated += OnRecordUpdated;
+            OnRecordUpdated(template.specifier, 0); // Check once on creation in case the record was already updated.
+            AchievementManager.instance.OnRecordUpdated += OnRecordUpdated;
         }
 
         protected override void Complete()

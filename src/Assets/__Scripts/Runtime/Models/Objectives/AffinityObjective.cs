@@ -22,11 +22,9 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, COUNT_KEY, out _count);
             }
 
-            if (!completed)
-                CombatManager.instance.OnTeammatesChanged += OnTeammatesChanged;
+            CombatManager.instance.OnTeammatesChanged += OnTeammatesChanged;
 
-            if (!completed)
-                CheckCompletion();
+            CheckCompletion();
         }
 
         protected override void Complete()

@@ -23,11 +23,9 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, COUNT_KEY, out _count);
             }
 
-            if (!completed)
-                TeammateManager.instance.OnTeammateUnlocked += OnTeammateUnlocked;
+            TeammateManager.instance.OnTeammateUnlocked += OnTeammateUnlocked;
 
-            if (!completed)
-                CheckCompletion();
+            CheckCompletion();
         }
 
         protected override void Complete()

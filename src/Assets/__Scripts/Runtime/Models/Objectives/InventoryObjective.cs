@@ -24,8 +24,7 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, TARGET_KEY, out _targetValue);
             }
 
-            if (!completed)
-                InventoryManager.instance.OnInventoryChanged += OnInventoryChanged;
+            InventoryManager.instance.OnInventoryChanged += OnInventoryChanged;
         }
 
         protected override void Complete()

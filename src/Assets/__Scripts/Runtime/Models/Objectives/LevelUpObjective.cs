@@ -35,8 +35,7 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, TARGET_KEY, out _targetLevel);
             }
 
-            if (!completed)
-                TeammateManager.instance.OnTeammateLeveledUp += OnTeammateLeveledUp;
+            TeammateManager.instance.OnTeammateLeveledUp += OnTeammateLeveledUp;
         }
 
         protected override void Complete()

@@ -156,6 +156,9 @@ namespace IdleEngine.Models
 
         protected virtual void Complete()
         {
+            if (completed)
+                return;
+
             _completedUTCTime = BackendManager.instance.GetTime();
             _completedGameTime = AchievementManager.instance.GetSecondsPlayed();
 
