@@ -67,14 +67,7 @@ public class CircuitRewardsDialog : MonoBehaviour
       {
         Destroy(children[i]);
       }
-      foreach (ContentSizeFitter fitter in ContentPanel.GetComponents<ContentSizeFitter>())
-      {
-        fitter.enabled = true;
-      }
-      foreach (LayoutGroup layoutGroup in ContentPanel.GetComponents<LayoutGroup>())
-      {
-        layoutGroup.enabled = true;
-      }
+      SetContentPanelLayoutEnabled(true);
 
       // Populate out the current list of items
       var configs = CircuitsManager.instance.GetOrderedCircuitConfigs();
@@ -294,8 +287,22 @@ public class CircuitRewardsDialog : MonoBehaviour
     }
   }
 
+  void SetContentPanelLayoutEnabled(bool enabled)
+  {
+    foreach (ContentSizeFitter fitter in ContentPanel.GetComponents<ContentSizeFitter>())
+    {
+      fitter.enabled = enabled;
+    }
+    foreach (LayoutGroup layoutGroup in ContentPanel.GetComponents<LayoutGroup>())
+    {
+      layoutGroup.enabled = enabled;
+    }
+  }
+
   void DestroyLayoutElements()
   {
+    SetContentPanelLayoutEnabled(false);
+
     LayoutElement[] layoutElements = GetComponentsInChildren<LayoutElement>();
     for (int i = 0; i < layoutElements.Length; ++i)
     {
@@ -309,13 +316,8 @@ public class CircuitRewardsDialog : MonoBehaviour
     ContentSizeFitter[] contentSizeFitters = GetComponentsInChildren<ContentSizeFitter>();
     for (int i = 0; i < contentSizeFitters.Length; ++i)
     {
-      if (contentSizeFitters[i].gameObject == gameObject)
+      if (contentSizeFitters[i].gameObject == gameObject || contentSizeFitters[i].gameObject == ContentPanel)
       {
-        continue;
-      }
-      if (contentSizeFitters[i].gameObject == ContentPanel)
-      {
-        contentSizeFitters[i].enabled = false;
         continue;
       }
       Destroy(contentSizeFitters[i]);
@@ -324,13 +326,8 @@ public class CircuitRewardsDialog : MonoBehaviour
     VerticalLayoutGroup[] verticalLayoutGroups = GetComponentsInChildren<VerticalLayoutGroup>();
     for (int i = 0; i < verticalLayoutGroups.Length; ++i)
     {
-      if (verticalLayoutGroups[i].gameObject == gameObject)
+      if (verticalLayoutGroups[i].gameObject == gameObject || verticalLayoutGroups[i].gameObject == ContentPanel)
       {
-        continue;
-      }
-      if (verticalLayoutGroups[i].gameObject == ContentPanel)
-      {
-        verticalLayoutGroups[i].enabled = false;
         continue;
       }
       Destroy(verticalLayoutGroups[i]);
@@ -339,13 +336,8 @@ public class CircuitRewardsDialog : MonoBehaviour
     HorizontalLayoutGroup[] horizontalLayoutGroups = GetComponentsInChildren<HorizontalLayoutGroup>();
     for (int i = 0; i < horizontalLayoutGroups.Length; ++i)
     {
-      if (horizontalLayoutGroups[i].gameObject == gameObject)
+      if (horizontalLayoutGroups[i].gameObject == gameObject || horizontalLayoutGroups[i].gameObject == ContentPanel)
       {
-        continue;
-      }
-      if (horizontalLayoutGroups[i].gameObject == ContentPanel)
-      {
-        horizontalLayoutGroups[i].enabled = false;
         continue;
       }
       Destroy(horizontalLayoutGroups[i]);
@@ -354,13 +346,8 @@ public class CircuitRewardsDialog : MonoBehaviour
     GridLayoutGroup[] gridLayoutGroups = GetComponentsInChildren<GridLayoutGroup>();
     for (int i = 0; i < gridLayoutGroups.Length; ++i)
     {
-      if (gridLayoutGroups[i].gameObject == gameObject)
+      if (gridLayoutGroups[i].gameObject == gameObject || gridLayoutGroups[i].gameObject == ContentPanel)
       {
-        continue;
-      }
-      if (gridLayoutGroups[i].gameObject == ContentPanel)
-      {
-        gridLayoutGroups[i].enabled = false;
         continue;
       }
       Destroy(gridLayoutGroups[i]);
