@@ -18,14 +18,19 @@ public class TeammatesTests
 		return Teammates.TeammateForIdentifier("john_cena");
 	}
 
-	static Loot[] Buy(string package, bool expected = true)
+	static Loot[] Rolled(System.Action action)
 	{
 		Loot[] rolled = null;
 		LootTableManager.LootRolledDelegate onRolled = (loot, table) => rolled = loot;
 		Loot.OnLootRolled += onRolled;
-		Assert.Equal(expected, Inventory.PurchasePackage(Inventory.packages[package]));
+		action();
 		Loot.OnLootRolled -= onRolled;
 		return rolled;
+	}
+
+	static Loot[] Buy(string package, bool expected = true)
+	{
+		return Rolled(() => Assert.Equal(expected, Inventory.PurchasePackage(Inventory.packages[package])));
 	}
 
 	[Fact]
@@ -118,11 +123,7 @@ public class TeammatesTests
 	public void TwoLootDropsGainedAtOnceRollTwoWholeCards()
 	{
 		Start();
-		Loot[] rolled = null;
-		LootTableManager.LootRolledDelegate onRolled = (loot, table) => rolled = loot;
-		Loot.OnLootRolled += onRolled;
-		Inventory.ChangeInventory("loot_drop-standard_pack", 2);
-		Loot.OnLootRolled -= onRolled;
+		Loot[] rolled = Rolled(() => Inventory.ChangeInventory("loot_drop-standard_pack", 2));
 		Assert.Equal(2, rolled.Length);
 		Assert.All(rolled, loot => Assert.True(loot.IsValid(), loot.ToString()));
 	}
