@@ -46,4 +46,13 @@ public class StartTests
 		Assert.Equal(2, Singleton<AchievementManager>.instance.launchCount);
 		Assert.True(Singleton<InventoryManager>.instance.CurrentCoins() >= 250);
 	}
+
+	[Fact]
+	public void SerializedDataReadsBackTheGamesOwnKindsOfValues_AndRefusesATypeFromOutsideTheGame()
+	{
+		var values = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<int>> { { "stages", new System.Collections.Generic.List<int> { 1, 2 } } };
+		var read = (System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<int>>)Serializer.DeserializeObject(Serializer.SerializeObject(values));
+		Assert.Equal(values["stages"], read["stages"]);
+		Assert.Throws<System.Runtime.Serialization.SerializationException>(() => Serializer.DeserializeObject(Serializer.SerializeObject(new System.Version(1, 2))));
+	}
 }

@@ -33,11 +33,28 @@ namespace IdleEngine.Modules
 			if (!string.IsNullOrEmpty(assemblyName) || !string.IsNullOrEmpty(typeName))
 			{
 				Type typeToDeserialize = null;
-				assemblyName = Assembly.GetExecutingAssembly().FullName;
-				typeToDeserialize = Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
+				typeToDeserialize = Type.GetType(string.Format("{0}, {1}", typeName, Assembly.GetExecutingAssembly().FullName)) ?? Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
+				if (typeToDeserialize == null || !IsAllowed(typeToDeserialize))
+				{
+					throw new SerializationException("Type not allowed in saved data: " + typeName);
+				}
 				return typeToDeserialize;
 			}
 			return null;
+		}
+
+		// The game's own types, primitives and strings, and the generic collections and arrays of these
+		static bool IsAllowed(Type type)
+		{
+			if (type.HasElementType)
+			{
+				return IsAllowed(type.GetElementType());
+			}
+			if (type.IsGenericType && !Array.TrueForAll(type.GetGenericArguments(), IsAllowed))
+			{
+				return false;
+			}
+			return type.Assembly == Assembly.GetExecutingAssembly() || type.IsPrimitive || type == typeof(string) || type.Namespace == "System.Collections.Generic";
 		}
 	}
 }
