@@ -48,16 +48,18 @@ public class GuidesGameplayTests
 		GameController gc = GuidesTests.Begin("jeritron", typeof(JeritronGuide));
 		gc.jeritronDialog = MainGuiTests.Async("Prefabs/JeritronDialog");
 		GuidesTests.SceneDialog(gc);
-		JeritronIcon icon = GuidesTests.Part<JeritronIcon>(gc.hudCanvas.transform, null, true, j => {
-			GuidesTests.Part<Button>(j.transform).onClick.AddListener(j.OnClick);
-			MainGuiTests.Field<Text>(j, "timerText").gameObject.AddComponent<I2.Loc.Localize>();
-			MainGuiTests.Set(j, "staticSprites", new System.Collections.Generic.List<Sprite> { Sprite.Create(null, default, default) });
-		});
 		Singleton<OpponentManager>.instance.WarpToStage(ConfigManager.instance.JeritronTutorialStage);
 		GuidesTests.FinishCircuit();
 		GuideManager.instance.AttemptOtherGuides();
 		Game.Wait(1);
 		Assert.Equal("JeritronGuide", GuideManager.instance.ActiveGuide);
+		Assert.False(CombatManager.instance.CombatPaused); // the icon isn't on the HUD yet: the step waits for it without holding combat
+		JeritronIcon icon = GuidesTests.Part<JeritronIcon>(gc.hudCanvas.transform, null, true, j => {
+			GuidesTests.Part<Button>(j.transform).onClick.AddListener(j.OnClick);
+			MainGuiTests.Field<Text>(j, "timerText").gameObject.AddComponent<I2.Loc.Localize>();
+			MainGuiTests.Set(j, "staticSprites", new System.Collections.Generic.List<Sprite> { Sprite.Create(null, default, default) });
+		});
+		Game.Wait(1);
 		Assert.Equal(0, JeritronGuide.instance.CurrentStepIndex());
 		Assert.True(CombatManager.instance.CombatPaused);
 		GuidesTests.Tap(icon.GetComponentInChildren<Button>());

@@ -48,6 +48,7 @@ namespace GuideSteps.Jeritron
 			var jeritronIcon = (JeritronIcon)Singleton<GuideManager>.instance.ComponentForKey("JeritronIcon");
 			if (jeritronIcon == null)
 			{
+				Singleton<IdleEngine.Modules.CombatManager>.instance.TeammatesPaused = Singleton<IdleEngine.Modules.CombatManager>.instance.OpponentPaused = Singleton<IdleEngine.Modules.CombatManager>.instance.CombatPaused = false;
 				return false;
 			}
 			var button = jeritronIcon.gameObject.GetComponentInChildren<Button>();
