@@ -17,7 +17,8 @@ namespace GuideSteps.Hire {
             TeammatesTab tab = (TeammatesTab) Singleton<GuideManager>.instance.ComponentForKey("TeammatesTab");
 
             CardCollectionSection[] sections = tab.GetComponentsInChildren<CardCollectionSection>();
-            TeammatePanel panel = sections[0].GetComponentsInChildren<TeammatePanel>()[0];
+            TeammatePanel[] teammatePanels = sections[0].GetComponentsInChildren<TeammatePanel>();
+            TeammatePanel panel = System.Array.Find(teammatePanels, p => p.teammate.Identifier == TapFreePack.FREE_WRESTLER_ID) ?? teammatePanels[0]; // the wrestler TapTeammate selected
 
             // Make sure we have enough coins to pay
             double cost = (panel.teammate as Teammate).HireCost(teammateWinsRequired);

@@ -16,7 +16,8 @@ namespace GuideSteps.HireAgain {
             TeammatesTab tab = (TeammatesTab) Singleton<GuideManager>.instance.ComponentForKey("TeammatesTab");
 
             CardCollectionSection[] sections = tab.GetComponentsInChildren<CardCollectionSection>();
-            TeammatePanel panel = sections[0].GetComponentsInChildren<TeammatePanel>()[0];
+            TeammatePanel[] teammatePanels = sections[0].GetComponentsInChildren<TeammatePanel>();
+            TeammatePanel panel = System.Array.Find(teammatePanels, p => p.teammate.Identifier == TapPremiumPack.FREE_WRESTLER_ID) ?? teammatePanels[0]; // the wrestler TapTeammate selected
 
             // Make sure we have enough coins to pay
 

@@ -19,7 +19,8 @@ namespace GuideSteps.HireFinal
 			// Obtain the teammate we want to hire
 			var teammatesTab = (TeammatesTab)Singleton<GuideManager>.instance.ComponentForKey("TeammatesTab");
 			var sections = teammatesTab.GetComponentsInChildren<CardCollectionSection>();
-			var firstHireable = sections[0].GetComponentsInChildren<TeammatePanel>()[0];
+			var panels = sections[0].GetComponentsInChildren<TeammatePanel>();
+			var firstHireable = System.Array.Find(panels, p => p.teammate.Identifier == TapPremiumPack.FREE_WRESTLER_ID) ?? panels[0]; // the wrestler TapTeammate selected
 
 			IdleEngine.Models.Teammate teammateToHire = firstHireable.teammate as IdleEngine.Models.Teammate;
 			double hireCost = teammateToHire.HireCost(minLevelForSlot);
