@@ -115,6 +115,19 @@ public class EconomyTests
 		Assert.Contains(Inventory.packages["starter_pack"], Inventory.GetTimedPackages());
 	}
 
+	[Fact]
+	public void TimedPackagesOfTheSamePriorityAreAllOffered_AndARepeatOverlappingItselfToo()
+	{
+		// The content server's schedule: two packages of priority 1 from every day, the starter pack on for two days (duplicates allowed by default).
+		string data = Game.NewDataPath();
+		Directory.CreateDirectory(data);
+		File.WriteAllText(Path.Combine(data, "package_schedule-prodstaging-5-2026-01-01T00-00-00.json"), "{\"schedule\": {\"min_window_days\": 7, \"max_window_days\": 7, \"cycles\": [{\"base_date\": \"2020-01-06T00:00:00Z\", \"cycle_days\": 1, \"items\": ["
+			+ "{\"identifiers\": [\"starter_pack\"], \"start_deltas\": [0], \"durations\": [172800], \"priority\": 1},"
+			+ "{\"identifiers\": [\"tournament_pack\"], \"start_deltas\": [0], \"durations\": [86400], \"priority\": 1}]}]}}");
+		Game.Start(data);
+		Assert.Equal(new[] { "starter_pack", "starter_pack", "tournament_pack" }, Inventory.GetTimedPackages().Select(pack => pack.Identifier).OrderBy(id => id));
+	}
+
 	// The card packs, gold and perk point packages the shop lists, shown or not.
 	static string[] Listed(ShopPanel shop)
 	{

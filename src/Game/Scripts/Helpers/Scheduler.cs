@@ -386,7 +386,7 @@ namespace IdleEngine.Helpers
 				for (int j = currentItems.Count - 1; j >= 0; j--)
 				{
 					var item = currentItems[j];
-					if (seen.Contains (item.identifier))
+					if (seen.Contains (item.identifier) && !item.constraints.duplicateAllowed)
 					{
 						if (debugOutput) { EditorLog.Log(string.Format("****CONSTRAINTS: Removing item {0} ({1}) due to dups", item.identifier, item.start)); }
 					    scheduledItems.Remove(item);

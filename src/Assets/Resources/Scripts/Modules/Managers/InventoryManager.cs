@@ -373,7 +373,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable {
 	}
 
 	public List<Package> GetTimedPackages (DateTime startedAfter, string subcategory = null, bool exclude = false) { // Returns the packages from the schedule that are available right now
-		var sortedDict = new SortedDictionary<int, Package>();
+		var sortedDict = new SortedDictionary<(int, int), Package>(); // by priority, then in the order listed
 
 		if (scheduledPackages == null || scheduledPackages.Count == 0) {
 			return new List<Package>(sortedDict.Values);
@@ -396,7 +396,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable {
 				
 				if (subcategory == null || nextPackage.Subcategory.Equals(subcategory) != exclude) {
 					nextPackage.SetExpiration(item.end);
-					sortedDict.Add (item.constraints.priority, nextPackage);
+					sortedDict.Add ((item.constraints.priority, sortedDict.Count), nextPackage);
 				}
 			}
 		}
@@ -418,7 +418,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable {
 				if (subcategory == null || nextPackage.Subcategory.Equals(subcategory) != exclude) {
 					nextPackage.SetExpiration(CircuitsManager.instance.LastCircuitCompletedAt.AddSeconds(item.constraints.duration));
 					if (nextPackage.Expiration() > now) {
-						sortedDict.Add(item.constraints.priority, nextPackage);
+						sortedDict.Add((item.constraints.priority, sortedDict.Count), nextPackage);
 					}
 				}
 			}
