@@ -70,9 +70,10 @@ public class ProgressTests
 	}
 
 	[Fact]
-	public void ReachingACircuitsEndMakesItsRewardsPendingAndOpensItsPacks()
+	public void ReachingACircuitsEndMakesItsRewardsPendingAndOpensItsPacks_AndItsTimeIsKeptAcrossALaterStart()
 	{
-		Game.Start();
+		string data = Game.NewDataPath();
+		Game.Start(data);
 		Assert.Equal("circuit_1", Circuits.PlayersCurrentCircuit.Identifier);
 		int rolled = 0;
 		Singleton<LootTableManager>.instance.OnLootRolled += (loot, table) => rolled += loot.Length;
@@ -84,6 +85,18 @@ public class ProgressTests
 		Assert.Equal(3, rolled);
 		Assert.False(Circuits.HasPendingReward("loot_drop-premium_pack", 1));
 		Assert.Contains(Singleton<TeammateManager>.instance.TeammateForIdentifier("john_cena"), Circuits.GetTeammatesUnlockedAtCircuit("circuit_1"));
+		long completedAt = BackendManager.ToUnixTime(Circuits.LastCircuitCompletedAt);
+		Game.Leave();
+		try
+		{
+			BackendManager.timeCheatDiffMinutes = 60;
+			Game.Start(data);
+			Assert.Equal(completedAt, BackendManager.ToUnixTime(Circuits.LastCircuitCompletedAt));
+		}
+		finally
+		{
+			BackendManager.timeCheatDiffMinutes = 0;
+		}
 	}
 
 	[Fact]

@@ -191,9 +191,8 @@ public class CircuitsManager : Singleton<CircuitsManager>
 					OnCircuitChanged(PlayersCurrentCircuit);
 				}
 				GameController.instance.CircuitCompleted();
+				LastCircuitCompletedAt = BackendManager.instance.GetTime();
 			}
-
-			LastCircuitCompletedAt = BackendManager.instance.GetTime();
 		}
 
 		// Notify anyone who is listening
