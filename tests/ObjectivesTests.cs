@@ -154,6 +154,19 @@ public class ObjectivesTests
 	}
 
 	[Fact]
+	public void ARivalMissionRolledInTheRandomSlotLeavesTheRandomObjectivesAsTheyAre()
+	{
+		// The content server's config makes every random roll a rival mission.
+		string data = Game.NewDataPath();
+		System.IO.Directory.CreateDirectory(data);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(data, "config-prodstaging-5-2026-01-01T00-00-00.json"), System.IO.File.ReadAllText(GuidesTests.Config()).Replace("\"percent_chance_for_rival_mission\": 0.25", "\"percent_chance_for_rival_mission\": 1"));
+		Game.Start(data);
+		Game.Wait(1);
+		Assert.Contains(ObjectiveManager.instance.activeObjectives, o => o.template.type == ObjectiveManager.RIVAL_ENCOUNTER_TEMPLATE_ID);
+		Assert.DoesNotContain(MainGuiTests.Field<List<ObjectiveTemplate>>(ObjectiveManager.instance, "_randomTemplates"), t => t.type == ObjectiveManager.RIVAL_ENCOUNTER_TEMPLATE_ID);
+	}
+
+	[Fact]
 	public void AnUpgradeObjectiveCountsOnlyUpgradesMadeAfterItWasGiven()
 	{
 		Game.Start();

@@ -332,8 +332,8 @@ namespace IdleEngine.Modules
                             && Singleton<OpponentManager>.instance.Stage < Singleton<ConfigManager>.instance.CurrentOpponentConfig.MaxStage
                             && Singleton<OpponentManager>.instance.OpponentsById.ContainsKey(teammate.Identifier))
                     {
-                        ObjectiveTemplate objectiveTemplate = GetRandomObjectiveTemplate();
-                        objectiveTemplate.type = RIVAL_ENCOUNTER_TEMPLATE_ID;
+                        ObjectiveTemplate randomObjectiveTemplate = GetRandomObjectiveTemplate();
+                        ObjectiveTemplate objectiveTemplate = new ObjectiveTemplate(RIVAL_ENCOUNTER_TEMPLATE_ID, randomObjectiveTemplate.min, randomObjectiveTemplate.max, randomObjectiveTemplate.specifier, randomObjectiveTemplate.rewardKind, randomObjectiveTemplate.rewardIdentifier, randomObjectiveTemplate.rewardAmount);
                         objective = CreateObjective(objectiveTemplate, null, Objective.RANDOM_OBJECTIVE_STORY_INDEX);
                     }
                     else
