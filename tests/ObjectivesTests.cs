@@ -180,6 +180,17 @@ public class ObjectivesTests
 	}
 
 	[Fact]
+	public void RecordAndPerkObjectivesAlreadyMetWhenGivenCompleteAndStopListening()
+	{
+		Game.Start();
+		RecordObjective record = new RecordObjective(new ObjectiveTemplate("record", 0, 0, "invites_sent", "HardCurrency", "gold", 5), null, -1);
+		PerkObjective perks = new PerkObjective(new ObjectiveTemplate("perks_upgraded", 0, 0, null, "HardCurrency", "gold", 5), null, -1);
+		Assert.True(record.completed && perks.completed);
+		Assert.DoesNotContain(record, AchievementManager.instance.OnRecordUpdated.GetInvocationList().Select(handler => handler.Target));
+		Assert.DoesNotContain(perks, PerkManager.instance.OnPerkLeveledUp?.GetInvocationList().Select(handler => handler.Target) ?? new object[0]);
+	}
+
+	[Fact]
 	public void TheIncentivizedObjectiveCompletesFromItsRecordAndIsNotOfferedAgainOnceClaimed()
 	{
 		Game.Start();

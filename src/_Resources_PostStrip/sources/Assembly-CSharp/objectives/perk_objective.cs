@@ -23,8 +23,8 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, TARGET_KEY, out _targetValue);
             }
 
-            OnPerkLeveledUp(null); // Check once on creation in case the perk was already leveled up or game is continuing.
             PerkManager.instance.OnPerkLeveledUp += OnPerkLeveledUp;
+            OnPerkLeveledUp(null); // Check once on creation in case the perk was already leveled up or game is continuing.
         }
 
         protected override void Complete()

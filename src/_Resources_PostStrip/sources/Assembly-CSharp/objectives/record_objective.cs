@@ -23,8 +23,8 @@ namespace IdleEngine.Models
                 ObjectiveManager.Deserialize(saved, START_KEY, out _startValue);
                 ObjectiveManager.Deserialize(saved, TARGET_KEY, out _targetValue);
             }
-            OnRecordUpdated(template.specifier, 0); // Check once on creation in case the record was already updated.
             AchievementManager.instance.OnRecordUpdated += OnRecordUpdated;
+            OnRecordUpdated(template.specifier, 0); // Check once on creation in case the record was already updated.
         }
 
         protected override void Complete()
