@@ -40,17 +40,17 @@ namespace GuideSteps.Jeritron
 				return false;
 			}
 
-			// Emulate the tutorial pause
-			Singleton<IdleEngine.Modules.CombatManager>.instance.TeammatesPaused = Singleton<IdleEngine.Modules.CombatManager>.instance.OpponentPaused = Singleton<IdleEngine.Modules.CombatManager>.instance.CombatPaused = true;
-
 			var canvas = Singleton<GameController>.instance.hudCanvas;
 
 			var jeritronIcon = (JeritronIcon)Singleton<GuideManager>.instance.ComponentForKey("JeritronIcon");
 			if (jeritronIcon == null)
 			{
-				Singleton<IdleEngine.Modules.CombatManager>.instance.TeammatesPaused = Singleton<IdleEngine.Modules.CombatManager>.instance.OpponentPaused = Singleton<IdleEngine.Modules.CombatManager>.instance.CombatPaused = false;
 				return false;
 			}
+
+			// Emulate the tutorial pause
+			Singleton<IdleEngine.Modules.CombatManager>.instance.TeammatesPaused = Singleton<IdleEngine.Modules.CombatManager>.instance.OpponentPaused = Singleton<IdleEngine.Modules.CombatManager>.instance.CombatPaused = true;
+
 			var button = jeritronIcon.gameObject.GetComponentInChildren<Button>();
 			Singleton<GuideManager>.instance.AddSpotlight(canvas.gameObject, button.gameObject, null);
 			var tapArrow = Singleton<GuideManager>.instance.AddTapArrow(canvas.gameObject, jeritronIcon.gameObject, new Vector3(0,-30,0));
